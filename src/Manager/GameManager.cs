@@ -252,7 +252,7 @@ namespace Manager
 
         private void OnMapDrag(MapDragType type)
         {
-            if (type == MapDragType.Begin)
+            if (type == MapDragType.StartDrag)
             {
                 // A manual drag takes over from any scripted camera move.
                 _cameraMoveTween?.Kill();

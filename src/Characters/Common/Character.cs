@@ -181,6 +181,30 @@ namespace Characters.Common
             buff.RemoveAllBuffCardEffects();
         }
 
+        private void Awake()
+        {
+            // Parts are found first: the combat controller needs both colliders and the effects
+            // controller the skeleton's renderer when they are built.
+            rayCollider = GetComponentInChildren<CircleCollider2D>(true);
+            buttonCollider = GetComponentInChildren<CharacterInteraction>(true).GetComponent<BoxCollider2D>();
+            meshRenderer = GetComponentInChildren<Spine.Unity.SkeletonAnimation>(true).GetComponent<MeshRenderer>();
+            healthBar = GetComponentInChildren<CharacterHealthBar>(true);
+            shadow = GetComponentInChildren<CharShadowFitter>(true);
+            headFollower = transform.Find("HeadFollower");
+            chestFollower = transform.Find("ChestFollower");
+            // The buff controller reads stats when built, so stats comes before it.
+            eventManager = new EventManager();
+            stats = new StatsController(this);
+            combat = new CombatController(this);
+            animator = new AnimationController(this);
+            effector = new EffectsController(this);
+            buff = new BuffController(this);
+            voice = new VoiceController(this);
+            equipManager = new EquipmentManager(this);
+            _zRandomOffset = Random.Range(0f, 0.01f);
+            OnAwake();
+        }
+
         private void Start()
         {
             // Layer mask of the opposing side. A character that is neither Ally nor Enemy throws

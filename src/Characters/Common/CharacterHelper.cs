@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Characters.Controller;
 using Commons.Sounds;
 using Commons.Tools;
 using Core.ToolKits;

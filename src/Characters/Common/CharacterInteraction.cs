@@ -70,7 +70,7 @@ namespace Characters.Common
                 return;
             }
             _character.effector.SetHighlight(true);
-            GlobalEvents.NotifyOnSelectCharacter(_character);
+            GlobalEvents.NotifyOnSelectCharacter(_character, true);
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Characters.Common
             // Only an item idle on a slot returns its slot image.
             return state switch
             {
-                EquipmentState.IdleOnSlot => transform.parent.GetComponent<Image>(),
+                EquipmentState.InInventory => transform.parent.GetComponent<Image>(),
                 _ => null
             };
         }

@@ -130,11 +130,11 @@ namespace Characters.Controller
             _movePointCheck = false;
             if (_character is Ally)
             {
-                _stepSound = SoundManager.Instance.PlaySound(SoundName.SFX_step_run_dirty);
+                _stepSound = SoundManager.Instance.PlaySound(SoundName.SFX_step_run_dirty, MixerType.SFX);
             }
             else if (_character is Enemy)
             {
-                _stepSound = SoundManager.Instance.PlaySound(SoundName.SFX_step_walk_dirty);
+                _stepSound = SoundManager.Instance.PlaySound(SoundName.SFX_step_walk_dirty, MixerType.SFX);
             }
         }
 
@@ -394,7 +394,7 @@ namespace Characters.Controller
             if (!_movePointCheck && nextPoint.pointName == MovePointName.HouseDoor)
             {
                 _movePointCheck = true;
-                SoundManager.Instance.PlaySound(SoundName.SFX_door_open);
+                SoundManager.Instance.PlaySound(SoundName.SFX_door_open, MixerType.SFX);
             }
             _character.transform.position = Vector2.MoveTowards(_character.position2D, nextPoint.position,
                 _character.stats.MoveSpeed * Time.deltaTime);

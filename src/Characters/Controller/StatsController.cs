@@ -272,10 +272,10 @@ namespace Characters.Controller
             else
                 _statsModifiers.Add(statsModifier.statsName, new List<StatsModifier> { statsModifier });
 
-            // Every merge or split dirties only this stat's cache and notifies listeners with its
-            // name.
+            // Every merge or split dirties only this stat's cache, then notifies the listeners
+            // (they reread every stat).
             _finalStatsCache[statsModifier.statsName] = DirtyFlagStats.dirty;
-            _character.eventManager.NotifyOnStatsChanged(statsModifier.statsName);
+            _character.eventManager.NotifyOnStatsChanged();
         }
 
         public void SplitModifiers<T>(in IEnumerable<T> modifiers) where T : StatsModifier
@@ -294,7 +294,7 @@ namespace Characters.Controller
             if (_statsModifiers.TryGetValue(statsModifier.statsName, out var modifiers)) modifiers.Remove(statsModifier);
 
             _finalStatsCache[statsModifier.statsName] = DirtyFlagStats.dirty;
-            _character.eventManager.NotifyOnStatsChanged(statsModifier.statsName);
+            _character.eventManager.NotifyOnStatsChanged();
         }
 
         /// <summary>

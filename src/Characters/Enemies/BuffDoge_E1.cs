@@ -90,7 +90,7 @@ namespace Characters.Enemies
                 if (character != null)
                 {
                     // With no target in range the enemy goes back to walking immediately.
-                    CharacterHelper.LaunchCharacterToFly(character, 20, 115);
+                    CharacterHelper.LaunchCharacterToFly(character, 20, 115, false);
                 }
                 else
                 {

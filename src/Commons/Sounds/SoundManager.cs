@@ -25,6 +25,11 @@ namespace Commons.Sounds
         
         [SerializeField] private AudioMixerGroup masterGroup, musicGroup, envGroup, sfxGroup, voiceGroup;
         
+        /// <summary>
+        /// The mixer the groups belong to; SceneManager sets its exposed volumes.
+        /// </summary>
+        public AudioMixer AudioMixer => masterGroup.audioMixer;
+        
         [SerializeField] private SoundData sfxDataSO, musicDataSO, voiceDataSO;
         
         /// <summary>

@@ -19,15 +19,6 @@ namespace Commons.Tools
         public string poolKey;
         public PoolType poolType;
     }
-    /// <summary>
-    /// Only these parents can be toggled by HideParent; any other value throws.
-    /// </summary>
-    public enum AllowHidePool
-    {
-        AllyUnits,
-        EnemyUnits,
-        Projectiles,
-    }
     public class PoolManager : MonoBehaviour
     {
         [SerializeField] private Transform uiCanvas;

@@ -1,6 +1,5 @@
 using Manager;
 using TMPro;
-using UI.PopupWindow;
 using UnityEngine;
 using UnityEngine.UI;
 

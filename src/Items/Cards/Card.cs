@@ -250,7 +250,7 @@ namespace Items.Cards
                     break;
                 case CardOwner.CardHandPopup:
                 {
-                    SoundManager.Instance.PlaySound(isGlow ? SoundName.SFX_CardClick : SoundName.SFX_DropIn, 
+                    SoundManager.Instance.PlaySound(isGlow ? SoundName.SFX_card_cancel : SoundName.SFX_card_selected, 
                         MixerType.SFX, true);
                     // The flag is true only once the game has started and only if this card is not
                     // already glowing.

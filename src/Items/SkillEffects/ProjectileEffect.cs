@@ -6,12 +6,9 @@ using Characters.Controller;
 using Commons.Particles;
 using Commons.Sounds;
 using Commons.Tools;
-using Commons.UI;
-using Core.Singletons;
 using Core.ToolKits;
 using DamageNumbersPro;
 using Items.Projectiles;
-using Items.Skills;
 using Spine;
 using UnityEngine;
 using Log = Core.ToolKits.Log;
@@ -349,7 +346,7 @@ namespace Items.SkillEffects
                         SpawnParticles(atkContext.target, data.startPoint, data.startParticleDatas);
                     HandleHitTarget(ref atkContext);
                     break;
-                case StatsPolicyMomentType.OrbitEnd:
+                case StatsPolicyMomentType.OnShoot:
                 default:
                     return;
             }

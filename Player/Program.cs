@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The Unity player's part: registers the scenes and prefabs, loads HomeScene and runs frames in real time until
+/// Application.Quit or the end of standard input, running one command a line between frames.
+/// </summary>
+public static class Program
+{
+    private const float FrameTime = 1f / 60f;
+
+    public static void Main()
+    {
+        Console.OutputEncoding = Encoding.UTF8;
+        var prefs = Environment.GetEnvironmentVariable("PLAYER_PREFS_DIR");
+        if (string.IsNullOrEmpty(prefs))
+        {
+            prefs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JiGeDefence");
+        }
+        Directory.CreateDirectory(prefs);
+        EngineHost.PersistentDataPath = prefs;
+        Scenes.Register();
+        UnityEngine.SceneManagement.SceneManager.LoadScene("HomeScene");
+
+        var commands = new BlockingCollection<string>();
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null) commands.Add(line);
+            commands.CompleteAdding();
+        }) { IsBackground = true }.Start();
+
+        var clock = Stopwatch.StartNew();
+        double last = 0, waitUntil = 0;
+        while (!EngineHost.QuitRequested)
+        {
+            var now = clock.Elapsed.TotalSeconds;
+            if (now >= waitUntil)
+            {
+                if (commands.TryTake(out var command)) waitUntil = Run(command, now);
+                else if (commands.IsCompleted) break;
+            }
+            // Like Unity's maximum delta time, a long pause counts as a third of a second.
+            var frameStart = clock.Elapsed.TotalSeconds;
+            EngineHost.Step((float)Math.Min(frameStart - last, 1.0 / 3));
+            last = frameStart;
+            var rest = FrameTime - (clock.Elapsed.TotalSeconds - frameStart);
+            if (rest > 0) Thread.Sleep(TimeSpan.FromSeconds(rest));
+        }
+    }
+
+    /// <summary>Runs one command; returns the time until which frames run before the next one.</summary>
+    private static double Run(string line, double now)
+    {
+        var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length == 0 || parts[0].StartsWith("#")) return now;
+        var rest = parts.Length > 1 ? parts[1].Trim() : "";
+        float[] numbers = null;
+        try
+        {
+            numbers = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+                .Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
+        }
+        catch (FormatException)
+        {
+        }
+        try
+        {
+            switch (parts[0])
+            {
+                case "click":
+                    var target = Find(rest);
+                    if (target == null) Console.WriteLine($"unknown object {rest}");
+                    else EngineHost.Click(target);
+                    break;
+                case "tap" when numbers?.Length == 2:
+                    EngineHost.ClickAt(new Vector2(numbers[0], numbers[1]));
+                    break;
+                case "drag" when numbers?.Length == 4:
+                    EngineHost.Drag(new Vector2(numbers[0], numbers[1]), new Vector2(numbers[2], numbers[3]));
+                    break;
+                case "scroll" when numbers?.Length == 1:
+                    EngineHost.Scroll(numbers[0]);
+                    break;
+                case "wait" when numbers?.Length == 1:
+                    return now + numbers[0];
+                case "look":
+                    Look();
+                    break;
+                case "quit":
+                    Application.Quit();
+                    break;
+                case "tap":
+                case "drag":
+                case "scroll":
+                case "wait":
+                    Console.WriteLine($"bad arguments: {line}");
+                    break;
+                default:
+                    Console.WriteLine($"unknown command {parts[0]}");
+                    break;
+            }
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine($"error in '{line}': {e}");
+        }
+        return now;
+    }
+
+    /// <summary>The first active object whose name (and, for a path A/B, whose parents' names) match.</summary>
+    private static GameObject Find(string path)
+    {
+        var names = path.Split('/');
+        foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>())
+        {
+            var node = t;
+            var i = names.Length - 1;
+            while (i >= 0 && node != null && node.name == names[i])
+            {
+                node = node.parent;
+                i--;
+            }
+            if (i < 0 && path.Length > 0) return t.gameObject;
+        }
+        return null;
+    }
+
+    /// <summary>Prints the active scene's name, the visible texts and the buttons that take clicks.</summary>
+    private static void Look()
+    {
+        Console.WriteLine($"scene {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}");
+        foreach (var text in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
+        {
+            if (text.isActiveAndEnabled && text.alpha > 0f && !string.IsNullOrWhiteSpace(text.text) && Groups(text.transform, true))
+            {
+                Console.WriteLine($"text {text.text.Replace('\n', ' ')}");
+            }
+        }
+        foreach (var button in UnityEngine.Object.FindObjectsOfType<Button>())
+        {
+            if (button.isActiveAndEnabled && button.interactable && Groups(button.transform, false))
+            {
+                Console.WriteLine($"button {button.name}");
+            }
+        }
+        Console.Out.Flush();
+    }
+
+    /// <summary>Whether the CanvasGroups above show (alpha above zero) or let through clicks (interactable).</summary>
+    private static bool Groups(Transform node, bool visible)
+    {
+        for (; node != null; node = node.parent)
+        {
+            var group = node.GetComponent<CanvasGroup>();
+            if (group == null || !group.enabled) continue;
+            if (visible ? group.alpha <= 0f : !group.interactable) return false;
+            if (group.ignoreParentGroups) return true;
+        }
+        return true;
+    }
+}

@@ -1,0 +1,187 @@
+// Stand-in for UnityEngine.Object (Unity engine): Unity's null for destroyed objects, Instantiate (deep copy of a
+// GameObject hierarchy with references into the copy remapped), Destroy (end of frame or delayed), DestroyImmediate,
+// DontDestroyOnLoad and FindObjectsOfType.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+        static int s_nextId;
+        readonly int _id = --s_nextId;
+        string _name = "";
+        internal bool destroyed;
+
+        /// <summary>True once the object was really destroyed (it then compares equal to null).</summary>
+        internal bool IsDestroyed => destroyed;
+
+        public virtual string name
+        {
+            get => _name;
+            set => _name = value ?? "";
+        }
+
+        public int GetInstanceID() => _id;
+
+        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
+
+        public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : !IsNull(b) && ReferenceEquals(a, b);
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public static implicit operator bool(Object o) => !IsNull(o);
+
+        public override string ToString() => $"{name} ({GetType().FullName})";
+
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, null);
+
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
+
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
+            (T)Clone(original, parent, worldPositionStays, null, null);
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
+            (T)Clone(original, null, true, position, rotation);
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
+            (T)Clone(original, parent, true, position, rotation);
+
+        public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
+
+        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
+
+        static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+        {
+            if (IsNull(original))
+            {
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            }
+            var srcGo = original as GameObject ?? (original as Component)?.gameObject;
+            if (srcGo == null)
+            {
+                // A data asset or other plain object: a new instance with the serialized fields copied.
+                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                Serializer.CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+                copy.name = original.name + "(Clone)";
+                return copy;
+            }
+            var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            var root = CloneTree(srcGo, map);
+            foreach (var pair in map)
+            {
+                if (pair.Key is Component c)
+                {
+                    Serializer.CopyFields(c, pair.Value, map);
+                }
+            }
+            root.name = srcGo.name + "(Clone)";
+            var src = srcGo.transform;
+            var t = root.transform;
+            if (parent != null)
+            {
+                t.Link(parent, -1);
+            }
+            if (pos.HasValue)
+            {
+                t.position = pos.Value;
+                t.rotation = rot.Value;
+            }
+            else if (parent == null || worldStays)
+            {
+                t.position = src.position;
+                t.rotation = src.rotation;
+            }
+            foreach (var o in map.Values)
+            {
+                if (o is GameObject g)
+                {
+                    g.Register();
+                }
+            }
+            root.Refresh();
+            return original is GameObject ? root : (Object)map[original];
+        }
+
+        static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
+        {
+            var go = GameObject.CreateRaw(src.name, src.transform.GetType());
+            go.activeSelfValue = src.activeSelf;
+            go.layer = src.layer;
+            go.tag = src.tag;
+            map[src] = go;
+            map[src.transform] = go.transform;
+            foreach (var c in src.components)
+            {
+                if (c is not Transform)
+                {
+                    map[c] = go.AddRaw(c.GetType());
+                }
+            }
+            foreach (Transform child in src.transform)
+            {
+                CloneTree(child.gameObject, map).transform.Link(go.transform, -1);
+            }
+            return go;
+        }
+
+        public static void Destroy(Object obj, float t = 0f)
+        {
+            if (!IsNull(obj))
+            {
+                EngineHost.destroyQueue.Add((obj, Time.time + t));
+            }
+        }
+
+        public static void DestroyImmediate(Object obj)
+        {
+            if (!IsNull(obj))
+            {
+                obj.DestroyNow();
+            }
+        }
+
+        internal virtual void DestroyNow()
+        {
+            destroyed = true;
+        }
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+            var go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go != null)
+            {
+                go.transform.root.gameObject.keepOnLoad = true;
+            }
+        }
+
+        public static T FindObjectOfType<T>(bool includeInactive = false) where T : Object
+        {
+            var all = FindObjectsOfType<T>(includeInactive);
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        /// <summary>Live (scene) GameObjects or components of type T, in creation order.</summary>
+        public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
+        {
+            var result = new List<T>();
+            foreach (var go in EngineHost.objects)
+            {
+                if (go.destroyed || !includeInactive && !go.activeInHierarchy)
+                {
+                    continue;
+                }
+                if (go is T g)
+                {
+                    result.Add(g);
+                }
+                foreach (var c in go.components)
+                {
+                    if (c is T tc)
+                    {
+                        result.Add(tc);
+                    }
+                }
+            }
+            return result.ToArray();
+        }
+    }
+}

@@ -1,0 +1,258 @@
+// Stand-in for UnityEngine.UI Graphic, MaskableGraphic, Image, RawImage, BaseMeshEffect, Shadow, VertexHelper,
+// UIVertex and the UI interfaces (Unity UI package). A graphic keeps colour, material and raycastTarget; its mesh
+// (a quad over its rect, then OnPopulateMesh overrides and mesh effects) is rebuilt when marked dirty, once a frame.
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public interface ICanvasElement { }
+    public interface IClippable { }
+    public interface IMaskable { }
+    public interface ILayoutElement { }
+    public interface IMaterialModifier { Material GetModifiedMaterial(Material baseMaterial); }
+    public interface ICanvasRaycastFilter { bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera); }
+
+    public struct UIVertex
+    {
+        public Vector3 position;
+        public Color color;
+        public Vector4 uv0;
+    }
+
+    public class VertexHelper
+    {
+        internal readonly List<UIVertex> verts = new();
+        internal readonly List<int> indices = new();
+
+        public int currentVertCount => verts.Count;
+        public int currentIndexCount => indices.Count;
+
+        public void Clear()
+        {
+            verts.Clear();
+            indices.Clear();
+        }
+
+        public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = verts[i];
+        public void SetUIVertex(UIVertex vertex, int i) => verts[i] = vertex;
+        public void AddVert(UIVertex v) => verts.Add(v);
+        public void AddVert(Vector3 position, Color color, Vector4 uv0) => verts.Add(new UIVertex { position = position, color = color, uv0 = uv0 });
+
+        public void AddTriangle(int idx0, int idx1, int idx2)
+        {
+            indices.Add(idx0);
+            indices.Add(idx1);
+            indices.Add(idx2);
+        }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class Graphic : UIBehaviour, ICanvasElement
+    {
+        private static readonly List<Graphic> Dirty = new();
+        private static Material s_DefaultMaterial;
+
+        [SerializeField] protected Color m_Color = Color.white;
+        [SerializeField] protected Material m_Material;
+        public bool raycastTarget = true;
+        private bool _dirty;
+
+        /// <summary>The mesh last built (vertices and triangle indices).</summary>
+        internal VertexHelper mesh;
+
+        public static Material defaultGraphicMaterial => s_DefaultMaterial ??= new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
+
+        public virtual Color color
+        {
+            get => m_Color;
+            set
+            {
+                if (m_Color != value)
+                {
+                    m_Color = value;
+                    SetVerticesDirty();
+                }
+            }
+        }
+
+        public virtual Material material
+        {
+            get => m_Material != null ? m_Material : defaultGraphicMaterial;
+            set => m_Material = value;
+        }
+
+        public RectTransform rectTransform => transform as RectTransform;
+
+        public Canvas canvas => GetComponentInParent<Canvas>();
+
+        public virtual void SetVerticesDirty()
+        {
+            if (!_dirty)
+            {
+                _dirty = true;
+                Dirty.Add(this);
+            }
+        }
+
+        protected override void OnEnable() => SetVerticesDirty();
+
+        internal static void RebuildDirty()
+        {
+            var list = Dirty.ToArray();
+            Dirty.Clear();
+            foreach (var g in list)
+            {
+                g._dirty = false;
+                if (g != null && g.isActiveAndEnabled)
+                {
+                    g.mesh ??= new VertexHelper();
+                    g.mesh.Clear();
+                    g.OnPopulateMesh(g.mesh);
+                    foreach (var effect in g.GetComponents<BaseMeshEffect>())
+                    {
+                        if (effect.isActiveAndEnabled)
+                        {
+                            effect.ModifyMesh(g.mesh);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>A quad over the rect: vertices bottom-left, top-left, top-right, bottom-right.</summary>
+        protected virtual void OnPopulateMesh(VertexHelper vh) => AddQuad(vh, new Rect(0f, 0f, 1f, 1f));
+
+        protected void AddQuad(VertexHelper vh, Rect uv)
+        {
+            var r = rectTransform != null ? rectTransform.rect : default;
+            vh.Clear();
+            vh.AddVert(new Vector3(r.xMin, r.yMin, 0f), color, new Vector4(uv.xMin, uv.yMin, 0f, 0f));
+            vh.AddVert(new Vector3(r.xMin, r.yMax, 0f), color, new Vector4(uv.xMin, uv.yMax, 0f, 0f));
+            vh.AddVert(new Vector3(r.xMax, r.yMax, 0f), color, new Vector4(uv.xMax, uv.yMax, 0f, 0f));
+            vh.AddVert(new Vector3(r.xMax, r.yMin, 0f), color, new Vector4(uv.xMax, uv.yMin, 0f, 0f));
+            vh.AddTriangle(0, 1, 2);
+            vh.AddTriangle(2, 3, 0);
+        }
+    }
+
+    public abstract class MaskableGraphic : Graphic, IClippable, IMaskable, IMaterialModifier
+    {
+        public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
+    }
+
+    public class Image : MaskableGraphic, ILayoutElement
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+
+        [SerializeField] private Sprite m_Sprite;
+        [SerializeField] private float m_FillAmount = 1f;
+        public Type type;
+        public FillMethod fillMethod = FillMethod.Radial360;
+
+        public Sprite sprite
+        {
+            get => m_Sprite;
+            set
+            {
+                m_Sprite = value;
+                SetVerticesDirty();
+            }
+        }
+
+        public float fillAmount
+        {
+            get => m_FillAmount;
+            set
+            {
+                m_FillAmount = Mathf.Clamp01(value);
+                SetVerticesDirty();
+            }
+        }
+
+        /// <summary>An empty fill draws nothing; otherwise the quad (no partial fill geometry here).</summary>
+        protected override void OnPopulateMesh(VertexHelper vh)
+        {
+            base.OnPopulateMesh(vh);
+            if (type == Type.Filled && m_FillAmount <= 0f)
+            {
+                vh.Clear();
+            }
+        }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        [SerializeField] private Texture m_Texture;
+        [SerializeField] private Rect m_UVRect = new(0f, 0f, 1f, 1f);
+
+        public Texture texture
+        {
+            get => m_Texture;
+            set
+            {
+                m_Texture = value;
+                SetVerticesDirty();
+            }
+        }
+
+        public Rect uvRect
+        {
+            get => m_UVRect;
+            set
+            {
+                m_UVRect = value;
+                SetVerticesDirty();
+            }
+        }
+
+        protected override void OnPopulateMesh(VertexHelper vh) => AddQuad(vh, m_UVRect);
+    }
+
+    [RequireComponent(typeof(Graphic))]
+    public abstract class BaseMeshEffect : UIBehaviour
+    {
+        protected Graphic graphic => GetComponent<Graphic>();
+
+        public abstract void ModifyMesh(VertexHelper vh);
+
+        protected override void OnEnable() => Refresh();
+        protected override void OnDisable() => Refresh();
+
+        private void Refresh()
+        {
+            var g = graphic;
+            if (g != null)
+            {
+                g.SetVerticesDirty();
+            }
+        }
+    }
+
+    /// <summary>Adds a copy of the mesh offset by effectDistance in effectColor.</summary>
+    public class Shadow : BaseMeshEffect
+    {
+        public Color effectColor = new(0f, 0f, 0f, 0.5f);
+        public Vector2 effectDistance = new(1f, -1f);
+        public bool useGraphicAlpha = true;
+
+        public override void ModifyMesh(VertexHelper vh)
+        {
+            int n = vh.currentVertCount, ni = vh.currentIndexCount;
+            for (var i = 0; i < n; i++)
+            {
+                var v = vh.verts[i];
+                v.position += new Vector3(effectDistance.x, effectDistance.y, 0f);
+                var c = effectColor;
+                c.a *= useGraphicAlpha ? v.color.a : 1f;
+                v.color = c;
+                vh.AddVert(v);
+            }
+            for (var i = 0; i < ni; i++)
+            {
+                vh.indices.Add(vh.indices[i] + n);
+            }
+        }
+    }
+}

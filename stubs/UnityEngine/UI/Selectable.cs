@@ -1,0 +1,358 @@
+// Stand-in for UnityEngine.UI Selectable, Button, Toggle, ToggleGroup, Slider and ScrollRect (Unity UI package).
+// Interactable = its own flag and every enabled parent CanvasGroup's (up to one with ignoreParentGroups).
+// No visual transitions are drawn.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
+    {
+        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+
+        public bool interactable = true;
+        public Transition transition = Transition.ColorTint;
+        public Graphic targetGraphic;
+
+        public virtual bool IsInteractable()
+        {
+            if (!interactable)
+            {
+                return false;
+            }
+            for (var t = transform; t != null; t = t.parent)
+            {
+                foreach (var g in t.GetComponents<CanvasGroup>())
+                {
+                    if (!g.enabled)
+                    {
+                        continue;
+                    }
+                    if (!g.interactable)
+                    {
+                        return false;
+                    }
+                    if (g.ignoreParentGroups)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return true;
+        }
+
+        // Unity uses these for the pressed look; here they only take the press, as the real ones do.
+        public virtual void OnPointerDown(PointerEventData eventData) { }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick = new();
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
+            {
+                onClick.Invoke();
+            }
+        }
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        [SerializeField] private bool m_IsOn;
+        [SerializeField] private ToggleGroup m_Group;
+        public ToggleEvent onValueChanged = new();
+
+        public bool isOn
+        {
+            get => m_IsOn;
+            set => Set(value, true);
+        }
+
+        public ToggleGroup group
+        {
+            get => m_Group;
+            set => SetToggleGroup(value, true);
+        }
+
+        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+
+        protected override void OnEnable() => SetToggleGroup(m_Group, false);
+
+        protected override void OnDisable()
+        {
+            if (m_Group != null)
+            {
+                m_Group.UnregisterToggle(this);
+            }
+        }
+
+        private void SetToggleGroup(ToggleGroup newGroup, bool setMember)
+        {
+            if (m_Group != null)
+            {
+                m_Group.UnregisterToggle(this);
+            }
+            if (setMember)
+            {
+                m_Group = newGroup;
+            }
+            if (newGroup != null && IsActive())
+            {
+                newGroup.RegisterToggle(this);
+                if (m_IsOn)
+                {
+                    newGroup.NotifyToggleOn(this);
+                }
+            }
+        }
+
+        // In an active group, turning on turns the others off; the last one on stays on unless allowSwitchOff.
+        private void Set(bool value, bool sendCallback)
+        {
+            if (m_IsOn == value)
+            {
+                return;
+            }
+            m_IsOn = value;
+            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive() && (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
+            {
+                m_IsOn = true;
+                m_Group.NotifyToggleOn(this, sendCallback);
+            }
+            if (sendCallback)
+            {
+                onValueChanged.Invoke(m_IsOn);
+            }
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
+            {
+                isOn = !isOn;
+            }
+        }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        public bool allowSwitchOff;
+        private List<Toggle> _toggles;
+
+        private List<Toggle> Toggles => _toggles ??= new();
+
+        internal void RegisterToggle(Toggle toggle)
+        {
+            if (!Toggles.Contains(toggle))
+            {
+                Toggles.Add(toggle);
+            }
+        }
+
+        internal void UnregisterToggle(Toggle toggle) => Toggles.Remove(toggle);
+
+        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        {
+            foreach (var t in Toggles.ToArray())
+            {
+                if (t != toggle)
+                {
+                    if (sendCallback)
+                    {
+                        t.isOn = false;
+                    }
+                    else
+                    {
+                        t.SetIsOnWithoutNotify(false);
+                    }
+                }
+            }
+        }
+
+        public bool AnyTogglesOn() => Toggles.Exists(t => t.isOn);
+
+        // Without allowSwitchOff one toggle must be on: the first one is switched on if none is.
+        protected override void Start()
+        {
+            if (!allowSwitchOff && !AnyTogglesOn() && Toggles.Count > 0)
+            {
+                Toggles[0].isOn = true;
+            }
+        }
+    }
+
+    /// <summary>Value between min and max; a press or drag sets it from the pointer's x across the slider's own rect
+    /// (left to right).</summary>
+    public class Slider : Selectable, IDragHandler
+    {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float> { }
+
+        [SerializeField] private float m_MinValue;
+        [SerializeField] private float m_MaxValue = 1f;
+        [SerializeField] private float m_Value;
+        public bool wholeNumbers;
+        public SliderEvent onValueChanged = new();
+
+        public float minValue
+        {
+            get => m_MinValue;
+            set
+            {
+                m_MinValue = value;
+                Set(m_Value, true);
+            }
+        }
+
+        public float maxValue
+        {
+            get => m_MaxValue;
+            set
+            {
+                m_MaxValue = value;
+                Set(m_Value, true);
+            }
+        }
+
+        public float value
+        {
+            get => wholeNumbers ? Mathf.Round(m_Value) : m_Value;
+            set => Set(value, true);
+        }
+
+        public float normalizedValue
+        {
+            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
+            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
+        }
+
+        private void Set(float input, bool sendCallback)
+        {
+            var v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            if (wholeNumbers)
+            {
+                v = Mathf.Round(v);
+            }
+            if (m_Value == v)
+            {
+                return;
+            }
+            m_Value = v;
+            if (sendCallback)
+            {
+                onValueChanged.Invoke(v);
+            }
+        }
+
+        public override void OnPointerDown(PointerEventData eventData) => UpdateDrag(eventData);
+
+        public virtual void OnDrag(PointerEventData eventData) => UpdateDrag(eventData);
+
+        private void UpdateDrag(PointerEventData e)
+        {
+            var rt = transform as RectTransform;
+            if (rt != null && IsActive() && IsInteractable() && e.button == PointerEventData.InputButton.Left &&
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, e.position, e.pressEventCamera, out var local) && rt.rect.width > 0f)
+            {
+                normalizedValue = Mathf.Clamp01((local.x - rt.rect.xMin) / rt.rect.width);
+            }
+        }
+    }
+
+    /// <summary>Dragging (or the wheel) moves content's anchoredPosition along the enabled axes; unless Unrestricted,
+    /// content is kept covering the viewport (no elasticity or inertia). Content should be a direct child of the viewport.</summary>
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    {
+        public enum MovementType { Unrestricted, Elastic, Clamped }
+
+        public RectTransform content;
+        public RectTransform viewport;
+        public bool horizontal = true;
+        public bool vertical = true;
+        public MovementType movementType = MovementType.Elastic;
+        public float scrollSensitivity = 1f;
+        private Vector2 _pointerStart;
+        private Vector2 _contentStart;
+        private bool _dragging;
+
+        private RectTransform viewRect => viewport != null ? viewport : transform as RectTransform;
+
+        public virtual void OnBeginDrag(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || content == null)
+            {
+                return;
+            }
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, eventData.pressEventCamera, out _pointerStart);
+            _contentStart = content.anchoredPosition;
+            _dragging = true;
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            if (_dragging && IsActive() &&
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, eventData.pressEventCamera, out var local))
+            {
+                MoveTo(_contentStart + (local - _pointerStart));
+            }
+        }
+
+        public virtual void OnEndDrag(PointerEventData eventData) => _dragging = false;
+
+        public virtual void OnScroll(PointerEventData data)
+        {
+            if (!IsActive() || content == null)
+            {
+                return;
+            }
+            var d = new Vector2(data.scrollDelta.x, -data.scrollDelta.y);
+            if (vertical && !horizontal)
+            {
+                d = new Vector2(0f, Mathf.Abs(d.x) > Mathf.Abs(d.y) ? d.x : d.y);
+            }
+            else if (horizontal && !vertical)
+            {
+                d = new Vector2(Mathf.Abs(d.y) > Mathf.Abs(d.x) ? d.y : d.x, 0f);
+            }
+            MoveTo(content.anchoredPosition + d * scrollSensitivity);
+        }
+
+        private void MoveTo(Vector2 target)
+        {
+            var pos = content.anchoredPosition;
+            var view = viewRect.rect;
+            var r = content.rect;
+            Vector2 min = target + r.min, max = target + r.max;
+            float x = horizontal ? target.x : pos.x, y = vertical ? target.y : pos.y;
+            if (movementType != MovementType.Unrestricted)
+            {
+                x += horizontal ? Keep(min.x, max.x, view.xMin, view.xMax, content.pivot.x) : 0f;
+                y += vertical ? Keep(min.y, max.y, view.yMin, view.yMax, content.pivot.y) : 0f;
+            }
+            content.anchoredPosition = new Vector2(x, y);
+        }
+
+        // Offset that keeps [min,max] covering [vMin,vMax]; content smaller than the view is held at its pivot side.
+        private static float Keep(float min, float max, float vMin, float vMax, float pivot)
+        {
+            var excess = (vMax - vMin) - (max - min);
+            if (excess > 0f)
+            {
+                min -= excess * pivot;
+                max += excess * (1f - pivot);
+            }
+            return min > vMin ? vMin - min : max < vMax ? vMax - max : 0f;
+        }
+    }
+}
