@@ -39,20 +39,20 @@ public static class Program
             commands.CompleteAdding();
         }) { IsBackground = true }.Start();
 
+        // Frames first, commands after: the first frame loads HomeScene, the next starts its objects.
         var clock = Stopwatch.StartNew();
         double last = 0, waitUntil = 0;
         while (!EngineHost.QuitRequested)
         {
-            var now = clock.Elapsed.TotalSeconds;
-            if (now >= waitUntil)
-            {
-                if (commands.TryTake(out var command)) waitUntil = Run(command, now);
-                else if (commands.IsCompleted) break;
-            }
             // Like Unity's maximum delta time, a long pause counts as a third of a second.
             var frameStart = clock.Elapsed.TotalSeconds;
             EngineHost.Step((float)Math.Min(frameStart - last, 1.0 / 3));
             last = frameStart;
+            if (frameStart >= waitUntil && Time.frameCount > 1)
+            {
+                if (commands.TryTake(out var command)) waitUntil = Run(command, clock.Elapsed.TotalSeconds);
+                else if (commands.IsCompleted) break;
+            }
             var rest = FrameTime - (clock.Elapsed.TotalSeconds - frameStart);
             if (rest > 0) Thread.Sleep(TimeSpan.FromSeconds(rest));
         }

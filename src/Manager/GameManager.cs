@@ -64,6 +64,10 @@ namespace Manager
         public static bool IsStartGame = false;
         public static bool TouchSupported = false;
         public static bool IsPaused = false;
+        /// <summary>
+        /// On while the remove-character button is on: a click on an ally's cell sends it home.
+        /// </summary>
+        public static bool IsRemovingCharacter = false;
 
         private DG.Tweening.Tweener _fadeTweener;
         /// <summary>
@@ -91,6 +95,7 @@ namespace Manager
             Instance = this;
             _tipsText = tips.GetComponentInChildren<TMPro.TextMeshProUGUI>();
             IsStartGame = false;
+            IsRemovingCharacter = false;
 
             // Seeds Unity's random generator from the clock; the tick count is truncated to int,
             // which only changes the seed value.
@@ -136,6 +141,15 @@ namespace Manager
                 HideCharacterAndShowCellCard(true, "点击格子使角色进入");
             else
                 HideCharacterAndShowCellCard(false);
+        }
+
+        /// <summary>
+        /// The remove-character button: turns sending characters home on or off.
+        /// </summary>
+        public void SwitchRemoveCharacter()
+        {
+            IsRemovingCharacter = !IsRemovingCharacter;
+            GlobalEvents.NotifyOnRemoveCharButtonChanged(IsRemovingCharacter);
         }
 
         /// <summary>

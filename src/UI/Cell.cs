@@ -68,6 +68,17 @@ namespace UI
 
         public void OnPointerUp(PointerEventData eventData)
         {
+            // While the remove-character button is on, a click on an ally's cell frees the cell,
+            // walks that ally home and turns the button off.
+            if (GameManager.IsRemovingCharacter && !MapDragger.IsMapMoved)
+            {
+                if (allyOwner == null) return;
+                var ally = allyOwner;
+                RemoveCardOnCell();
+                ally.animator.ReturnToSpawnPoint();
+                GameManager.Instance.SwitchRemoveCharacter();
+                return;
+            }
             // Occupied cells ignore drops, and so does any release made while no hand card is
             // glowing.
             if (isActive || Card.GlowCard == null) return;

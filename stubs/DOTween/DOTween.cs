@@ -42,8 +42,8 @@ namespace DG.Tweening
                 }
                 catch (Exception e)
                 {
-                    // Safe mode: an error in a getter, setter or callback is logged and the tween dropped.
-                    Debug.LogWarning("DOTween: an error inside a tween was caught, the tween is killed: " + e);
+                    // Safe mode: an error in a getter, setter or callback is reported and the tween dropped.
+                    EngineHost.Report(e);
                     t.KillNow();
                 }
             }

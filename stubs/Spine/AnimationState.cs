@@ -36,7 +36,6 @@ namespace Spine
 
         public float Time { get; }
         public EventData Data { get; }
-        public override string ToString() => Data.Name;
     }
 
     public class Animation
@@ -53,7 +52,6 @@ namespace Spine
 
         public string Name { get; }
         public float Duration { get; }
-        public override string ToString() => Name;
     }
 
     public class TrackEntry
@@ -75,17 +73,12 @@ namespace Spine
         public float TrackTime { get; set; }
         public float TrackEnd { get; set; } = float.MaxValue;
         public float Delay { get; set; }
-        public float MixDuration { get; set; }
-        public bool IsComplete => Animation.Duration <= TrackTime;
 
-        public event AnimationState.TrackEntryDelegate Start, End, Complete;
+        public event AnimationState.TrackEntryDelegate Complete;
         public event AnimationState.TrackEntryEventDelegate Event;
 
-        internal void OnStart() => Start?.Invoke(this);
-        internal void OnEnd() => End?.Invoke(this);
         internal void OnComplete() => Complete?.Invoke(this);
         internal void OnEvent(Event e) => Event?.Invoke(this, e);
-        public override string ToString() => Animation.Name;
     }
 
     public class AnimationState
@@ -101,7 +94,7 @@ namespace Spine
             _data = data;
         }
 
-        public event TrackEntryDelegate Start, End, Complete;
+        public event TrackEntryDelegate Complete;
         public event TrackEntryEventDelegate Event;
         public float TimeScale { get; set; } = 1;
 
@@ -134,7 +127,6 @@ namespace Spine
         public TrackEntry SetEmptyAnimation(int trackIndex, float mixDuration)
         {
             var entry = SetAnimation(trackIndex, Animation.Empty, false);
-            entry.MixDuration = mixDuration;
             entry.TrackEnd = mixDuration;
             return entry;
         }
@@ -145,8 +137,6 @@ namespace Spine
             if (current == null) return;
             _tracks[trackIndex] = null;
             current.Next = null;
-            current.OnEnd();
-            End?.Invoke(current);
         }
 
         public void ClearTracks()
@@ -155,7 +145,7 @@ namespace Spine
             _tracks.Clear();
         }
 
-        /// <summary>Advances every track by delta seconds, firing events, Complete, End and Start on the way.</summary>
+        /// <summary>Advances every track by delta seconds, firing events and Complete on the way.</summary>
         public void Update(float delta)
         {
             delta *= TimeScale;
@@ -186,9 +176,6 @@ namespace Spine
                     dt = e.TimeScale == 0 ? 0 : (to - next.Delay) / e.TimeScale;
                     next.Delay = 0;
                     _tracks[i] = next;
-                    e.OnEnd();
-                    End?.Invoke(e);
-                    OnStart(next);
                 }
             }
         }
@@ -208,13 +195,6 @@ namespace Spine
         {
             while (_tracks.Count <= trackIndex) _tracks.Add(null);
             _tracks[trackIndex] = entry;
-            OnStart(entry);
-        }
-
-        private void OnStart(TrackEntry e)
-        {
-            e.OnStart();
-            Start?.Invoke(e);
         }
 
         // Fires what lies in track time (from, to]: events, then Complete at each loop end. When the entry ends at

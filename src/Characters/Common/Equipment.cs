@@ -1,14 +1,16 @@
+using Commons.Tools;
 using Items.Equipments;
 using Items.SkillEffects;
 using UI.Components;
 using DG.Tweening;
 using UI.Popups;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Characters.Common
 {
-    public class Equipment : MonoBehaviour
+    public class Equipment : MonoBehaviour, IPointerClickHandler
     {
         public string equipId { get; private set; }
         private Image _iconImage;
@@ -64,6 +66,19 @@ namespace Characters.Common
                 EquipmentState.InInventory => transform.parent.GetComponent<Image>(),
                 _ => null
             };
+        }
+
+        /// <summary>
+        /// A click on an item in an inventory slot selects it and lights the slot; a click on the
+        /// lit one deselects it.
+        /// </summary>
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            var isSelect = !IsHighlightSlot(out var slot);
+            if (slot == null) return;
+            InventorySlot.ClearSelectedSlot();
+            slot.SetHighlight(isSelect);
+            GlobalEvents.NotifyOnEquipClick(this, isSelect);
         }
 
         public bool IsHighlightSlot(out InventorySlot inventorySlot)
