@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -70,15 +71,16 @@ public static class Build
 
     /// <summary>
     /// A deserialized object never holds null in a serialized string, array, list or [Serializable] class field.
+    /// Only the game's own types: the stand-ins set their own defaults.
     /// </summary>
     private static void FillDefaults(object target, int depth)
     {
-        for (var type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(Behaviour) && type != typeof(Component); type = type.BaseType)
+        for (var type = target.GetType(); type != null && type.Assembly != typeof(Component).Assembly; type = type.BaseType)
         {
             foreach (var field in type.GetFields(Fields))
             {
                 var t = field.FieldType;
-                if (field.IsStatic || field.IsInitOnly || field.GetValue(target) != null || field.IsNotSerialized
+                if (field.IsInitOnly || field.GetValue(target) != null || field.IsNotSerialized
                     || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || typeof(Delegate).IsAssignableFrom(t)
                     || typeof(UnityEngine.Object).IsAssignableFrom(t))
                 {
@@ -90,7 +92,9 @@ public static class Build
                 else if (typeof(IList).IsAssignableFrom(t) && t.IsGenericType) value = Activator.CreateInstance(t);
                 else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute)) && !t.IsAbstract && depth < 7)
                 {
-                    value = Activator.CreateInstance(t, true);
+                    value = t.GetConstructor(Fields & ~BindingFlags.DeclaredOnly, Type.EmptyTypes) != null
+                        ? Activator.CreateInstance(t, true)
+                        : RuntimeHelpers.GetUninitializedObject(t);
                     FillDefaults(value, depth + 1);
                 }
                 if (value != null) field.SetValue(target, value);

@@ -24,7 +24,8 @@ public static class HomeSceneBuilder
         B.Group(scene, false);
         var characters = B.Add<SkeletonGraphic>(B.UI("Characters", scene.transform, new Vector2(0f, -100f), new Vector2(1200f, 800f)),
             ("skeletonDataAsset", Resources.Load<SkeletonDataAsset>("Spine/HomeCharacters")),
-            ("startingAnimation", "idle"));
+            ("startingAnimation", "idle"),
+            ("startingLoop", true));
         var logo = B.Image("Logo", canvas.transform, new Vector2(0f, 330f), new Vector2(900f, 300f));
 
         var start = B.Button("StartButton", canvas.transform, "开始游戏", new Vector2(0f, -400f), new Vector2(600f, 120f));

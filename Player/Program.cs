@@ -64,15 +64,9 @@ public static class Program
         var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length == 0 || parts[0].StartsWith("#")) return now;
         var rest = parts.Length > 1 ? parts[1].Trim() : "";
-        float[] numbers = null;
-        try
-        {
-            numbers = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)
-                .Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
-        }
-        catch (FormatException)
-        {
-        }
+        var numbers = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+            .Select(n => float.TryParse(n, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : float.NaN).ToArray();
+        bool Numbers(int count) => numbers.Length == count && !numbers.Any(float.IsNaN);
         try
         {
             switch (parts[0])
@@ -82,16 +76,16 @@ public static class Program
                     if (target == null) Console.WriteLine($"unknown object {rest}");
                     else EngineHost.Click(target);
                     break;
-                case "tap" when numbers?.Length == 2:
+                case "tap" when Numbers(2):
                     EngineHost.ClickAt(new Vector2(numbers[0], numbers[1]));
                     break;
-                case "drag" when numbers?.Length == 4:
+                case "drag" when Numbers(4):
                     EngineHost.Drag(new Vector2(numbers[0], numbers[1]), new Vector2(numbers[2], numbers[3]));
                     break;
-                case "scroll" when numbers?.Length == 1:
+                case "scroll" when Numbers(1):
                     EngineHost.Scroll(numbers[0]);
                     break;
-                case "wait" when numbers?.Length == 1:
+                case "wait" when Numbers(1):
                     return now + numbers[0];
                 case "look":
                     Look();

@@ -11,6 +11,7 @@ public static class Scenes
     public static void Register()
     {
         CharacterPrefabs.Register();
+        GamePrefabs.Register();
         EngineHost.RegisterPrefab("Prefabs/SoundManager", SoundManagerPrefab);
         EngineHost.RegisterScene("HomeScene", HomeSceneBuilder.Build);
         EngineHost.RegisterScene("GameScene", GameSceneBuilder.Build);

@@ -33,7 +33,7 @@ namespace Characters.Controller
             // The renderer's lightmap index and scale-offset fields are reused to carry the fill
             // colour that SetFillPhase writes.
             _character.meshRenderer.realtimeLightmapIndex = 0;
-            _charLayer = _character.attackTargetLayer;
+            _charLayer = _character.gameObject.layer;
             // Stored in a static field, so every instance overwrites the same value with the same
             // layer.
             _uiLayer = LayerMask.NameToLayer("UI");
