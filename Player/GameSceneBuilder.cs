@@ -95,14 +95,17 @@ public static class GameSceneBuilder
         B.Add<CoinCounterPopup>(coin.gameObject, ("icon", coinIcon.gameObject), ("value", text));
         text.text = CoinCounterPopup.CoinCount.ToString("N0", CultureInfo.InvariantCulture);
 
-        var menuButtons = Panel<UIPanel>("MenuButtons", hud.transform, new Vector2(780f, 480f), new Vector2(300f, 90f), null, sounds: false);
+        // Button bars and the start/back buttons show and hide through GameScene's UIAnimators, which need a DynamicUI:
+        // MissionPopup is the game's DynamicUI that does nothing but start hidden.
+        var menuButtons = Panel<MissionPopup>("MenuButtons", hud.transform, new Vector2(780f, 480f), new Vector2(300f, 90f), null, sounds: false);
         var settingButton = B.Button("SettingButton", menuButtons.transform, "设置", new Vector2(75f, 0f), new Vector2(130f, 80f));
         var guideButton = B.Button("GuideButton", menuButtons.transform, "图鉴", new Vector2(-75f, 0f), new Vector2(130f, 80f));
-        var combatButtons = Panel<UIPanel>("CombatButtons", hud.transform, new Vector2(860f, 0f), new Vector2(160f, 560f), null, sounds: false);
+        var combatButtons = Panel<MissionPopup>("CombatButtons", hud.transform, new Vector2(860f, 0f), new Vector2(160f, 560f), null, sounds: false);
         var inventoryButton = B.Button("InventoryButton", combatButtons.transform, "背包", new Vector2(0f, 180f), new Vector2(140f, 100f));
         var buffCardButton = B.Button("BuffCardButton", combatButtons.transform, "增益卡", new Vector2(0f, 60f), new Vector2(140f, 100f));
         var missionButton = B.Button("MissionButton", combatButtons.transform, "任务", new Vector2(0f, -60f), new Vector2(140f, 100f));
         var rankingButton = B.Button("RankingButton", combatButtons.transform, "排行榜", new Vector2(0f, -180f), new Vector2(140f, 100f));
+        var removeCharButton = B.Button("RemoveCharButton", combatButtons.transform, "回家", new Vector2(0f, -300f), new Vector2(140f, 100f));
         var startButton = ButtonPanel("StartButton", hud.transform, "开始战斗", new Vector2(0f, -420f), new Vector2(320f, 110f));
         var backButton = ButtonPanel("BackButton", hud.transform, "返回", new Vector2(-820f, -470f), new Vector2(200f, 90f));
         var tips = B.Group(B.UI("Tips", hud.transform, new Vector2(0f, 330f), new Vector2(900f, 80f)), false);
@@ -139,11 +142,12 @@ public static class GameSceneBuilder
             ("combatStartButton", startButton),
             ("combatBackButton", backButton),
             ("cameraMoveEndUIAnimators", Animators((0f, true, deck), (0.1f, true, hand), (0.1f, true, bread), (0.1f, true, exp),
-                (0.1f, true, coin), (0.1f, true, menuButtons), (0.1f, true, startButton.GetComponent<UIPanel>()),
-                (0f, true, backButton.GetComponent<UIPanel>()))),
-            ("combatStartUIAnimators", Animators((0f, false, deck), (0f, false, startButton.GetComponent<UIPanel>()),
-                (0f, false, backButton.GetComponent<UIPanel>()), (0.3f, true, combatButtons))));
+                (0.1f, true, coin), (0.1f, true, menuButtons), (0.1f, true, startButton.GetComponent<MissionPopup>()),
+                (0f, true, backButton.GetComponent<MissionPopup>()))),
+            ("combatStartUIAnimators", Animators((0f, false, deck), (0f, false, startButton.GetComponent<MissionPopup>()),
+                (0f, false, backButton.GetComponent<MissionPopup>()), (0.3f, true, combatButtons))));
 
+        removeCharButton.onClick.AddPersistentListener(B.Add<GameManager>(manager), nameof(GameManager.SwitchRemoveCharacter));
         B.Add<GameManager>(manager,
             ("materialsDataSO", Resources.Load<MaterialsData>("SO/MaterialsData")),
             ("curveDataSO", Resources.Load<AnimationCurveData>("SO/AnimationCurveData")),
@@ -306,7 +310,7 @@ public static class GameSceneBuilder
     private static Button ButtonPanel(string name, Transform parent, string label, Vector2 position, Vector2 size)
     {
         var button = B.Button(name, parent, label, position, size);
-        Panel<UIPanel>(name, parent, position, size, null, sounds: false, panel: button.gameObject);
+        Panel<MissionPopup>(name, parent, position, size, null, sounds: false, panel: button.gameObject);
         return button;
     }
 
@@ -586,17 +590,4 @@ public static class GameSceneBuilder
     }
 
     #endregion
-}
-
-/// <summary>
-/// A DynamicUI with no script of its own, for scene panels such as the start and back buttons and the button bars
-/// (GameScene's UIAnimators need a DynamicUI there, and DynamicUI is abstract); like the game's panels it starts
-/// hidden.
-/// </summary>
-public class UIPanel : DynamicUI
-{
-    private void Start()
-    {
-        if (isShowing) root.SetCanvasActive(false);
-    }
 }

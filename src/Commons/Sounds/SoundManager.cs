@@ -573,7 +573,6 @@ namespace Commons.Sounds
                     break;
                 }
                 case SoundType.Music:
-                case SoundType.UI_Voice:
                 {
                     break;
                 }
