@@ -81,11 +81,9 @@ public static class TestGame
     /// <summary>The game's statics that outlive scene loads (Unity's domain reload would clear them between runs).</summary>
     private static void ResetStatics()
     {
-        Set("Manager.Scenes.HomeScene", "_isFirstLoad", true);
-        Set("Manager.GameManager", "IsStartGame", false);
-        Set("Manager.GameManager", "IsPaused", false);
-        Set("Manager.GameManager", "IsRemovingCharacter", false);
-        Set("Commons.Sounds.SoundManager", "SceneVolume", 1f);
+        Field("Manager.Scenes.HomeScene", "_isFirstLoad").SetValue(null, true);
+        Manager.GameManager.IsStartGame = Manager.GameManager.IsPaused = Manager.GameManager.IsRemovingCharacter = false;
+        SoundManager.SceneVolume = 1f;
         foreach (var name in new[] { "SFXClipCounter", "SFXSoundGroupCounter", "EnvActiveClips" }) Clear("Commons.Sounds.SoundManager", name);
         Clear("Commons.CustomComponent.AssetChangeText", "AvailableInstances");
         foreach (var e in typeof(Commons.Tools.GlobalEvents).GetFields(Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
@@ -101,6 +99,4 @@ public static class TestGame
         var collection = Field(type, name).GetValue(null);
         collection.GetType().GetMethod("Clear").Invoke(collection, null);
     }
-
-    private static void Set(string type, string name, object value) => Field(type, name).SetValue(null, value);
 }
