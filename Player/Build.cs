@@ -80,7 +80,7 @@ public static class Build
             foreach (var field in type.GetFields(Fields))
             {
                 var t = field.FieldType;
-                if (field.IsInitOnly || field.GetValue(target) != null || field.IsNotSerialized
+                if (field.IsInitOnly || field.GetValue(target) != null || field.IsDefined(typeof(NonSerializedAttribute))
                     || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || typeof(Delegate).IsAssignableFrom(t)
                     || typeof(UnityEngine.Object).IsAssignableFrom(t))
                 {

@@ -24,7 +24,7 @@ public static class Program
         var prefs = Environment.GetEnvironmentVariable("PLAYER_PREFS_DIR");
         if (string.IsNullOrEmpty(prefs))
         {
-            prefs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JiGeDefence");
+            prefs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "LaneDefence");
         }
         Directory.CreateDirectory(prefs);
         EngineHost.PersistentDataPath = prefs;
@@ -111,22 +111,17 @@ public static class Program
         return now;
     }
 
-    /// <summary>The first active object whose name (and, for a path A/B, whose parents' names) match.</summary>
+    /// <summary>The first active object whose name (and, for a path A/B, whose parents' names) match; a shown one first.</summary>
     private static GameObject Find(string path)
     {
         var names = path.Split('/');
-        foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>())
+        var matches = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t =>
         {
-            var node = t;
             var i = names.Length - 1;
-            while (i >= 0 && node != null && node.name == names[i])
-            {
-                node = node.parent;
-                i--;
-            }
-            if (i < 0 && path.Length > 0) return t.gameObject;
-        }
-        return null;
+            for (var node = t; i >= 0 && node != null && node.name == names[i]; node = node.parent) i--;
+            return i < 0 && path.Length > 0;
+        }).ToList();
+        return (matches.FirstOrDefault(Shown) ?? matches.FirstOrDefault())?.gameObject;
     }
 
     /// <summary>Prints the active scene's name, the visible texts and the buttons that take clicks.</summary>
@@ -135,19 +130,26 @@ public static class Program
         Console.WriteLine($"scene {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name}");
         foreach (var text in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
         {
-            if (text.isActiveAndEnabled && text.alpha > 0f && !string.IsNullOrWhiteSpace(text.text) && Groups(text.transform, true))
+            if (text.isActiveAndEnabled && text.alpha > 0f && !string.IsNullOrWhiteSpace(text.text) && Shown(text.transform))
             {
                 Console.WriteLine($"text {text.text.Replace('\n', ' ')}");
             }
         }
         foreach (var button in UnityEngine.Object.FindObjectsOfType<Button>())
         {
-            if (button.isActiveAndEnabled && button.interactable && Groups(button.transform, false))
+            if (button.isActiveAndEnabled && button.interactable && Shown(button.transform) && Groups(button.transform, false)
+                && (button.targetGraphic == null || button.targetGraphic.color.a > 0f))
             {
                 Console.WriteLine($"button {button.name}");
             }
         }
         Console.Out.Flush();
+    }
+
+    /// <summary>Whether an object can be seen: not scaled to nothing, under CanvasGroups that show.</summary>
+    private static bool Shown(Transform node)
+    {
+        return node.lossyScale.x != 0f && node.lossyScale.y != 0f && Groups(node, true);
     }
 
     /// <summary>Whether the CanvasGroups above show (alpha above zero) or let through clicks (interactable).</summary>

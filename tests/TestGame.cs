@@ -44,6 +44,26 @@ public static class TestGame
         Assert.Equal("GameScene", SceneName);
     }
 
+    /// <summary>From a fresh game scene, waits for the opening pan, starts combat and waits for the pan back.</summary>
+    public static void StartCombat()
+    {
+        EnterGame();
+        UnityEngine.Random.InitState(1);
+        Step(2f);
+        Click("StartButton");
+        Step(2.5f);
+        Assert.True(Manager.GameManager.IsStartGame);
+    }
+
+    /// <summary>Quits and starts the game again at a scene on the same PlayerPrefs, as a later launch would.</summary>
+    public static void Relaunch(string scene = "HomeScene")
+    {
+        EngineHost.Reset();
+        ResetStatics();
+        Scenes.Register();
+        Load(scene);
+    }
+
     public static void Step(float seconds) => EngineHost.Run(seconds);
 
     public static string SceneName => UnitySceneManager.GetActiveScene().name;
@@ -84,6 +104,9 @@ public static class TestGame
         Field("Manager.Scenes.HomeScene", "_isFirstLoad").SetValue(null, true);
         Manager.GameManager.IsStartGame = Manager.GameManager.IsPaused = Manager.GameManager.IsRemovingCharacter = false;
         SoundManager.SceneVolume = 1f;
+        // The saved settings' statics back to their defaults, and the frame rate unset.
+        typeof(Manager.SceneManager).TypeInitializer.Invoke(null, null);
+        Application.targetFrameRate = -1;
         foreach (var name in new[] { "SFXClipCounter", "SFXSoundGroupCounter", "EnvActiveClips" }) Clear("Commons.Sounds.SoundManager", name);
         Clear("Commons.CustomComponent.AssetChangeText", "AvailableInstances");
         foreach (var e in typeof(Commons.Tools.GlobalEvents).GetFields(Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))

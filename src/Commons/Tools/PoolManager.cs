@@ -103,9 +103,8 @@ namespace Commons.Tools
         }
         
         /// <summary>
-        /// Returns false and sets results to null when the parent has no children, so callers must
-        /// reassign the list before reusing it. The parent must not be null, which rules out
-        /// PoolType.None.
+        /// Returns false with results emptied when the parent has no children. The parent must not
+        /// be null, which rules out PoolType.None.
         /// </summary>
         public bool GetAllActive<T>(PoolType poolType, ref List<T> results) where T : Component
         {
@@ -114,7 +113,7 @@ namespace Commons.Tools
 
             if (children == 0)
             {
-                results = null;
+                results.Clear();
                 return false;
             }
 

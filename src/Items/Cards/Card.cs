@@ -17,7 +17,7 @@ using Object = UnityEngine.Object;
 namespace Items.Cards
 {
     /// <summary>
-    /// A card in the deck, hand or guide popup. Deck cards track bread cost and cooldown. Dragging
+    /// A card in the deck, hand or guide popup. Hand cards track bread cost and cooldown. Dragging
     /// a card to the right makes a marker that can be dropped on a free cell to spawn an ally.
     /// </summary>
     public class Card : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
@@ -108,9 +108,9 @@ namespace Items.Cards
         private void Start()
         {
             TransitionToState(CardState.Ready);
-            // The same owner check in OnDestroy keeps subscribe and unsubscribe paired; only deck
+            // The same owner check in OnDestroy keeps subscribe and unsubscribe paired; only hand
             // cards follow the bread count.
-            if (cardOwner == CardOwner.CardDeckPopup)
+            if (cardOwner == CardOwner.CardHandPopup)
             {
                 GlobalEvents.OnBreadCountChanged += OnBreadCountChanged;
             }
@@ -118,7 +118,7 @@ namespace Items.Cards
 
         private void OnDestroy()
         {
-            if (cardOwner == CardOwner.CardDeckPopup)
+            if (cardOwner == CardOwner.CardHandPopup)
             {
                 GlobalEvents.OnBreadCountChanged -= OnBreadCountChanged;
             }
@@ -280,9 +280,9 @@ namespace Items.Cards
 
         public void TransitionToState(CardState newState)
         {
-            // Only deck cards change state. Repeating the current state does nothing, which also
+            // Only hand cards change state. Repeating the current state does nothing, which also
             // stops a second cooldown coroutine from starting.
-            if (cardOwner != CardOwner.CardDeckPopup) return;
+            if (cardOwner != CardOwner.CardHandPopup) return;
             if (cardState == newState) return;
 
             cardState = newState;

@@ -1,0 +1,301 @@
+using System.Collections.Generic;
+using System.Linq;
+using Characters.Common;
+using Characters.Controller;
+using Commons.Sounds;
+using Commons.Tools;
+using Items.Cards;
+using Manager;
+using UI;
+using UI.Counter;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using Xunit;
+using static TestGame;
+using DamageNumber = DamageNumbersPro.DamageNumber;
+
+/// <summary>
+/// J9-J11: enemy waves, combat results and game over, then the rules they rest on (defence, crits, death and
+/// drops, targeting on the defence line).
+/// </summary>
+public class CombatTests
+{
+    private static List<Enemy> Enemies => PoolManager.Instance.ActiveEnemies;
+
+    /// <summary>Enters GameScene, waits out the camera pan, seeds Random and presses start.</summary>
+    private static void StartCombat()
+    {
+        EnterGame();
+        Step(4f);
+        Random.InitState(1);
+        Click("StartButton");
+    }
+
+    /// <summary>Steps until the condition holds, failing after the given seconds of game time.</summary>
+    private static void StepUntil(System.Func<bool> done, float seconds)
+    {
+        for (var t = 0f; !done(); t += 0.1f)
+        {
+            Assert.True(t < seconds, "timed out");
+            Step(0.1f);
+        }
+    }
+
+    /// <summary>Waits for the first wave enemy, then plays a hand card onto a cell of its row.</summary>
+    private static (Enemy enemy, Ally ally, Cell cell) AllyInFirstEnemyRow(string card, int col)
+    {
+        StepUntil(() => Enemies.Count > 0, 10f);
+        var enemy = Enemies[0];
+        Click("CardHandPopup/Content/" + card);
+        Step(0.2f);
+        Click($"Row ({enemy.currentCell.row})/Cell ({col})");
+        var cell = CellManager.GetCell(enemy.currentCell.row, col);
+        return (enemy, cell.allyOwner, cell);
+    }
+
+    private static float Health(Character c) => c.stats.MaxHealth - c.stats.LostHealth;
+
+    [Fact]
+    public void J9_EnemyWaves_LhqWalksInItsRowAndSwordsTheAllyThere()
+    {
+        StartCombat();
+        var (lhq, baker, _) = AllyInFirstEnemyRow("Card_面包师", 8);
+        Assert.Equal("LHQ_E1", lhq.charId);
+        Assert.Equal(1, lhq.stats.Level);
+        var startX = lhq.transform.position.x;
+        Assert.True(startX > 12f);
+
+        StepUntil(() => baker.stats.LostHealth > 0f, 30f);
+        Assert.Equal(AnimState.Action, lhq.animator.AnimState);
+        Assert.InRange(lhq.transform.position.x, baker.transform.position.x, startX - 5f);
+        Assert.NotNull(Find("ParticleSystems/Skill_SwordHItBlood"));
+        Assert.Contains(SoundManager.Instance.soundPool.activeSounds, s => s.clip.name.EndsWith("SFX_sword_swing"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void J10_CombatResults_MelonsKillTheLhqWhichShowsNumbersDiesFadesAndDropsExp()
+    {
+        StartCombat();
+        var (lhq, _, _) = AllyInFirstEnemyRow("Card_瓜兰巴", 6);
+        var fill = lhq.healthBar.transform.Find("Fill");
+        var exp = ExpCounterPopup.Count;
+
+        StepUntil(() => lhq.stats.LostHealth > 0f, 20f);
+        Assert.Equal(Health(lhq) / lhq.stats.MaxHealth, fill.localScale.x, 3);
+        var number = Object.FindObjectsOfType<DamageNumber>().Single();
+        Assert.Equal(Mathf.RoundToInt(lhq.stats.LostHealth).ToString(), number.text.Split('>').Last());
+
+        StepUntil(() => lhq.isDeath, 20f);
+        Assert.Equal(AnimState.Death, lhq.animator.AnimState);
+        Assert.True(lhq.gameObject.activeSelf);
+        Assert.Equal(exp + 12, ExpCounterPopup.Count);
+        Assert.Equal(ExpCounterPopup.Count.ToString("N0"), Find<TMPro.TMP_Text>("ExpCounter/Value").text);
+        StepUntil(() => !lhq.gameObject.activeSelf, 4f);
+        Assert.DoesNotContain(lhq, Enemies);
+        NoErrors();
+    }
+
+    [Fact]
+    public void J11_GameOver_WastedSlowsGreysPlaysMusicThenItsButtonReturnsHome()
+    {
+        StartCombat();
+        StepUntil(() => Time.timeScale < 1f, 90f);
+        Assert.Equal(0.25f, Time.timeScale);
+
+        Step(3f);
+        Assert.Equal(0f, Find<CanvasGroup>("HUD").alpha);
+        Assert.NotNull(Playing(SoundName.Music_gta_death));
+        var profile = Object.FindObjectOfType<Volume>().profile;
+        profile.TryGet<ColorAdjustments>(out var colour);
+        Assert.Equal(-20f, colour.saturation.value);
+
+        Step(2.5f);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(-100f, colour.saturation.value);
+        Assert.Equal(1f, Find<CanvasGroup>("WastedPanel").alpha);
+        Step(2.2f);
+        Click("WastedButton");
+        Step(3f);
+        Assert.Equal("HomeScene", SceneName);
+        Assert.Equal(1f, Time.timeScale);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Waves_EveryFiftySeconds_TheThirdBringsCheemsAndBuffDogeAtItsLevel()
+    {
+        StartCombat();
+        var seen = new List<(float time, string id, int level, int row)>();
+        var alive = new HashSet<Enemy>();
+        for (var t = 0f; t < 135f; t += 0.5f)
+        {
+            Step(0.5f);
+            foreach (var e in Enemies.Where(e => !e.isDeath && alive.Add(e)))
+            {
+                seen.Add((t, e.charId, e.stats.Level, e.currentCell.row));
+            }
+            // The line holds: enemies die before they reach the house.
+            foreach (var e in Enemies.Where(e => !e.isDeath && e.transform.position.x < 5f).ToList())
+            {
+                e.KillSelf();
+                alive.Remove(e);
+            }
+        }
+        Assert.All(seen.Where(s => s.time < 50f), s => Assert.Equal(("LHQ_E1", 1), (s.id, s.level)));
+        Assert.All(seen.Where(s => s.time > 50f && s.time < 100f), s => Assert.Equal(("LHQ_E1", 2), (s.id, s.level)));
+        var third = seen.Where(s => s.time > 100f).ToList();
+        Assert.Equal(new[] { "BuffDoge_E1", "Cheems_E1", "LHQ_E1" }, third.Select(s => s.id).Distinct().OrderBy(id => id));
+        Assert.All(third, s => Assert.Equal(3, s.level));
+        Assert.True(seen.Select(s => s.row).Distinct().Count() > 2);
+        NoErrors();
+    }
+
+    [Fact]
+    public void EnemyAttacks_CheemsBitesAndTurnsIntoBuffDoge_WhichLaunchesTheAllyAndFreesItsCell()
+    {
+        StartCombat();
+        var (_, baker, cell) = AllyInFirstEnemyRow("Card_面包师", 9);
+        Random.InitState(Seed);
+        var cheems = SpawnFactory.SpawnEnemyInRow(cell.row, "Cheems_E1");
+        cheems.stats.SetLevel(2, false);
+        StepUntil(() => baker.stats.LostHealth > 0f, 30f);
+        Assert.Equal(AnimState.Action, cheems.animator.AnimState);
+
+        // The turn is checked as a hit lands, before its damage: the hit after health falls to 10% turns it.
+        cheems.combat.ReceiveDamage(new AttackInfo { Attacker = baker, Damage = Health(cheems) * 0.95f, IsRealDamage = true });
+        Step(0.1f);
+        Assert.True(cheems.gameObject.activeSelf);
+        var x = cheems.transform.position.x;
+        cheems.combat.ReceiveDamage(new AttackInfo { Attacker = baker, Damage = 1f, IsRealDamage = true });
+        Step(0.1f);
+        Assert.False(cheems.gameObject.activeSelf);
+        var doge = Enemies.Single(e => e.charId == "BuffDoge_E1");
+        Assert.Equal(2, doge.stats.Level);
+        Assert.Equal(x, doge.transform.position.x, 1);
+
+        StepUntil(() => baker.isDeath, 20f);
+        Assert.Null(cell.allyOwner);
+        Assert.DoesNotContain(baker, PoolManager.Instance.ActiveAllies.Where(a => !a.isDeath));
+        NoErrors();
+    }
+
+    [Fact]
+    public void ReceiveDamage_DefenceCutsDamageToAtLeastOne_RealDamageIgnoresIt_NumbersWhenEnabled()
+    {
+        EnterGame();
+        var lhq = SpawnFactory.SpawnEnemyInRow(2, "LHQ_E1");
+        Step(0.1f);
+        var defence = lhq.stats.Defense;
+        Assert.True(defence > 0f);
+
+        void Hit(float damage, bool real, float lost, bool crit = false)
+        {
+            var before = lhq.stats.LostHealth;
+            lhq.combat.ReceiveDamage(new AttackInfo { Damage = damage, IsRealDamage = real, IsCrit = crit });
+            Assert.Equal(lost, lhq.stats.LostHealth - before, 3);
+        }
+        Hit(100f, false, 100f * 100f / (100f + defence), true);
+        Hit(0.5f, false, 1f);
+        Hit(30f, true, 30f);
+        var numbers = Object.FindObjectsOfType<DamageNumber>();
+        Assert.Equal(3, numbers.Length);
+        Assert.Contains(numbers, n => n.text.StartsWith("<sprite") && n.text.EndsWith(Mathf.RoundToInt(10000f / (100f + defence)).ToString()));
+        Assert.Contains(numbers, n => n.text == "30");
+
+        Step(1.5f);
+        SceneManager.DamageNumberVisible = false;
+        Hit(30f, true, 30f);
+        Assert.Empty(Object.FindObjectsOfType<DamageNumber>());
+        SceneManager.DamageNumberVisible = true;
+        NoErrors();
+    }
+
+    [Fact]
+    public void Crits_ChanceGrowsWithEachMissUntilOneLands_NoneAtZeroRate()
+    {
+        EnterGame();
+        Random.InitState(3);
+        var lhq = SpawnFactory.SpawnEnemyInRow(0, "LHQ_E1");
+        var doge = SpawnFactory.SpawnEnemyInRow(1, "BuffDoge_E1");
+        Step(0.1f);
+        var stats = lhq.stats;
+        // Misses raise the chance by the crit rate each, so a crit lands within 1 / rate attacks.
+        var misses = 0;
+        var crits = 0;
+        for (var i = 0; i < 400; i++)
+        {
+            var attack = stats.AttackData;
+            var factor = attack.IsCrit ? stats.CritMult : 1f;
+            Assert.InRange(attack.Damage, stats.AttackOrigin * factor * 0.95f, stats.AttackOrigin * factor * 1.05f);
+            misses = attack.IsCrit ? 0 : misses + 1;
+            Assert.True(misses < 1f / stats.CritRate);
+            if (attack.IsCrit) crits++;
+        }
+        Assert.InRange(crits, 400 * stats.CritRate * 1.5f, 400 / 2f);
+        Assert.Equal(0f, doge.stats.CritRate);
+        Assert.DoesNotContain(Enumerable.Range(0, 50), _ => doge.stats.AttackData.IsCrit);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Death_HappensOnce_NaturalDeathsDropExpByLevelAndSometimesEquipment_DestroyedOnesNothing()
+    {
+        EnterGame();
+        Random.InitState(5);
+        var inventory = GameManager.Instance.inventoryPopup;
+        var equips = inventory.GetComponentsInChildren<Equipment>(true).Length;
+        var gains = new List<int>();
+        GlobalEvents.OnExpCountChanged += gains.Add;
+        var deaths = 0;
+        for (var i = 0; i < 60; i++)
+        {
+            var enemy = SpawnFactory.SpawnEnemyInRow(i % 6, "LHQ_E1");
+            enemy.stats.SetLevel(3, false);
+            enemy.eventManager.OnDeath += _ => deaths++;
+            Step(0.05f);
+            enemy.KillSelf();
+            enemy.KillSelf();
+            Assert.Equal(i + 1, deaths);
+            Assert.Equal(AnimState.Death, enemy.animator.AnimState);
+        }
+        Step(3f);
+        Assert.Empty(Enemies);
+        Assert.InRange(gains.Count, 40, 59);
+        Assert.All(gains, g => Assert.InRange(g, 30, 34));
+        Assert.InRange(inventory.GetComponentsInChildren<Equipment>(true).Length - equips, 1, 10);
+
+        gains.Clear();
+        for (var i = 0; i < 10; i++) SpawnFactory.SpawnEnemyInRow(0, "LHQ_E1").DestroyCharacter();
+        Step(1f);
+        Assert.Empty(gains);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Targeting_AnAllyAttacksOnlyEnemiesPastItsRowsDefenceLine()
+    {
+        EnterGame();
+        Step(4f);
+        var cell = CellManager.GetCell(2, 3);
+        var glb = SpawnFactory.SpawnAlly(Find<Card>("Card_瓜兰巴"), cell);
+        Step(8f);
+        var line = GameManager.GetDefenseLinePositionX(2);
+        Assert.Equal(11.2f, line);
+        Assert.Throws<System.ArgumentOutOfRangeException>(() => GameManager.GetDefenseLinePositionX(6));
+
+        var lhq = SpawnFactory.SpawnEnemyInPosition(new Vector2(line + 0.5f, cell.transform.position.y), "LHQ_E1");
+        lhq.animator.MoveStop();
+        Step(0.3f);
+        Assert.True(float.IsFinite(glb.combat.targetDistanceCellUnit));
+        Assert.Null(glb.combat.GetNearestTargetInAttackRange());
+        lhq.transform.position = new Vector3(line - 0.5f, lhq.transform.position.y);
+        Step(0.3f);
+        Assert.Same(lhq, glb.combat.GetNearestTargetInAttackRange());
+        NoErrors();
+    }
+
+    /// <summary>A seed under which the Cheems rolls its turn (a 25% chance each spawn).</summary>
+    private const int Seed = 8;
+}
