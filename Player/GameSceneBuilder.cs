@@ -547,9 +547,8 @@ public static class GameSceneBuilder
     private static ToggleSwitch Switch(string name, Transform parent, Vector2 position)
     {
         var go = B.UI(name, parent, position, new Vector2(120f, 56f));
-        var handle = B.Image("Handle", go.transform, new Vector2(30f, 0f), new Vector2(52f, 52f));
-        return B.Add<ToggleSwitch>(go, ("background", B.Add<Image>(go)), ("handle", handle.rectTransform),
-            ("handleOnPosition", new Vector2(30f, 0f)), ("handleOffPosition", new Vector2(-30f, 0f)));
+        B.Add<Image>(go);
+        return B.Add<ToggleSwitch>(go);
     }
 
     private static Canvas ScreenCanvas(string name, int sortingOrder)

@@ -7,10 +7,8 @@ using Commons.Tools;
 using Items.Cards;
 using Items.Projectiles;
 using Manager;
-using TMPro;
 using UI;
 using UI.Counter;
-using UI.Popups;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
@@ -22,17 +20,6 @@ using static TestGame;
 /// </summary>
 public class AllyTests
 {
-    private static Card HandCard(string id) => CardHandPopup.Instance.SelectedCard.First(c => c.cardId == id);
-
-    /// <summary>Selects the hand card, then clicks the cell's world point.</summary>
-    private static Ally Place(string id, int row, int col)
-    {
-        EngineHost.Click(HandCard(id).gameObject);
-        var cell = CellManager.GetCell(row, col);
-        EngineHost.ClickAt(cell.transform.position);
-        return cell.allyOwner;
-    }
-
     /// <summary>Steps frame by frame, keeping the ally's positions.</summary>
     private static List<Vector2> Walk(Character ally, float seconds)
     {
@@ -47,13 +34,6 @@ public class AllyTests
 
     private static bool Passes(List<Vector2> path, Vector2 point) => path.Any(p => Vector2.Distance(p, point) < 0.1f);
 
-    /// <summary>Steps frame by frame until the condition holds, at most the given seconds.</summary>
-    private static void Until(System.Func<bool> condition, float seconds)
-    {
-        for (var t = 0f; t < seconds && !condition(); t += 1 / 60f) Step(1 / 60f);
-        Assert.True(condition(), "timed out");
-    }
-
     private static Enemy EnemyAt(float x, int row) =>
         SpawnFactory.SpawnEnemyInPosition(new Vector2(x, CellManager.GetCell(row, 0).pointPos.y), "LHQ_E1");
 
@@ -67,7 +47,7 @@ public class AllyTests
         var jg = HandCard("JG_A1");
         EngineHost.Click(jg.gameObject);
         Step(0.4f);
-        Assert.Equal("点击格子使角色进入", Find<TextMeshProUGUI>("Tips/TipsText").text);
+        Assert.Equal("点击格子使角色进入", Text("Tips/TipsText"));
         Assert.Equal(1f, Find<CanvasGroup>("Tips").alpha);
         Assert.NotNull(Find("GridGuide"));
         Assert.True(PoolManager.Instance.allyUnits.GetComponent<SortingGroup>().enabled);

@@ -23,29 +23,10 @@ public class CombatTests
 {
     private static List<Enemy> Enemies => PoolManager.Instance.ActiveEnemies;
 
-    /// <summary>Enters GameScene, waits out the camera pan, seeds Random and presses start.</summary>
-    private static void StartCombat()
-    {
-        EnterGame();
-        Step(4f);
-        Random.InitState(1);
-        Click("StartButton");
-    }
-
-    /// <summary>Steps until the condition holds, failing after the given seconds of game time.</summary>
-    private static void StepUntil(System.Func<bool> done, float seconds)
-    {
-        for (var t = 0f; !done(); t += 0.1f)
-        {
-            Assert.True(t < seconds, "timed out");
-            Step(0.1f);
-        }
-    }
-
     /// <summary>Waits for the first wave enemy, then plays a hand card onto a cell of its row.</summary>
     private static (Enemy enemy, Ally ally, Cell cell) AllyInFirstEnemyRow(string card, int col)
     {
-        StepUntil(() => Enemies.Count > 0, 10f);
+        Until(() => Enemies.Count > 0, 10f, 0.1f);
         var enemy = Enemies[0];
         Click("CardHandPopup/Content/" + card);
         Step(0.2f);
@@ -59,14 +40,14 @@ public class CombatTests
     [Fact]
     public void J9_EnemyWaves_LhqWalksInItsRowAndSwordsTheAllyThere()
     {
-        StartCombat();
+        StartCombat(1, 4f, 0f, 0f);
         var (lhq, baker, _) = AllyInFirstEnemyRow("Card_面包师", 8);
         Assert.Equal("LHQ_E1", lhq.charId);
         Assert.Equal(1, lhq.stats.Level);
         var startX = lhq.transform.position.x;
         Assert.True(startX > 12f);
 
-        StepUntil(() => baker.stats.LostHealth > 0f, 30f);
+        Until(() => baker.stats.LostHealth > 0f, 30f, 0.1f);
         Assert.Equal(AnimState.Action, lhq.animator.AnimState);
         Assert.InRange(lhq.transform.position.x, baker.transform.position.x, startX - 5f);
         Assert.NotNull(Find("ParticleSystems/Skill_SwordHItBlood"));
@@ -77,22 +58,22 @@ public class CombatTests
     [Fact]
     public void J10_CombatResults_MelonsKillTheLhqWhichShowsNumbersDiesFadesAndDropsExp()
     {
-        StartCombat();
+        StartCombat(1, 4f, 0f, 0f);
         var (lhq, _, _) = AllyInFirstEnemyRow("Card_瓜兰巴", 6);
         var fill = lhq.healthBar.transform.Find("Fill");
         var exp = ExpCounterPopup.Count;
 
-        StepUntil(() => lhq.stats.LostHealth > 0f, 20f);
+        Until(() => lhq.stats.LostHealth > 0f, 20f, 0.1f);
         Assert.Equal(Health(lhq) / lhq.stats.MaxHealth, fill.localScale.x, 3);
         var number = Object.FindObjectsOfType<DamageNumber>().Single();
         Assert.Equal(Mathf.RoundToInt(lhq.stats.LostHealth).ToString(), number.text.Split('>').Last());
 
-        StepUntil(() => lhq.isDeath, 20f);
+        Until(() => lhq.isDeath, 20f, 0.1f);
         Assert.Equal(AnimState.Death, lhq.animator.AnimState);
         Assert.True(lhq.gameObject.activeSelf);
         Assert.Equal(exp + 12, ExpCounterPopup.Count);
-        Assert.Equal(ExpCounterPopup.Count.ToString("N0"), Find<TMPro.TMP_Text>("ExpCounter/Value").text);
-        StepUntil(() => !lhq.gameObject.activeSelf, 4f);
+        Assert.Equal(ExpCounterPopup.Count.ToString("N0"), Text("ExpCounter/Value"));
+        Until(() => !lhq.gameObject.activeSelf, 4f, 0.1f);
         Assert.DoesNotContain(lhq, Enemies);
         NoErrors();
     }
@@ -100,8 +81,8 @@ public class CombatTests
     [Fact]
     public void J11_GameOver_WastedSlowsGreysPlaysMusicThenItsButtonReturnsHome()
     {
-        StartCombat();
-        StepUntil(() => Time.timeScale < 1f, 90f);
+        StartCombat(1, 4f, 0f, 0f);
+        Until(() => Time.timeScale < 1f, 90f, 0.1f);
         Assert.Equal(0.25f, Time.timeScale);
 
         Step(3f);
@@ -126,7 +107,7 @@ public class CombatTests
     [Fact]
     public void Waves_EveryFiftySeconds_TheThirdBringsCheemsAndBuffDogeAtItsLevel()
     {
-        StartCombat();
+        StartCombat(1, 4f, 0f, 0f);
         var seen = new List<(float time, string id, int level, int row)>();
         var alive = new HashSet<Enemy>();
         for (var t = 0f; t < 135f; t += 0.5f)
@@ -155,12 +136,12 @@ public class CombatTests
     [Fact]
     public void EnemyAttacks_CheemsBitesAndTurnsIntoBuffDoge_WhichLaunchesTheAllyAndFreesItsCell()
     {
-        StartCombat();
+        StartCombat(1, 4f, 0f, 0f);
         var (_, baker, cell) = AllyInFirstEnemyRow("Card_面包师", 9);
         Random.InitState(Seed);
         var cheems = SpawnFactory.SpawnEnemyInRow(cell.row, "Cheems_E1");
         cheems.stats.SetLevel(2, false);
-        StepUntil(() => baker.stats.LostHealth > 0f, 30f);
+        Until(() => baker.stats.LostHealth > 0f, 30f, 0.1f);
         Assert.Equal(AnimState.Action, cheems.animator.AnimState);
 
         // The turn is checked as a hit lands, before its damage: the hit after health falls to 10% turns it.
@@ -175,7 +156,7 @@ public class CombatTests
         Assert.Equal(2, doge.stats.Level);
         Assert.Equal(x, doge.transform.position.x, 1);
 
-        StepUntil(() => baker.isDeath, 20f);
+        Until(() => baker.isDeath, 20f, 0.1f);
         Assert.Null(cell.allyOwner);
         Assert.DoesNotContain(baker, PoolManager.Instance.ActiveAllies.Where(a => !a.isDeath));
         NoErrors();

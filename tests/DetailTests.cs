@@ -1,12 +1,9 @@
 using System.Linq;
 using Characters.Common;
 using Commons.Tools;
-using Core.UI;
 using Items.BuffCards;
 using Manager;
 using Spine.Unity;
-using TMPro;
-using UI;
 using UI.Components;
 using UI.Counter;
 using UI.Popups;
@@ -20,38 +17,13 @@ using static TestGame;
 /// </summary>
 public class DetailTests
 {
-    /// <summary>Enters combat; the seed picks the buff card combat starts with (3: BuffCard_EnemySlow).</summary>
-    private static BuffCard StartCombat(int seed = 3)
-    {
-        EnterGame();
-        Step(3f);
-        Random.InitState(seed);
-        Click("StartButton");
-        Step(3f);
-        return Find<BuffCard>("BuffCardPopup/Content/BuffCard(Clone)");
-    }
-
-    /// <summary>Picks the hand card, taps the cell and waits while the ally walks there.</summary>
-    private static Ally Place(string cardName, int row, int col)
-    {
-        var cell = CellManager.GetCell(row, col);
-        Click("CardHandPopup/Content/Card_" + cardName);
-        EngineHost.ClickAt(cell.transform.position);
-        Step(6f);
-        return cell.allyOwner;
-    }
-
     private static Ally PlaceAndShow()
     {
-        var jg = Place("面包师", 2, 3);
+        var jg = Place("JG_A1", 2, 3, 6f);
         EngineHost.ClickAt(jg.ChestPosition);
         Step(0.5f);
         return jg;
     }
-
-    private static string Text(string path) => Find<TextMeshProUGUI>(path).text;
-
-    private static bool Shows(string name) => Find<DynamicUI>(name).isShowing;
 
     private static Equipment[] InInventory(string name = null) => Object.FindObjectsOfType<Equipment>()
         .Where(e => e.state == EquipmentState.InInventory && e.transform.parent.GetComponent<InventorySlot>() != null
@@ -70,7 +42,7 @@ public class DetailTests
     [Fact]
     public void J12_CharacterDetails_ShowLevelUpResetCloseAndHideOnDeath()
     {
-        StartCombat();
+        StartCombat(3, 3f, 0f, 3f);
         var jg = PlaceAndShow();
         Assert.Same(jg, CharDetailPopup.ShowingCharacter);
         Assert.True(jg.GetComponentInChildren<HighlightPlus.HighlightEffect>().highlighted);
@@ -104,8 +76,8 @@ public class DetailTests
     [Fact]
     public void J13_InventoryAndEquipment_PagesDetailEquipAndReturnOnDeath()
     {
-        StartCombat();
-        var jg = Place("面包师", 2, 3);
+        StartCombat(3, 3f, 0f, 3f);
+        var jg = Place("JG_A1", 2, 3, 6f);
         // A second set, added as combat start adds the first, fills a second page and shows it.
         foreach (var equip in SpawnFactory.SpawnAllEquip()) GameManager.Instance.inventoryPopup.AddEquip(equip);
         Click("InventoryButton");
@@ -153,7 +125,8 @@ public class DetailTests
     [Fact]
     public void J14_BuffCards_BoardCountDetailAndModifiersOnPresentAndLaterAllies()
     {
-        var board = StartCombat(seed: 2);
+        StartCombat(2, 3f, 0f, 3f);
+        var board = Find<BuffCard>("BuffCardPopup/Content/BuffCard(Clone)");
         Assert.Equal("BuffCard_AllyAttack", board.data.buffCardId);
         Click("BuffCardButton");
         Step(0.5f);
@@ -166,13 +139,13 @@ public class DetailTests
         Step(0.5f);
         Assert.False(Shows("BuffCardDetailPopup"));
 
-        var jg = Place("面包师", 2, 3);
+        var jg = Place("JG_A1", 2, 3, 6f);
         Assert.Equal(11f, jg.stats.AttackOrigin, 3);
         GameManager.Instance.buffCardPopup.AddBuffCard(board);
         Assert.Single(Object.FindObjectsOfType<BuffCard>(), b => b.transform.parent.name == "Content");
         Assert.Equal("拥有2张", Text("BuffCard(Clone)/Count"));
         Assert.Equal(12f, jg.stats.AttackOrigin, 3);
-        var glb = Place("瓜兰巴", 4, 6);
+        var glb = Place("GLB_A1", 4, 6, 6f);
         Assert.Equal(48f, glb.stats.AttackOrigin, 3);
         NoErrors();
     }
@@ -180,7 +153,7 @@ public class DetailTests
     [Fact]
     public void LevelUp_CostsPriceFifthTimesLevel_StopsAt18_ResetRefunds70PercentOnceAndUnequips()
     {
-        StartCombat();
+        StartCombat(3, 3f, 0f, 3f);
         var jg = PlaceAndShow();
         var levelUp = Find<Button>("LevelUpButton");
         // Not enough exp for the first level (50 / 5 x 1): the button is off and spends nothing.
@@ -212,7 +185,7 @@ public class DetailTests
     [Fact]
     public void Equip_AtMostThree_UniqueItemsOnce_StatsFollow()
     {
-        StartCombat();
+        StartCombat(3, 3f, 0f, 3f);
         foreach (var equip in SpawnFactory.SpawnAllEquip()) GameManager.Instance.inventoryPopup.AddEquip(equip);
         var jg = PlaceAndShow();
         Click("InventoryButton");
@@ -238,8 +211,8 @@ public class DetailTests
     [Fact]
     public void Stats_ModifiersApplyByPriorityThenOperation_FlooredAtZero()
     {
-        StartCombat();
-        var stats = Place("面包师", 2, 3).stats;
+        StartCombat(3, 3f, 0f, 3f);
+        var stats = Place("JG_A1", 2, 3, 6f).stats;
         var buffAdd = new BuffModifier { statsName = StatsType.Attack, value = 5f, operation = ModifierOperation.Add };
         var current = new EquipmentModifier { statsName = StatsType.Attack, value = 0.5f, operation = ModifierOperation.CurrentMultIncrease };
         var baseMult = new EquipmentModifier { statsName = StatsType.Attack, value = 0.2f };

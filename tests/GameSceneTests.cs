@@ -2,7 +2,6 @@ using System.Linq;
 using Characters.Common;
 using Commons.Sounds;
 using Commons.Tools;
-using Core.UI;
 using Items.Cards;
 using Manager;
 using UI.Popups;
@@ -17,8 +16,6 @@ using static TestGame;
 public class GameSceneTests
 {
     private static float CameraX => Camera.main.transform.position.x;
-
-    private static bool Shows(string name) => Find<DynamicUI>(name).isShowing;
 
     [Fact]
     public void J4_GameSceneOpening_AppliesSettingsPansThenShowsPanels()
@@ -101,7 +98,7 @@ public class GameSceneTests
         Step(4f);
         Assert.NotEmpty(PoolManager.Instance.ActiveEnemies);
         Step(17f);
-        Assert.Equal("225", Find<TMPro.TextMeshProUGUI>("BreadCounter/Value").text);
+        Assert.Equal("225", Text("BreadCounter/Value"));
         NoErrors();
     }
 }

@@ -3,7 +3,6 @@ using Characters.Common;
 using Commons.Sounds;
 using Items.Cards;
 using Manager;
-using TMPro;
 using UI;
 using UI.Components;
 using UnityEngine;
@@ -18,8 +17,6 @@ using static TestGame;
 public class SettingsTests
 {
     private static Camera Camera => GameManager.Instance.mainCamera;
-
-    private static string Text(string path) => Find<TMP_Text>(path).text;
 
     private static float Mixer(string name) => SoundManager.Instance.AudioMixer.GetFloat(name, out var v) ? v : float.NaN;
 

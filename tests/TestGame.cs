@@ -2,7 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Characters.Common;
 using Commons.Sounds;
+using Core.UI;
+using Items.Cards;
+using TMPro;
+using UI;
+using UI.Popups;
 using UnityEngine;
 using Xunit;
 using UnitySceneManager = UnityEngine.SceneManagement.SceneManager;
@@ -44,14 +50,19 @@ public static class TestGame
         Assert.Equal("GameScene", SceneName);
     }
 
-    /// <summary>From a fresh game scene, waits for the opening pan, starts combat and waits for the pan back.</summary>
-    public static void StartCombat()
+    /// <summary>
+    /// From a fresh game scene, waits out the opening pan, starts combat and waits for the pan back: Random is seeded
+    /// after the first wait, before the second; the seed picks the buff card combat starts with (2: BuffCard_AllyAttack,
+    /// 3: BuffCard_EnemySlow).
+    /// </summary>
+    public static void StartCombat(int seed = 1, float wait = 0f, float seeded = 2f, float after = 2.5f)
     {
         EnterGame();
-        UnityEngine.Random.InitState(1);
-        Step(2f);
+        Step(wait);
+        UnityEngine.Random.InitState(seed);
+        Step(seeded);
         Click("StartButton");
-        Step(2.5f);
+        Step(after);
         Assert.True(Manager.GameManager.IsStartGame);
     }
 
@@ -95,6 +106,29 @@ public static class TestGame
     /// <summary>The active sound playing the named clip, or null.</summary>
     public static Sound Playing(SoundName name) =>
         SoundManager.Instance.soundPool.activeSounds.LastOrDefault(s => s.source.isPlaying && s.clip.name.EndsWith(name.ToString()));
+
+    /// <summary>Steps until the condition holds, failing after the given seconds; frame by frame unless told.</summary>
+    public static void Until(Func<bool> condition, float seconds, float step = 1 / 60f)
+    {
+        for (var t = 0f; t < seconds && !condition(); t += step) Step(step);
+        Assert.True(condition(), "timed out");
+    }
+
+    public static string Text(string path) => Find<TMP_Text>(path).text;
+
+    public static bool Shows(string name) => Find<DynamicUI>(name).isShowing;
+
+    public static Card HandCard(string id) => CardHandPopup.Instance.SelectedCard.First(c => c.cardId == id);
+
+    /// <summary>Selects the hand card, clicks the cell's world point, then lets the ally walk there for the given seconds.</summary>
+    public static Ally Place(string id, int row, int col, float walk = 0f)
+    {
+        EngineHost.Click(HandCard(id).gameObject);
+        var cell = CellManager.GetCell(row, col);
+        EngineHost.ClickAt(cell.transform.position);
+        Step(walk);
+        return cell.allyOwner;
+    }
 
     public static void NoErrors() => Assert.True(EngineHost.Exceptions.Count == 0, string.Join("\n", EngineHost.Exceptions));
 
