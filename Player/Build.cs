@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -42,14 +41,14 @@ public static class Build
         if (component == null)
         {
             component = go.AddComponent<T>();
-            FillDefaults(component, 0);
+            FillDefaults(component);
         }
         foreach (var (field, value) in fields) Set(component, field, value);
         return component;
     }
 
-    /// <summary>Sets a field (any visibility, declared on the type or a base type), else a property, by name.</summary>
-    public static T Set<T>(T target, string name, object value)
+    /// <summary>Sets a field (any visibility, declared on the type or a base type) by name.</summary>
+    public static void Set(object target, string name, object value)
     {
         for (var type = target.GetType(); type != null; type = type.BaseType)
         {
@@ -57,13 +56,7 @@ public static class Build
             if (field != null)
             {
                 field.SetValue(target, value);
-                return target;
-            }
-            var property = type.GetProperty(name, Fields);
-            if (property?.SetMethod != null)
-            {
-                property.SetValue(target, value);
-                return target;
+                return;
             }
         }
         throw new MissingMemberException(target.GetType().Name, name);
@@ -73,7 +66,7 @@ public static class Build
     /// A deserialized object never holds null in a serialized string, array, list or [Serializable] class field.
     /// Only the game's own types: the stand-ins set their own defaults.
     /// </summary>
-    private static void FillDefaults(object target, int depth)
+    private static void FillDefaults(object target)
     {
         for (var type = target.GetType(); type != null && type.Assembly != typeof(Component).Assembly; type = type.BaseType)
         {
@@ -90,12 +83,10 @@ public static class Build
                 if (t == typeof(string)) value = "";
                 else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
                 else if (typeof(IList).IsAssignableFrom(t) && t.IsGenericType) value = Activator.CreateInstance(t);
-                else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute)) && !t.IsAbstract && depth < 7)
+                else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute)) && !t.IsAbstract)
                 {
-                    value = t.GetConstructor(Fields & ~BindingFlags.DeclaredOnly, Type.EmptyTypes) != null
-                        ? Activator.CreateInstance(t, true)
-                        : RuntimeHelpers.GetUninitializedObject(t);
-                    FillDefaults(value, depth + 1);
+                    value = Activator.CreateInstance(t, true);
+                    FillDefaults(value);
                 }
                 if (value != null) field.SetValue(target, value);
             }

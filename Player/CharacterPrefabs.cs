@@ -34,9 +34,7 @@ public static class CharacterPrefabs
         }
         EngineHost.RegisterPrefab(ProjectilePath, Projectile);
 
-        Character<CXK_A1>("CXK_A1", c => B.Add<CXK_A1>(c.gameObject,
-            ("buffParticle", Resources.Load<Particle>("Prefabs/Effects/" + EffectName.Skill_CxkGuitarBuff)),
-            ("buffDiffuseParticle", Resources.Load<Particle>("Prefabs/Effects/" + EffectName.Skill_CxkGuitarDiffuse))));
+        Character<CXK_A1>("CXK_A1");
         Character<JG_A1>("JG_A1", c => c.breadSpawnLocalPos = new Vector2(0f, 1.2f));
         Character<GLB_A1>("GLB_A1", c => B.Add<GLB_A1>(c.gameObject,
             ("melonProjectile", Resources.Load<ProjectileSO>("SO/Projectiles/GLB_Melon")),
@@ -46,11 +44,8 @@ public static class CharacterPrefabs
         Character<LBW_A1>("LBW_A1", c =>
         {
             // The bean count above his head: digit sprites named after their digit.
-            var sprites = new Sprite[10];
-            for (var i = 0; i < 10; i++) sprites[i] = Resources.Load<Sprite>("Sprites/Numbers/" + i);
             var beans = B.Add<SpriteNumber>(B.Object("BeanNumber", c.transform, c.gameObject.layer),
-                ("maxDigits", 3), ("size", 0.25f));
-            beans.numberSprites = sprites;
+                ("maxDigits", 3), ("size", 0.25f), ("numberSprites", Digits("")));
             beans.transform.localPosition = new Vector3(0f, Height + 0.55f);
             B.Add<LBW_A1>(c.gameObject,
                 ("projectile", Resources.Load<ProjectileSO>("SO/Projectiles/LBW_Cards")),
@@ -74,7 +69,7 @@ public static class CharacterPrefabs
     /// A character: the root (its side's layer, the Character component and the body circle the raycasts hit), the
     /// Spine skeleton, the shadow, the head and chest followers, the health bar and the clickable collider.
     /// </summary>
-    private static void Character<T>(string id, Action<T> extra) where T : Character
+    private static void Character<T>(string id, Action<T> extra = null) where T : Character
     {
         EngineHost.RegisterPrefab("Prefabs/Characters/" + id, () =>
         {
@@ -89,11 +84,9 @@ public static class CharacterPrefabs
             B.Add<SkeletonAnimation>(skeleton, ("skeletonDataAsset", Resources.Load<SkeletonDataAsset>("Spine/" + id)));
             var mesh = B.Add<MeshRenderer>(skeleton);
             mesh.localBounds = new Bounds(new Vector3(0f, Height / 2f), new Vector3(0.9f, Height));
-            mesh.sortingLayerName = "Character";
             B.Add<HighlightEffect>(skeleton);
 
             var shadow = Renderer("Shadow", root.transform, Vector2.zero, Blank("Shadow", 100, 30, 0.5f), new Color(0f, 0f, 0f, 0.4f));
-            shadow.sortingLayerName = "Shadow";
             shadow.transform.localScale = new Vector3(0.8f, 1f, 1f);
             B.Add<CharShadowFitter>(shadow.gameObject, ("skeletonRenderer", mesh));
 
@@ -109,7 +102,8 @@ public static class CharacterPrefabs
             box.isTrigger = true;
             B.Add<CharacterInteraction>(click, ("healthBar", bar));
 
-            extra(B.Add<T>(root));
+            var character = B.Add<T>(root);
+            extra?.Invoke(character);
             return root;
         });
     }
@@ -142,14 +136,12 @@ public static class CharacterPrefabs
             icons[i] = Renderer("Icon", slot.transform, Vector2.zero, null, Color.white);
             icons[i].transform.localScale = new Vector3(0.25f, 0.25f, 1f);
         }
-        var levels = new Sprite[10];
-        for (var i = 0; i < 10; i++) levels[i] = Resources.Load<Sprite>("Sprites/Numbers/Level_" + i);
         var bar = B.Add<CharacterHealthBar>(go,
             ("healthBarOwner", isAlly ? CharacterType.Ally : CharacterType.Enemy),
             ("equipRenderers", icons),
             ("digitRenderers", digits),
             ("fillTrans", fill.transform),
-            ("levelNumbers", levels));
+            ("levelNumbers", Digits("Level_")));
         typeof(CharacterHealthBar).GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(bar, null);
         return bar;
     }
@@ -174,9 +166,7 @@ public static class CharacterPrefabs
     {
         var go = B.Object("ProjectileBase");
         var sprite = Renderer("Sprite", go.transform, Vector2.zero, null, Color.white);
-        sprite.sortingLayerName = "Character";
         var shadow = Renderer("Shadow", go.transform, Vector2.zero, Blank("ProjectileShadow", 40, 12, 0.5f), new Color(0f, 0f, 0f, 0.4f));
-        shadow.sortingLayerName = "Shadow";
         B.Add<Projectile>(go, ("spriteRenderer", sprite), ("shadow", shadow.transform));
         return go;
     }
@@ -197,6 +187,14 @@ public static class CharacterPrefabs
         var sprite = Sprite.Create(new Texture2D(w, h), new Rect(0f, 0f, w, h), new Vector2(pivotX, 0.5f));
         sprite.name = name;
         return sprite;
+    }
+
+    /// <summary>The digit sprites 0-9, Sprites/Numbers/&lt;prefix&gt;&lt;digit&gt;.</summary>
+    private static Sprite[] Digits(string prefix)
+    {
+        var sprites = new Sprite[10];
+        for (var i = 0; i < 10; i++) sprites[i] = Resources.Load<Sprite>("Sprites/Numbers/" + prefix + i);
+        return sprites;
     }
 
     private static SoundGroup Sound(string clip)

@@ -2,7 +2,6 @@ using Characters.Common;
 using Commons.CustomComponent;
 using Items.BuffCards;
 using Items.Cards;
-using TMPro;
 using UI.Components;
 using UnityEngine;
 using UnityEngine.UI;
@@ -43,7 +42,7 @@ public static class GamePrefabs
         EngineHost.RegisterPrefab(BuffCard, BuffCardPrefab);
         EngineHost.RegisterPrefab(InventoryPage, () => Page("InventoryPage", null).gameObject);
         EngineHost.RegisterPrefab(MovementAsset, () => Plain(B.Image("MovementAsset", null, Vector2.zero, new Vector2(100f, 100f))).gameObject);
-        EngineHost.RegisterPrefab(DamageNumber, () => B.Add<DamageText>(B.Object("DamageNumber"), ("lifetime", 1f)).gameObject);
+        EngineHost.RegisterPrefab(DamageNumber, () => B.Add<DamageText>(B.Object("DamageNumber")).gameObject);
         EngineHost.RegisterPrefab(AssetChangeText, () =>
         {
             var text = Plain(B.Text("AssetChangeText", null, "+ 0", Vector2.zero, new Vector2(200f, 60f)));

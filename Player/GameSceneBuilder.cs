@@ -7,7 +7,6 @@ using Commons.CustomComponent;
 using Commons.Particles;
 using Commons.Sounds;
 using Commons.Tools;
-using Core.ToolKits;
 using Core.UI;
 using Items;
 using Items.BuffCards;
@@ -41,6 +40,7 @@ public static class GameSceneBuilder
 
     private static readonly Color PanelColor = new Color(0.1f, 0.1f, 0.12f, 0.9f);
     private static readonly Color DimColor = new Color(0f, 0f, 0f, 0.6f);
+    private static readonly string[] StatNames = { "攻击力", "防御力", "生命值", "攻击速度", "攻击范围", "暴击率", "暴击倍率" };
 
     public static void Build()
     {
@@ -64,14 +64,11 @@ public static class GameSceneBuilder
         // The map: MapDragger keeps the camera inside its box; drawn behind everything.
         var map = B.Object("Map");
         B.Add<BoxCollider2D>(map).size = new Vector2(36f, 14f);
-        var background = B.Add<SpriteRenderer>(map);
-        background.sortingLayerName = Commons.Tools.SortingLayer.Background;
-        background.sortingOrder = -100;
+        B.Add<SpriteRenderer>(map).sortingOrder = -100;
         B.Add<MapDragger>(map);
 
         var cellTable = Grid();
         var gridGuide = B.Object("GridGuide");
-        B.Add<SpriteRenderer>(gridGuide).sortingLayerName = Commons.Tools.SortingLayer.Background;
         gridGuide.SetActive(false);
         B.Add<CellManager>(B.Object("CellManager"), ("cellCanvas", cellGuides), ("gridGuide", gridGuide), ("cellTable", cellTable));
 
@@ -91,8 +88,7 @@ public static class GameSceneBuilder
             ("defaultBreadCount", 200), ("periodicityBreadTime", 20));
         var exp = Counter<ExpCounterPopup>("ExpCounter", hud.transform, -320f, out _, out text, out point);
         B.Add<ExpCounterPopup>(exp.gameObject, ("floatTextSpawnPoint", point), ("value", text), ("defaultExpCount", 100));
-        var coin = Counter<CoinCounterPopup>("CoinCounter", hud.transform, -80f, out var coinIcon, out text, out _);
-        B.Add<CoinCounterPopup>(coin.gameObject, ("icon", coinIcon.gameObject), ("value", text));
+        var coin = Counter<CoinCounterPopup>("CoinCounter", hud.transform, -80f, out _, out text, out _);
         text.text = CoinCounterPopup.CoinCount.ToString("N0", CultureInfo.InvariantCulture);
 
         // Button bars and the start/back buttons show and hide through GameScene's UIAnimators, which need a DynamicUI:
@@ -157,14 +153,12 @@ public static class GameSceneBuilder
             ("uiCanvas", uiCanvas),
             ("sceneCanvas", sceneCanvas),
             ("topUICanvas", topUICanvas),
-            ("topSceneCanvas", topSceneCanvas),
             ("mainCamera", camera),
             ("markCardsParent", markCards.transform),
             ("equipDetailPopup", equipDetail),
             ("buffCardDetailPopup", buffCardDetail),
             ("inventoryPopup", inventory),
             ("buffCardPopup", buffCards),
-            ("breadCounterPopup", bread),
             ("baseCardNoMask", Resources.Load<ShapeImage>(GamePrefabs.NoMaskCard)),
             ("equipmentBasePrefab", Resources.Load<Equipment>(GamePrefabs.Equipment)),
             ("buffCardBasePrefab", Resources.Load<BuffCard>(GamePrefabs.BuffCard)),
@@ -194,7 +188,6 @@ public static class GameSceneBuilder
                 float w = width / 2f, h = 0.55f;
                 B.Add<PolygonCollider2D>(cell).points = new[] { new Vector2(-w, -h), new Vector2(w, -h), new Vector2(w, h), new Vector2(-w, h) };
                 var marker = B.Add<SpriteRenderer>(B.Object("LightMarker", cell.transform, cellLayer));
-                marker.sortingLayerName = Commons.Tools.SortingLayer.Background;
                 marker.color = new Color(1f, 1f, 1f, 0f);
                 marker.gameObject.SetActive(false);
                 B.Add<Cell>(cell, ("lightMarker", marker), ("row", r), ("col", c));
@@ -210,13 +203,8 @@ public static class GameSceneBuilder
         Transform Parent(string name, bool sorted = false)
         {
             var parent = B.Object(name, go.transform);
-            if (sorted)
-            {
-                // Enabled only while placement hides the units (PoolManager.HideParent).
-                var group = B.Add<SortingGroup>(parent);
-                group.sortingLayerName = Commons.Tools.SortingLayer.Hide;
-                group.enabled = false;
-            }
+            // Enabled only while placement hides the units (PoolManager.HideParent).
+            if (sorted) B.Add<SortingGroup>(parent).enabled = false;
             return parent.transform;
         }
         // Pooled equipment and buff cards wait under the UI canvas, unseen, until they are placed.
@@ -364,17 +352,16 @@ public static class GameSceneBuilder
         return buffCards;
     }
 
-    /// <summary>Character details: name, level, health and exp bars, stats, model, buttons and three equipment slots.</summary>
+    /// <summary>Character details: name, level, health bar, stats, model, buttons and three equipment slots.</summary>
     private static void CharDetail(Transform parent)
     {
         var popup = Panel<CharDetailPopup>("CharDetailPopup", parent, new Vector2(-420f, 0f), new Vector2(720f, 800f), PanelColor);
         var t = popup.transform;
         TextMeshProUGUI Text(string name, float x, float y, string text = "") => B.Text(name, t, text, new Vector2(x, y), new Vector2(200f, 44f));
-        var stats = new[] { "攻击力", "防御力", "生命值", "攻击速度", "攻击范围", "暴击率", "暴击倍率" };
-        var values = new TextMeshProUGUI[stats.Length];
-        for (var i = 0; i < stats.Length; i++)
+        var values = new TextMeshProUGUI[StatNames.Length];
+        for (var i = 0; i < StatNames.Length; i++)
         {
-            Text($"Label ({i})", 40f, 200f - 52f * i, stats[i]);
+            Text($"Label ({i})", 40f, 200f - 52f * i, StatNames[i]);
             values[i] = Text(new[] { "Attack", "Defense", "HealthMax", "AttackSpeed", "AttackRange", "CritRate", "CritMult" }[i] + "Value", 240f, 200f - 52f * i);
         }
         var slots = new EquipSlot[3];
@@ -388,13 +375,11 @@ public static class GameSceneBuilder
         var unused = B.UI("UnusedEquips", t, Vector2.zero, Vector2.zero);
         unused.SetActive(false);
         var healthBack = B.Image("HealthBarBack", t, new Vector2(-180f, 260f), new Vector2(300f, 30f), Color.gray);
-        var expBack = B.Image("ExpBarBack", t, new Vector2(-180f, 220f), new Vector2(300f, 16f), Color.gray);
         B.Add<CharDetailPopup>(popup.gameObject,
             ("characterNameText", B.Text("CharacterName", t, "", new Vector2(0f, 350f), new Vector2(500f, 60f))),
             ("levelText", Text("Level", -180f, 300f)),
             ("healthBarText", Text("HealthBarText", -180f, 260f)),
             ("healthBar", B.Image("HealthBar", healthBack.transform, Vector2.zero, new Vector2(300f, 30f), Color.green).rectTransform),
-            ("expBar", B.Image("ExpBar", expBack.transform, Vector2.zero, new Vector2(300f, 16f), new Color(0.3f, 0.8f, 1f)).rectTransform),
             ("attackValue", values[0]), ("defenseValue", values[1]), ("healthMaxValue", values[2]), ("attackSpeedValue", values[3]),
             ("attackRangeValue", values[4]), ("critRateValue", values[5]), ("critMultValue", values[6]),
             ("levelCostValue", Text("LevelCost", 0f, -200f)),
@@ -412,19 +397,13 @@ public static class GameSceneBuilder
         var popup = Panel<CardGuidePopup>("CardGuidePopup", parent, Vector2.zero, B.ScreenSize, DimColor);
         var t = B.Image("Panel", popup.transform, Vector2.zero, new Vector2(1400f, 860f), PanelColor).transform;
         var group = B.Add<ToggleGroup>(B.UI("FactionToggles", t, new Vector2(-350f, 370f), new Vector2(500f, 80f)));
-        Toggle Faction(string name, string label, float x, bool on)
-        {
-            var toggle = ToggleIn(group, name, label, new Vector2(x, 0f), new Vector2(200f, 70f));
-            B.Set(toggle, "m_IsOn", on);
-            return toggle;
-        }
+        Toggle Faction(string name, string label, float x, bool on) => ToggleIn(group, name, label, new Vector2(x, 0f), new Vector2(200f, 70f), on);
         var content = B.UI("Content", t, new Vector2(-350f, 60f), new Vector2(1000f, 260f));
         for (var i = 0; i < 10; i++) GamePrefabs.Slot($"Slot ({i})", content.transform, new Vector2(-360f + 180f * (i % 5), 70f - 140f * (i / 5)));
-        var stats = new[] { "攻击力", "防御力", "生命值", "攻击速度", "攻击范围", "暴击率", "暴击倍率" };
-        var values = new TextMeshProUGUI[stats.Length];
-        for (var i = 0; i < stats.Length; i++)
+        var values = new TextMeshProUGUI[StatNames.Length];
+        for (var i = 0; i < StatNames.Length; i++)
         {
-            B.Text($"Label ({i})", t, stats[i], new Vector2(360f, 160f - 44f * i), new Vector2(200f, 40f));
+            B.Text($"Label ({i})", t, StatNames[i], new Vector2(360f, 160f - 44f * i), new Vector2(200f, 40f));
             values[i] = B.Text($"Stat ({i})", t, "", new Vector2(560f, 160f - 44f * i), new Vector2(200f, 40f));
         }
         var guide = B.Add<CardGuidePopup>(popup.gameObject,
@@ -445,7 +424,7 @@ public static class GameSceneBuilder
     private static SettingPopup Setting(Transform parent)
     {
         var popup = Panel<SettingPopup>("SettingPopup", parent, Vector2.zero, B.ScreenSize, null);
-        var dim = B.Image("ScreenDim", popup.transform, Vector2.zero, B.ScreenSize, DimColor);
+        B.Image("ScreenDim", popup.transform, Vector2.zero, B.ScreenSize, DimColor);
         var t = B.Image("Panel", popup.transform, Vector2.zero, new Vector2(900f, 860f), PanelColor).transform;
         B.Text("Title", t, "设置", new Vector2(0f, 380f), new Vector2(400f, 60f));
         TextMeshProUGUI Label(string text, float y) => B.Text("Label", t, text, new Vector2(-300f, y), new Vector2(220f, 50f));
@@ -454,7 +433,7 @@ public static class GameSceneBuilder
         var fpsNames = new[] { ("Toggle_FPS_low", "30"), ("Toggle_FPS_high", "60"), ("Toggle_FPS_max", "144") };
         for (var i = 0; i < 3; i++)
         {
-            B.Set(ToggleIn(fps, fpsNames[i].Item1, fpsNames[i].Item2, new Vector2(-180f + 180f * i, 0f), new Vector2(160f, 64f)), "m_IsOn", i == 1);
+            ToggleIn(fps, fpsNames[i].Item1, fpsNames[i].Item2, new Vector2(-180f + 180f * i, 0f), new Vector2(160f, 64f), i == 1);
         }
         Label("界面缩放", 190f);
         var uiScale = SliderAt("UIScaleSlider", t, 190f, 0.5f, 1.5f, 1f);
@@ -468,7 +447,6 @@ public static class GameSceneBuilder
         Label("音效音量", -210f);
         var sfx = SliderAt("SFXVolumeSlider", t, -210f, 0f, 1f, 1f);
         return B.Add<SettingPopup>(popup.gameObject,
-            ("screenDimImage", dim),
             ("fpsToggleGroup", fps),
             ("displayDamageNumberToggle", damageNumber),
             ("displayHealthBarToggle", healthBar),
@@ -526,13 +504,12 @@ public static class GameSceneBuilder
             .onClick.AddPersistentListener(popup, nameof(DynamicUI.PopupHide));
     }
 
-    private static Toggle ToggleIn(ToggleGroup group, string name, string label, Vector2 position, Vector2 size)
+    private static Toggle ToggleIn(ToggleGroup group, string name, string label, Vector2 position, Vector2 size, bool on)
     {
         var go = B.UI(name, group.transform, position, size);
-        var toggle = B.Add<Toggle>(go);
+        var toggle = B.Add<Toggle>(go, ("m_Group", group), ("m_IsOn", on));
         toggle.targetGraphic = B.Add<Image>(go);
         B.Text("Label", go.transform, label, Vector2.zero, size);
-        B.Set(toggle, "m_Group", group);
         return toggle;
     }
 

@@ -8,7 +8,7 @@ using B = Build;
 
 /// <summary>
 /// HomeScene built in code: camera, event system, the main canvas with the wallpaper, the scaled scene and its
-/// characters, the logo and the start button, and the HomeScene controller wired to them and to the notice popup prefab.
+/// characters and the start button, and the HomeScene controller wired to them and to the notice popup prefab.
 /// </summary>
 public static class HomeSceneBuilder
 {
@@ -26,7 +26,6 @@ public static class HomeSceneBuilder
             ("skeletonDataAsset", Resources.Load<SkeletonDataAsset>("Spine/HomeCharacters")),
             ("startingAnimation", "idle"),
             ("startingLoop", true));
-        var logo = B.Image("Logo", canvas.transform, new Vector2(0f, 330f), new Vector2(900f, 300f));
 
         var start = B.Button("StartButton", canvas.transform, "开始游戏", new Vector2(0f, -400f), new Vector2(600f, 120f));
         B.Group(start.gameObject, false);
@@ -37,7 +36,6 @@ public static class HomeSceneBuilder
             ("gameStatementPopup", NoticePopup()),
             ("startButton", start),
             ("screenWallpaper", wallpaper),
-            ("screenLogo", logo),
             ("scaledScene", scene.transform),
             ("characters", characters));
     }

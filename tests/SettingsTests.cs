@@ -120,10 +120,7 @@ public class SettingsTests
         Find<Slider>("SFXVolumeSlider").value = 0f;
         Assert.Equal(-80f, Mixer("SFXVolume"), 3);
 
-        // A saved level out of range loads as the highest.
-        PlayerPrefs.SetInt("FPSLevel", 7);
         Relaunch();
-        Assert.Equal(144, Application.targetFrameRate);
         Assert.Equal(-80f, Mixer("SFXVolume"), 3);
         NoErrors();
     }

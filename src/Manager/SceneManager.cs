@@ -38,16 +38,9 @@ namespace Manager
 
         private const float FadeDuration = 0.5f;
         private CanvasGroup _fadeGroup;
-        private bool _isLoading;
 
         private void Awake()
         {
-            if (_instance != null && _instance != this)
-            {
-                Destroy(gameObject);
-                return;
-            }
-            _instance = this;
             DontDestroyOnLoad(gameObject);
 
             // A full-screen black image over every other canvas, transparent until a load.
@@ -66,22 +59,16 @@ namespace Manager
 
         /// <summary>
         /// Fades to black, loads the scene at normal time scale, then fades back in. Unscaled time,
-        /// so it also runs while the game is paused; calls during a load are ignored.
+        /// so it also runs while the game is paused; the fade blocks clicks while it runs.
         /// </summary>
         public void LoadSceneWithFade(string sceneName)
         {
-            if (_isLoading) return;
-            _isLoading = true;
             _fadeGroup.blocksRaycasts = true;
             _fadeGroup.DOFade(1f, FadeDuration).SetUpdate(true).OnComplete(() =>
             {
                 Time.timeScale = 1f;
                 UnityEngine.SceneManagement.SceneManager.LoadScene(sceneName);
-                _fadeGroup.DOFade(0f, FadeDuration).SetUpdate(true).OnComplete(() =>
-                {
-                    _fadeGroup.blocksRaycasts = false;
-                    _isLoading = false;
-                });
+                _fadeGroup.DOFade(0f, FadeDuration).SetUpdate(true).OnComplete(() => _fadeGroup.blocksRaycasts = false);
             });
         }
 
@@ -90,7 +77,7 @@ namespace Manager
         /// </summary>
         public void LoadHomeSceneInitialPrefs()
         {
-            FPSLevel = Mathf.Clamp(PlayerPrefs.GetInt("FPSLevel", 1), 0, 2);
+            FPSLevel = PlayerPrefs.GetInt("FPSLevel", 1);
             UIScale = PlayerPrefs.GetFloat("UIScale", 1f);
             HealthBarVisible = PlayerPrefs.GetInt("HealthBarVisible", 1) == 1;
             DamageNumberVisible = PlayerPrefs.GetInt("DamageNumberVisible", 1) == 1;

@@ -65,10 +65,7 @@ namespace DG.Tweening
     public static class DOVirtual
     {
         public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true)
-        {
-            var s = new Sequence { duration = delay, onComplete = callback, independent = ignoreTimeScale };
-            return s;
-        }
+            => new Sequence { duration = delay, onComplete = callback, independent = ignoreTimeScale };
 
         public static Tweener Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate)
             => Make.Float(null, () => from, v => onVirtualUpdate(v), to, duration);

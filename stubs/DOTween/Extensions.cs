@@ -19,16 +19,10 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetDelay<T>(this T t, float delay) where T : Tween
-        {
-            if (!t.started) t.delay = delay;
-            return t;
-        }
-
         // The end value becomes an offset from the start value read when the tween starts.
-        public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween
+        public static T SetRelative<T>(this T t) where T : Tween
         {
-            if (!t.started) t.relative = isRelative;
+            if (!t.started) t.relative = true;
             return t;
         }
 
@@ -67,12 +61,9 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
-        // complete: jumps to the end first (calling OnComplete).
-        public static void Kill(this Tween t, bool complete = false)
+        public static void Kill(this Tween t)
         {
-            if (t == null || !t.active || t.parent != null) return;
-            if (complete) t.DoComplete();
-            t.KillNow();
+            if (t != null && t.active && t.parent == null) t.KillNow();
         }
 
         public static T Pause<T>(this T t) where T : Tween
@@ -87,12 +78,8 @@ namespace DG.Tweening
             return t;
         }
 
-        // Back to the start values and playing from the beginning (delay included).
-        public static void Restart(this Tween t, bool includeDelay = true) => t?.DoRestart(includeDelay);
-
-        public static void Complete(this Tween t) => t?.DoComplete();
-
-        public static bool IsActive(this Tween t) => t != null && Live(t);
+        // Back to the start values and playing from the beginning.
+        public static void Restart(this Tween t) => t?.DoRestart();
 
         public static bool IsPlaying(this Tween t) => t != null && Live(t) && t.playing && !t.complete;
 

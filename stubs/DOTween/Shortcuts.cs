@@ -1,9 +1,8 @@
 // Stand-in for DOTween's shortcut extensions (DG.Tweening): ShortcutExtensions (Transform), DOTweenModuleUI
-// (CanvasGroup, Graphic, RectTransform), DOTweenModuleSprite (SpriteRenderer) and ShortcutExtensionsTMPText (TMP_Text).
+// (CanvasGroup, Graphic and so TMP_Text, RectTransform) and DOTweenModuleSprite (SpriteRenderer).
 using System;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -53,15 +52,11 @@ namespace DG.Tweening
         }
 
         // Scale swings around its start by punch, with fading swings, and comes back to the start.
-        public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
+        public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration)
         {
-            int swings = Math.Max(2, (int)(vibrato * duration));
+            int swings = Math.Max(2, (int)(10 * duration));
             return new TweenerCore<Vector3, Vector3, VectorOptions>(target, duration, punch, () => target.localScale,
-                v => target.localScale = v, (start, p, t) =>
-                {
-                    float s = MathF.Sin(MathF.PI * swings * t) * (1f - t);
-                    return start + p * (s < 0f ? s * elasticity : s);
-                }, (a, b) => b);
+                v => target.localScale = v, (start, p, t) => start + p * (MathF.Sin(MathF.PI * swings * t) * (1f - t)), (a, b) => b);
         }
     }
 
@@ -86,12 +81,6 @@ namespace DG.Tweening
     public static class DOTweenModuleSprite
     {
         public static TweenerCore<Color, Color, ColorOptions> DOFade(this SpriteRenderer target, float endValue, float duration)
-            => Make.Alpha(target, () => target.color, c => target.color = c, endValue, duration);
-    }
-
-    public static class ShortcutExtensionsTMPText
-    {
-        public static TweenerCore<Color, Color, ColorOptions> DOFade(this TMP_Text target, float endValue, float duration)
             => Make.Alpha(target, () => target.color, c => target.color = c, endValue, duration);
     }
 }

@@ -2,7 +2,6 @@
 // TweenerCore, Sequence and the callbacks. Tweens are advanced by DOTween's ticker (see DOTween.cs).
 using System;
 using System.Collections.Generic;
-using DG.Tweening.Core;
 
 namespace DG.Tweening
 {
@@ -13,16 +12,15 @@ namespace DG.Tweening
     {
         public TweenCallback onComplete, onUpdate;
         public object target;
-        internal float duration, delay, elapsed, delayElapsed;
+        internal float duration, elapsed;
         internal int loops = 1, version, createdFrame;
         internal LoopType loopType;
         internal Ease ease = Ease.OutQuad;
         internal bool autoKill = true, independent, relative, active = true, playing = true, started, complete;
         internal Sequence parent;
 
-        // Play time after the delay (all loops), and the whole length including the delay.
+        // Play time of all loops.
         internal float PlayTime => loops < 0 ? float.PositiveInfinity : duration * loops;
-        internal float FullDuration => delay + PlayTime;
         // DOTween's safe mode: a tween whose target object was destroyed stops silently.
         internal bool TargetGone => target is UnityEngine.Object o && o == null;
 
@@ -48,26 +46,17 @@ namespace DG.Tweening
             return loopType == LoopType.Yoyo && l % 2 == 1 ? duration - pos : pos;
         }
 
-        // One frame of a top-level tween: the delay first, then the play time.
+        // One frame of a top-level tween.
         internal void Tick(float dt)
         {
-            if (!playing || complete) return;
-            if (delayElapsed < delay)
-            {
-                delayElapsed += dt;
-                if (delayElapsed < delay) return;
-                dt = delayElapsed - delay;
-                delayElapsed = delay;
-            }
-            MoveTo(elapsed + dt, true);
+            if (playing && !complete) MoveTo(elapsed + dt, true);
         }
 
-        // Time t on a parent sequence's clock, relative to where this tween was placed.
+        // Time t (>= 0) on a parent sequence's clock, relative to where this tween was placed.
         internal void GotoLocal(float t, bool callbacks)
         {
-            float e = Math.Min(Math.Max(0f, t - delay), PlayTime);
-            if (started ? e == elapsed : t < delay) return;
-            MoveTo(e, callbacks);
+            float e = Math.Min(t, PlayTime);
+            if (!started || e != elapsed) MoveTo(e, callbacks);
         }
 
         internal void MoveTo(float e, bool callbacks)
@@ -105,7 +94,7 @@ namespace DG.Tweening
             playing = false;
         }
 
-        internal void DoRestart(bool includeDelay)
+        internal void DoRestart()
         {
             if (!active || parent != null) return;
             if (started) Rewind();
@@ -113,21 +102,13 @@ namespace DG.Tweening
             version++;
             complete = false;
             playing = true;
-            if (includeDelay) delayElapsed = 0f;
-        }
-
-        internal void DoComplete()
-        {
-            if (!active || complete || loops < 0 || parent != null) return;
-            delayElapsed = delay;
-            MoveTo(PlayTime, true);
         }
     }
 
     public abstract class Tweener : Tween
     {
         // Sets a new end value and rewinds the tween without pausing it; snapStartValue re-reads the start.
-        public abstract Tweener ChangeEndValue(object newEndValue, float newDuration = -1, bool snapStartValue = false);
+        public abstract Tweener ChangeEndValue(object newEndValue, float newDuration, bool snapStartValue);
         public Tweener ChangeEndValue(object newEndValue, bool snapStartValue) => ChangeEndValue(newEndValue, -1, snapStartValue);
     }
 
@@ -148,7 +129,7 @@ namespace DG.Tweening
             if (tween != null) tween.parent = this;
             _items.Add((at, tween, callback));
             _lastStart = at;
-            duration = Math.Max(duration, at + (tween?.FullDuration ?? 0f));
+            duration = Math.Max(duration, at + (tween?.PlayTime ?? 0f));
             return this;
         }
 
@@ -188,7 +169,7 @@ namespace DG.Tweening
                     {
                         if (callbacks && (a < at || (a == 0f && at == 0f)) && at <= b) callback?.Invoke();
                     }
-                    else if (b >= at && a <= at + tween.FullDuration) tween.GotoLocal(b - at, callbacks);
+                    else if (b >= at && a <= at + tween.PlayTime) tween.GotoLocal(b - at, callbacks);
                 }
             }
             else
@@ -218,7 +199,6 @@ namespace DG.Tweening.Core
     public class TweenerCore<T1, T2, TPlugOptions> : Tweener
     {
         public T2 startValue, endValue;
-        public TPlugOptions plugOptions;
         readonly Func<T2> _read;
         readonly Action<T2> _write;
         readonly Func<T2, T2, float, T2> _lerp;
@@ -252,7 +232,7 @@ namespace DG.Tweening.Core
             if (!TargetGone) _write(_lerp(startValue, endValue, EaseMath.Evaluate(ease, t)));
         }
 
-        public override Tweener ChangeEndValue(object newEndValue, float newDuration = -1, bool snapStartValue = false)
+        public override Tweener ChangeEndValue(object newEndValue, float newDuration, bool snapStartValue)
         {
             if (!active) return this;
             if (!started)

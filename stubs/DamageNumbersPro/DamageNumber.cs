@@ -8,15 +8,13 @@ namespace DamageNumbersPro
     public class DamageNumber : MonoBehaviour
     {
         public float lifetime = 1f;
-        public bool enableNumber = true;
         public float number;
         public bool enableLeftText;
         public string leftText = "";
         public Color color = Color.white;
 
         /// <summary>What the popup shows: the left text (when enabled) then the number without decimals.</summary>
-        public string text => (enableLeftText ? leftText : "") +
-                              (enableNumber ? number.ToString("0", CultureInfo.InvariantCulture) : "");
+        public string text => (enableLeftText ? leftText : "") + number.ToString("0", CultureInfo.InvariantCulture);
 
         public DamageNumber Spawn(Vector3 newPosition, float newNumber)
         {
@@ -26,11 +24,6 @@ namespace DamageNumbersPro
             return copy;
         }
 
-        public DamageNumber Spawn(Vector3 newPosition) => Spawn(newPosition, number);
-
-        public void SetColor(Color newColor)
-        {
-            color = newColor;
-        }
+        public void SetColor(Color newColor) => color = newColor;
     }
 }

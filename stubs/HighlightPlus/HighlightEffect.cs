@@ -9,7 +9,7 @@ namespace HighlightPlus
         public bool highlighted;
 
         // Re-reads the renderer's material values into the effect; with nothing drawn there is nothing to refresh.
-        public void UpdateMaterialProperties(bool disabling = false)
+        public void UpdateMaterialProperties()
         {
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for the Spine runtime's Spine.AnimationState, TrackEntry, Animation, Event, EventData and Skeleton
 // (Esoteric Software spine-csharp): animation tracks that play each animation for its duration, fire its events
-// and Complete (every loop when looping), queue, clear and empty. No bones: Skeleton keeps only colour and scale.
+// and Complete (every loop when looping), queue, clear and empty. No bones: Skeleton keeps only alpha and X scale.
 using System;
 using System.Collections.Generic;
 
@@ -8,12 +8,8 @@ namespace Spine
 {
     public class Skeleton
     {
-        public float R { get; set; } = 1;
-        public float G { get; set; } = 1;
-        public float B { get; set; } = 1;
         public float A { get; set; } = 1;
         public float ScaleX { get; set; } = 1;
-        public float ScaleY { get; set; } = 1;
     }
 
     public class EventData
@@ -40,17 +36,15 @@ namespace Spine
 
     public class Animation
     {
-        internal static readonly Animation Empty = new Animation("<empty>", 0, new List<Event>());
+        internal static readonly Animation Empty = new Animation(0, new List<Event>());
         internal readonly List<Event> Events;
 
-        public Animation(string name, float duration, List<Event> events)
+        public Animation(float duration, List<Event> events)
         {
-            Name = name;
             Duration = duration;
             Events = events;
         }
 
-        public string Name { get; }
         public float Duration { get; }
     }
 
@@ -69,16 +63,13 @@ namespace Spine
         public int TrackIndex { get; }
         public Animation Animation { get; }
         public bool Loop { get; set; }
-        public float TimeScale { get; set; } = 1;
         public float TrackTime { get; set; }
         public float TrackEnd { get; set; } = float.MaxValue;
         public float Delay { get; set; }
 
         public event AnimationState.TrackEntryDelegate Complete;
-        public event AnimationState.TrackEntryEventDelegate Event;
 
         internal void OnComplete() => Complete?.Invoke(this);
-        internal void OnEvent(Event e) => Event?.Invoke(this, e);
     }
 
     public class AnimationState
@@ -94,9 +85,7 @@ namespace Spine
             _data = data;
         }
 
-        public event TrackEntryDelegate Complete;
         public event TrackEntryEventDelegate Event;
-        public float TimeScale { get; set; } = 1;
 
         public TrackEntry GetCurrent(int trackIndex) => trackIndex < _tracks.Count ? _tracks[trackIndex] : null;
 
@@ -148,7 +137,6 @@ namespace Spine
         /// <summary>Advances every track by delta seconds, firing events and Complete on the way.</summary>
         public void Update(float delta)
         {
-            delta *= TimeScale;
             for (var i = 0; i < _tracks.Count; i++)
             {
                 var dt = delta;
@@ -162,7 +150,7 @@ namespace Spine
                         e.Delay = 0;
                     }
                     var next = e.Next;
-                    var to = e.TrackTime + dt * e.TimeScale;
+                    var to = e.TrackTime + dt;
                     e.TrackTime = next != null ? Math.Min(to, next.Delay) : to;
                     Apply(e, e.Last, e.TrackTime, next != null && to >= next.Delay);
                     e.Last = e.TrackTime;
@@ -173,7 +161,7 @@ namespace Spine
                         break;
                     }
                     if (next == null || to < next.Delay) break;
-                    dt = e.TimeScale == 0 ? 0 : (to - next.Delay) / e.TimeScale;
+                    dt = to - next.Delay;
                     next.Delay = 0;
                     _tracks[i] = next;
                 }
@@ -219,16 +207,12 @@ namespace Spine
             {
                 var t = offset + ev.Time;
                 if (t <= from || t > to) continue;
-                e.OnEvent(ev);
                 Event?.Invoke(e, ev);
                 if (GetCurrent(e.TrackIndex) != e) return false;
             }
             var end = offset + e.Animation.Duration;
             if (from < end && end <= to)
-            {
                 e.OnComplete();
-                Complete?.Invoke(e);
-            }
             return GetCurrent(e.TrackIndex) == e;
         }
     }

@@ -1,69 +1,55 @@
-// Stand-in for spine-unity's SkeletonRenderer, SkeletonAnimation and SkeletonGraphic: components holding a
-// SkeletonDataAsset, a Skeleton (colour, scale) and an AnimationState advanced every frame. Nothing is drawn.
-// The skeleton and state are built on first use (Unity builds them in Awake) and rebuilt by Initialize(true).
+// Stand-in for spine-unity's SkeletonAnimation and SkeletonGraphic: components holding a SkeletonDataAsset and an
+// AnimationState advanced every frame (SkeletonAnimation also a Skeleton: alpha, X scale). Nothing is drawn.
+// The skeleton and state are built on first use (Unity builds them in Awake); SkeletonGraphic.Initialize(true) rebuilds.
 using UnityEngine;
 
 namespace Spine.Unity
 {
-    public class SkeletonRenderer : MonoBehaviour
+    public class SkeletonAnimation : MonoBehaviour
     {
         public SkeletonDataAsset skeletonDataAsset;
         public bool initialFlipX;
-        public bool initialFlipY;
         private Skeleton _skeleton;
+        private AnimationState _state;
 
         public Skeleton skeleton
         {
             get
             {
-                Initialize(false);
+                Initialize();
                 return _skeleton;
             }
         }
 
         public Skeleton Skeleton => skeleton;
-        public bool valid => _skeleton != null;
-
-        public virtual void Initialize(bool overwrite)
-        {
-            if (_skeleton != null && !overwrite || skeletonDataAsset == null) return;
-            _skeleton = new Skeleton { ScaleX = initialFlipX ? -1 : 1, ScaleY = initialFlipY ? -1 : 1 };
-        }
-    }
-
-    public class SkeletonAnimation : SkeletonRenderer
-    {
-        public float timeScale = 1;
-        public bool unscaledTime;
-        private AnimationState _state;
 
         public AnimationState state
         {
             get
             {
-                Initialize(false);
+                Initialize();
                 return _state;
             }
         }
 
         public AnimationState AnimationState => state;
 
-        public override void Initialize(bool overwrite)
+        private void Initialize()
         {
-            if (valid && !overwrite || skeletonDataAsset == null) return;
-            base.Initialize(true);
+            if (_skeleton != null || skeletonDataAsset == null) return;
+            _skeleton = new Skeleton { ScaleX = initialFlipX ? -1 : 1 };
             _state = new AnimationState(skeletonDataAsset);
         }
 
-        /// <summary>Advances the animation state by deltaTime (times timeScale).</summary>
+        /// <summary>Advances the animation state by deltaTime.</summary>
         public void Update(float deltaTime)
         {
-            state?.Update(deltaTime * timeScale);
+            state?.Update(deltaTime);
         }
 
         private void Update()
         {
-            Update(unscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+            Update(Time.deltaTime);
         }
     }
 
@@ -72,37 +58,12 @@ namespace Spine.Unity
         public SkeletonDataAsset skeletonDataAsset;
         public string startingAnimation = "";
         public bool startingLoop;
-        public bool initialFlipX;
-        public float timeScale = 1;
-        public bool unscaledTime;
-        private Skeleton _skeleton;
         private AnimationState _state;
 
-        public Skeleton Skeleton
-        {
-            get
-            {
-                Initialize(false);
-                return _skeleton;
-            }
-        }
-
-        public AnimationState AnimationState
-        {
-            get
-            {
-                Initialize(false);
-                return _state;
-            }
-        }
-
-        public bool IsValid => _skeleton != null;
-
-        /// <summary>Builds the skeleton and state from skeletonDataAsset and starts startingAnimation on track 0.</summary>
+        /// <summary>Builds the state from skeletonDataAsset and starts startingAnimation on track 0.</summary>
         public void Initialize(bool overwrite)
         {
-            if (IsValid && !overwrite || skeletonDataAsset == null) return;
-            _skeleton = new Skeleton { ScaleX = initialFlipX ? -1 : 1 };
+            if (_state != null && !overwrite || skeletonDataAsset == null) return;
             _state = new AnimationState(skeletonDataAsset);
             if (!string.IsNullOrEmpty(startingAnimation))
             {
@@ -111,14 +72,10 @@ namespace Spine.Unity
             }
         }
 
-        public void Update(float deltaTime)
-        {
-            AnimationState?.Update(deltaTime * timeScale);
-        }
-
         private void Update()
         {
-            Update(unscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+            Initialize(false);
+            _state?.Update(Time.deltaTime);
         }
     }
 }

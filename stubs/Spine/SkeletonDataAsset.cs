@@ -42,7 +42,7 @@ namespace Spine.Unity
                         events.Add(new Event(e.time, data));
                     }
                     events.Sort((x, y) => x.Time.CompareTo(y.Time));
-                    _animations[a.name] = new Animation(a.name, a.duration, events);
+                    _animations[a.name] = new Animation(a.duration, events);
                 }
             }
             return animationName != null && _animations.TryGetValue(animationName, out var found) ? found : null;

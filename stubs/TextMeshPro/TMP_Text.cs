@@ -9,7 +9,7 @@ namespace TMPro
     {
         [SerializeField] protected string m_text = "";
 
-        public virtual string text
+        public string text
         {
             get => m_text;
             set => m_text = value ?? "";

@@ -20,7 +20,6 @@ namespace UnityEngine
     {
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
-        public static string persistentDataPath => EngineHost.PersistentDataPath;
 
         public static RuntimePlatform platform =>
             OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
@@ -33,20 +32,12 @@ namespace UnityEngine
     public enum LogType
     {
         Error,
-        Assert,
-        Warning,
-        Log,
         Exception
     }
 
     public static class Debug
     {
-        public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
 
         static void Write(LogType type, object message) => Console.Error.WriteLine($"[{type}] {message}");

@@ -5,21 +5,9 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         // A placeholder clip is one second long.
-        [SerializeField] private int m_Samples = 44100;
-        [SerializeField] private int m_Frequency = 44100;
-        [SerializeField] private int m_Channels = 1;
+        [SerializeField] private float m_Length = 1f;
 
-        public AudioClip()
-        {
-        }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new() { name = name, m_Samples = lengthSamples, m_Channels = channels, m_Frequency = frequency };
-
-        public int samples => m_Samples;
-        public int frequency => m_Frequency;
-        public int channels => m_Channels;
-        public float length => (float)m_Samples / m_Frequency;
+        public float length => m_Length;
     }
 
     public class AudioSource : Behaviour
@@ -28,7 +16,6 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
         private bool _playing;

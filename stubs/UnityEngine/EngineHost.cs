@@ -2,7 +2,6 @@
 // code) and prefabs (built as assets), runs frames (the player loop with the messages sent by reflection), loads
 // scenes at the end of a frame, and keeps the objects, coroutines and destroy queue the core stand-ins share.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -21,7 +20,6 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new();
         internal static readonly List<(Object obj, double due)> destroyQueue = new();
         internal static readonly Dictionary<string, GameObject> prefabs = new();
-        internal static readonly List<string> sceneNames = new();
         static readonly Dictionary<string, Action> s_scenes = new();
         internal static int assetDepth, buildDepth;
         internal static string activeScene;
@@ -37,21 +35,9 @@ namespace UnityEngine
         public static string PersistentDataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "PersistentData");
         public static bool QuitRequested { get; set; }
 
-        public static void RegisterScene(string name, Action build)
-        {
-            if (!s_scenes.ContainsKey(name))
-            {
-                sceneNames.Add(name);
-            }
-            s_scenes[name] = build;
-        }
+        public static void RegisterScene(string name, Action build) => s_scenes[name] = build;
 
-        public static GameObject RegisterPrefab(string path, Func<GameObject> build)
-        {
-            var go = CreateAsset(build);
-            prefabs[path] = go;
-            return go;
-        }
+        public static void RegisterPrefab(string path, Func<GameObject> build) => prefabs[path] = CreateAsset(build);
 
         /// <summary>Runs build in asset mode: the GameObjects it creates never get messages and are in no scene.</summary>
         public static T CreateAsset<T>(Func<T> build) where T : Object
@@ -171,10 +157,6 @@ namespace UnityEngine
                 }
             }
             objects.RemoveAll(g => g.destroyed);
-            if (!s_initialized)
-            {
-                RunInitializers(false);
-            }
             activeScene = name;
             buildDepth++;
             try
@@ -195,12 +177,12 @@ namespace UnityEngine
             if (!s_initialized)
             {
                 s_initialized = true;
-                RunInitializers(true);
+                RunInitializers();
             }
         }
 
-        /// <summary>Runs the static [RuntimeInitializeOnLoadMethod] methods of the loaded assemblies (after or before scene load).</summary>
-        static void RunInitializers(bool afterSceneLoad)
+        /// <summary>Runs the static [RuntimeInitializeOnLoadMethod] methods of the loaded assemblies.</summary>
+        static void RunInitializers()
         {
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
@@ -222,8 +204,7 @@ namespace UnityEngine
                 {
                     foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        var a = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
-                        if (a != null && (a.loadType == RuntimeInitializeLoadType.AfterSceneLoad) == afterSceneLoad)
+                        if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false))
                         {
                             Invoke(m, null);
                         }
@@ -264,23 +245,21 @@ namespace UnityEngine
 
         internal static void Send(Component c, int msg)
         {
-            var m = c.msgs[msg];
-            if (m != null && Invoke(m, c) is IEnumerator routine && c is MonoBehaviour mb)
+            if (c.msgs[msg] is MethodInfo m)
             {
-                mb.StartCoroutine(routine);
+                Invoke(m, c);
             }
         }
 
-        internal static object Invoke(MethodInfo m, object target)
+        internal static void Invoke(MethodInfo m, object target)
         {
             try
             {
-                return m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
+                m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
             }
             catch (Exception e)
             {
                 Report(e);
-                return null;
             }
         }
 
@@ -318,7 +297,6 @@ namespace UnityEngine
             Tickers.Clear();
             prefabs.Clear();
             s_scenes.Clear();
-            sceneNames.Clear();
             Resources.ClearCache();
             Exceptions.Clear();
             Time.Reset();

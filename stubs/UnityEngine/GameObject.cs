@@ -2,6 +2,7 @@
 // RectTransform replaces the Transform. Objects created while the host builds an asset are assets: never live.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -14,19 +15,9 @@ namespace UnityEngine
         internal bool registered;   // a live scene object (not an asset): gets messages, found by Find
         internal bool keepOnLoad;
         internal bool dying;
-        string _tag = "Untagged";
 
-        public GameObject() : this("New Game Object")
+        public GameObject(string name, params Type[] components) : this(typeof(Transform), name)
         {
-        }
-
-        public GameObject(string name) : this(name, Array.Empty<Type>())
-        {
-        }
-
-        public GameObject(string name, params Type[] components)
-        {
-            Init(name, typeof(Transform));
             Register();
             foreach (var t in components)
             {
@@ -34,19 +25,14 @@ namespace UnityEngine
             }
         }
 
-        GameObject(string name, Type transformType, bool raw)
+        GameObject(Type transformType, string name)
         {
-            Init(name, transformType);
+            this.name = name;
+            _transform = (Transform)AddRaw(transformType);
         }
 
         /// <summary>An unregistered object (for Instantiate): no messages until Register and Refresh.</summary>
-        internal static GameObject CreateRaw(string name, Type transformType) => new GameObject(name, transformType, true);
-
-        void Init(string n, Type transformType)
-        {
-            name = n;
-            _transform = (Transform)AddRaw(transformType);
-        }
+        internal static GameObject CreateRaw(string name, Type transformType) => new(transformType, name);
 
         internal void Register()
         {
@@ -72,16 +58,10 @@ namespace UnityEngine
         }
 
         public Transform transform => _transform;
-        public GameObject gameObject => this;
         public int layer { get; set; }
+        public string tag { get; set; } = "Untagged";
 
-        public string tag
-        {
-            get => _tag;
-            set => _tag = value;
-        }
-
-        public bool CompareTag(string t) => _tag == t;
+        public bool CompareTag(string t) => tag == t;
 
         public bool activeSelf => activeSelfValue;
 
@@ -128,18 +108,11 @@ namespace UnityEngine
                 }
                 return _transform;
             }
-            if (typeof(Transform).IsAssignableFrom(type))
-            {
-                return _transform;
-            }
             foreach (var req in type.GetCustomAttributes<RequireComponent>(true))
             {
-                foreach (var r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                if (!req.m_Type0.IsAbstract && GetComponent(req.m_Type0) is null)
                 {
-                    if (r != null && !r.IsAbstract && GetComponent(r) is null)
-                    {
-                        AddComponent(r);
-                    }
+                    AddComponent(req.m_Type0);
                 }
             }
             var c = AddRaw(type);
@@ -151,17 +124,7 @@ namespace UnityEngine
             return c;
         }
 
-        public T GetComponent<T>()
-        {
-            foreach (var c in components)
-            {
-                if (c is T t)
-                {
-                    return t;
-                }
-            }
-            return default;
-        }
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
         public Component GetComponent(Type type) => components.Find(type.IsInstanceOfType);
 
@@ -171,40 +134,9 @@ namespace UnityEngine
             return component != null;
         }
 
-        public T[] GetComponents<T>()
-        {
-            var list = new List<T>();
-            foreach (var c in components)
-            {
-                if (c is T t)
-                {
-                    list.Add(t);
-                }
-            }
-            return list.ToArray();
-        }
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            if (!includeInactive && !activeInHierarchy)
-            {
-                return default;
-            }
-            var own = GetComponent<T>();
-            if (own != null)
-            {
-                return own;
-            }
-            foreach (Transform child in _transform)
-            {
-                var found = child.gameObject.GetComponentInChildren<T>(includeInactive);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return default;
-        }
+        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -242,37 +174,9 @@ namespace UnityEngine
             return default;
         }
 
-        /// <summary>The first active live object with this name; "A/B" matches B whose parent is A ("/A/B": A is a root).</summary>
-        public static GameObject Find(string name)
-        {
-            var parts = name.Split('/');
-            foreach (var go in EngineHost.objects)
-            {
-                if (!go.destroyed && go.activeInHierarchy && go.Matches(parts))
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        bool Matches(string[] parts)
-        {
-            var t = _transform;
-            for (int i = parts.Length - 1; i >= 0; i--)
-            {
-                if (i == 0 && parts[0] == "")
-                {
-                    return t is null;
-                }
-                if (t is null || t.name != parts[i])
-                {
-                    return false;
-                }
-                t = t.parent;
-            }
-            return true;
-        }
+        /// <summary>The first active live object with this name.</summary>
+        public static GameObject Find(string name) =>
+            EngineHost.objects.Find(go => !go.destroyed && go.activeInHierarchy && go.name == name);
 
         /// <summary>Destroys the object and its children: OnDisable on all, then OnDestroy on all, then Unity-null.</summary>
         internal override void DestroyNow()
@@ -283,10 +187,6 @@ namespace UnityEngine
             }
             var all = new List<GameObject>();
             Collect(all);
-            foreach (var g in all)
-            {
-                g.dying = true;
-            }
             foreach (var g in all)
             {
                 foreach (var c in g.components.ToArray())
@@ -312,11 +212,13 @@ namespace UnityEngine
                 }
                 g.destroyed = true;
             }
-            _transform.Unlink();
+            _transform.Link(null);
         }
 
+        /// <summary>Marks this object and its children dying and lists them.</summary>
         void Collect(List<GameObject> all)
         {
+            dying = true;
             all.Add(this);
             foreach (Transform child in _transform)
             {

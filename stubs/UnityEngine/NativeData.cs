@@ -7,11 +7,7 @@ namespace Unity.Collections
 {
     public enum Allocator
     {
-        Invalid,
-        None,
-        Temp,
-        TempJob,
-        Persistent
+        TempJob
     }
 
     public struct NativeArray<T> : IDisposable where T : struct
@@ -21,20 +17,6 @@ namespace Unity.Collections
         public NativeArray(T[] array, Allocator allocator)
         {
             _items = (T[])array.Clone();
-        }
-
-        public NativeArray(int length, Allocator allocator)
-        {
-            _items = new T[length];
-        }
-
-        public int Length => _items.Length;
-        public bool IsCreated => _items != null;
-
-        public T this[int index]
-        {
-            get => _items[index];
-            set => _items[index] = value;
         }
 
         public T[] ToArray() => (T[])_items.Clone();
@@ -47,19 +29,8 @@ namespace UnityEngine.Rendering
     public enum VertexAttribute
     {
         Position,
-        Normal,
         Tangent,
-        Color,
-        TexCoord0,
-        TexCoord1,
-        TexCoord2,
-        TexCoord3,
-        TexCoord4,
-        TexCoord5,
-        TexCoord6,
-        TexCoord7,
-        BlendWeight,
-        BlendIndices
+        TexCoord1
     }
 }
 

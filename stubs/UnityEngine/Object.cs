@@ -8,21 +8,14 @@ namespace UnityEngine
 {
     public class Object
     {
-        static int s_nextId;
-        readonly int _id = --s_nextId;
         string _name = "";
         internal bool destroyed;
-
-        /// <summary>True once the object was really destroyed (it then compares equal to null).</summary>
-        internal bool IsDestroyed => destroyed;
 
         public virtual string name
         {
             get => _name;
             set => _name = value ?? "";
         }
-
-        public int GetInstanceID() => _id;
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
 
@@ -32,38 +25,21 @@ namespace UnityEngine
 
         public override string ToString() => $"{name} ({GetType().FullName})";
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, null);
+        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, null, default);
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Clone(original, parent, worldPositionStays, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, null, default);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Clone(original, null, true, position, rotation);
+            Clone(original, null, position, rotation);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Clone(original, parent, true, position, rotation);
-
-        public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
-
-        static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+        /// <summary>Copies the GameObject (or the component's GameObject): at pos, else under parent, else where it was.</summary>
+        static T Clone<T>(T original, Transform parent, Vector3? pos, Quaternion rot) where T : Object
         {
             if (IsNull(original))
             {
                 throw new ArgumentException("The Object you want to instantiate is null.");
             }
-            var srcGo = original as GameObject ?? (original as Component)?.gameObject;
-            if (srcGo == null)
-            {
-                // A data asset or other plain object: a new instance with the serialized fields copied.
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                Serializer.CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
+            var srcGo = original as GameObject ?? ((Component)(Object)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var root = CloneTree(srcGo, map);
             foreach (var pair in map)
@@ -78,14 +54,14 @@ namespace UnityEngine
             var t = root.transform;
             if (parent != null)
             {
-                t.Link(parent, -1);
+                t.Link(parent);
             }
             if (pos.HasValue)
             {
                 t.position = pos.Value;
-                t.rotation = rot.Value;
+                t.rotation = rot;
             }
-            else if (parent == null || worldStays)
+            else if (parent == null)
             {
                 t.position = src.position;
                 t.rotation = src.rotation;
@@ -98,7 +74,7 @@ namespace UnityEngine
                 }
             }
             root.Refresh();
-            return original is GameObject ? root : (Object)map[original];
+            return (T)(original is GameObject ? root : map[original]);
         }
 
         static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
@@ -118,7 +94,7 @@ namespace UnityEngine
             }
             foreach (Transform child in src.transform)
             {
-                CloneTree(child.gameObject, map).transform.Link(go.transform, -1);
+                CloneTree(child.gameObject, map).transform.Link(go.transform);
             }
             return go;
         }
@@ -144,28 +120,21 @@ namespace UnityEngine
             destroyed = true;
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null)
-            {
-                go.transform.root.gameObject.keepOnLoad = true;
-            }
-        }
+        public static void DontDestroyOnLoad(Object target) => ((GameObject)target).transform.root.gameObject.keepOnLoad = true;
 
-        public static T FindObjectOfType<T>(bool includeInactive = false) where T : Object
+        public static T FindObjectOfType<T>() where T : Object
         {
-            var all = FindObjectsOfType<T>(includeInactive);
+            var all = FindObjectsOfType<T>();
             return all.Length > 0 ? all[0] : null;
         }
 
-        /// <summary>Live (scene) GameObjects or components of type T, in creation order.</summary>
-        public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
+        /// <summary>Active live (scene) GameObjects or components of type T, in creation order.</summary>
+        public static T[] FindObjectsOfType<T>() where T : Object
         {
             var result = new List<T>();
             foreach (var go in EngineHost.objects)
             {
-                if (go.destroyed || !includeInactive && !go.activeInHierarchy)
+                if (go.destroyed || !go.activeInHierarchy)
                 {
                     continue;
                 }

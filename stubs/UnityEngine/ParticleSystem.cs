@@ -1,9 +1,8 @@
 // Stand-in for UnityEngine.ParticleSystem and ParticleSystemStopAction (Unity engine): no particles, only the
-// playback clock. It plays for main.duration (scaled time), loops or stops, then runs its stop action
+// playback clock. It plays from each enable for main.duration (scaled time), loops or stops, then runs its stop action
 // (Callback sends OnParticleSystemStopped to the GameObject's components). Unity's defaults: 5 s, looping, play on awake.
 using System;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 
 namespace UnityEngine
 {
@@ -19,11 +18,8 @@ namespace UnityEngine
     {
         [SerializeField] private float m_Duration = 5f;
         [SerializeField] private bool m_Loop = true;
-        [SerializeField] private bool m_PlayOnAwake = true;
-        [SerializeField] private float m_SimulationSpeed = 1f;
         [SerializeField] private ParticleSystemStopAction m_StopAction;
         private bool _playing;
-        private bool _paused;
         private float _time;
 
         /// <summary>Unity's module view: a struct whose properties write through to the system.</summary>
@@ -48,18 +44,6 @@ namespace UnityEngine
                 set => _ps.m_Loop = value;
             }
 
-            public bool playOnAwake
-            {
-                get => _ps.m_PlayOnAwake;
-                set => _ps.m_PlayOnAwake = value;
-            }
-
-            public float simulationSpeed
-            {
-                get => _ps.m_SimulationSpeed;
-                set => _ps.m_SimulationSpeed = value;
-            }
-
             public ParticleSystemStopAction stopAction
             {
                 get => _ps.m_StopAction;
@@ -68,9 +52,6 @@ namespace UnityEngine
         }
 
         public MainModule main => new(this);
-        public bool isPlaying => _playing && !_paused;
-        public bool isPaused => _paused;
-        public bool isStopped => !_playing;
 
         public float time
         {
@@ -78,46 +59,23 @@ namespace UnityEngine
             set => _time = Math.Clamp(value, 0f, m_Duration);
         }
 
-        public void Play()
-        {
-            if (!_playing)
-            {
-                _time = 0f;
-            }
-            _playing = true;
-            _paused = false;
-        }
-
-        public void Pause() => _paused = _playing;
-
-        public void Stop()
-        {
-            if (_playing)
-            {
-                _playing = _paused = false;
-                _time = 0f;
-                OnStopped();
-            }
-        }
-
+        // Play on awake: each enable starts from 0.
         private void OnEnable()
         {
-            if (m_PlayOnAwake)
-            {
-                Play();
-            }
+            _time = 0f;
+            _playing = true;
         }
 
-        private void OnDisable() => _playing = _paused = false;
+        private void OnDisable() => _playing = false;
 
         private void Update()
         {
-            if (!isPlaying)
+            if (!_playing)
             {
                 return;
             }
             Send("OnParticleUpdateJobScheduled");
-            _time += Time.deltaTime * m_SimulationSpeed;
+            _time += Time.deltaTime;
             if (_time < m_Duration)
             {
                 return;
@@ -126,9 +84,11 @@ namespace UnityEngine
             {
                 _time %= m_Duration;
             }
-            else
+            else if (_playing) // unless the message above disabled it
             {
-                Stop();
+                _playing = false;
+                _time = 0f;
+                OnStopped();
             }
         }
 
@@ -157,19 +117,11 @@ namespace UnityEngine
                 for (var t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
                 {
                     var m = t.GetMethod(message, flags, null, Type.EmptyTypes, null);
-                    if (m == null)
+                    if (m != null)
                     {
-                        continue;
+                        m.Invoke(c, BindingFlags.DoNotWrapExceptions, null, null, null);
+                        break;
                     }
-                    try
-                    {
-                        m.Invoke(c, null);
-                    }
-                    catch (TargetInvocationException e)
-                    {
-                        ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                    }
-                    break;
                 }
             }
         }

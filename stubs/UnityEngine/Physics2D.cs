@@ -3,6 +3,7 @@
 // computed from their Transform (position, rotation, lossyScale) and queried by point, circle and ray.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -16,17 +17,12 @@ namespace UnityEngine
 
         [SerializeField] private int m_Mask;
 
-        public int value
-        {
-            get => m_Mask;
-            set => m_Mask = value;
-        }
+        public int value => m_Mask;
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int mask) => new() { m_Mask = mask };
 
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(Names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names.Length ? Names[layer] : "";
 
         public static int GetMask(params string[] layerNames)
         {
@@ -56,12 +52,7 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
         public float distance { get; internal set; }
-        public float fraction { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static class Physics2D
@@ -82,42 +73,19 @@ namespace UnityEngine
 
         private static Func<Collider2D, bool> ByMask(int layerMask) => c => (layerMask & (1 << c.gameObject.layer)) != 0;
 
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            foreach (var c in Live(ByMask(layerMask)))
-            {
-                if (c.OverlapPoint(point))
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
+        // Live colliders that accept and contain the point.
+        private static IEnumerable<Collider2D> At(Vector2 point, Func<Collider2D, bool> accept) =>
+            Live(c => accept(c) && c.OverlapPoint(point));
 
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            var list = new List<Collider2D>();
-            foreach (var c in Live(ByMask(layerMask)))
-            {
-                if (c.OverlapPoint(point))
-                {
-                    list.Add(c);
-                }
-            }
-            return list.ToArray();
-        }
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask) => At(point, ByMask(layerMask)).FirstOrDefault();
+
+        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers) => At(point, ByMask(layerMask)).ToArray();
 
         /// <summary>Clears results, adds every collider under the point and returns how many.</summary>
         public static int OverlapPoint(Vector2 point, ContactFilter2D contactFilter, List<Collider2D> results)
         {
             results.Clear();
-            foreach (var c in Live(contactFilter.Accepts))
-            {
-                if (c.OverlapPoint(point))
-                {
-                    results.Add(c);
-                }
-            }
+            results.AddRange(At(point, contactFilter.Accepts));
             return results.Count;
         }
 
@@ -125,23 +93,15 @@ namespace UnityEngine
         public static int OverlapCircle(Vector2 point, float radius, ContactFilter2D contactFilter, Collider2D[] results)
         {
             var n = 0;
-            foreach (var c in Live(contactFilter.Accepts))
+            foreach (var c in Live(x => contactFilter.Accepts(x) && x.OverlapCircle(point, radius)).Take(results.Length))
             {
-                if (n == results.Length)
-                {
-                    break;
-                }
-                if (c.OverlapCircle(point, radius))
-                {
-                    results[n++] = c;
-                }
+                results[n++] = c;
             }
             return n;
         }
 
         /// <summary>The nearest collider along the ray; one the ray starts in is hit at distance 0.</summary>
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers)
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
             var dir = direction.normalized;
             var best = new RaycastHit2D();
@@ -152,11 +112,7 @@ namespace UnityEngine
                 if (t <= distance && t < bestT)
                 {
                     bestT = t;
-                    best = new RaycastHit2D
-                    {
-                        collider = c, distance = t, point = origin + dir * t,
-                        fraction = float.IsInfinity(distance) ? 0f : t / distance
-                    };
+                    best = new RaycastHit2D { collider = c, distance = t };
                 }
             }
             return best;

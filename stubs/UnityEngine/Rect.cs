@@ -19,29 +19,7 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y)
-        {
-        }
-
-        public Vector2 position
-        {
-            get => new(x, y);
-            set
-            {
-                x = value.x;
-                y = value.y;
-            }
-        }
-
-        public Vector2 size
-        {
-            get => new(width, height);
-            set
-            {
-                width = value.x;
-                height = value.y;
-            }
-        }
+        public Vector2 size => new(width, height);
 
         public Vector2 center => new(x + width / 2f, y + height / 2f);
         public Vector2 min => new(xMin, yMin);
@@ -53,8 +31,6 @@ namespace UnityEngine
 
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
 
-        public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-        public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
         public bool Equals(Rect o) => x.Equals(o.x) && y.Equals(o.y) && width.Equals(o.width) && height.Equals(o.height);
         public override bool Equals(object obj) => obj is Rect r && Equals(r);
         public override int GetHashCode() => HashCode.Combine(x, y, width, height);
@@ -72,23 +48,11 @@ namespace UnityEngine
             _extents = size * 0.5f;
         }
 
-        public Vector3 size
-        {
-            get => _extents * 2f;
-            set => _extents = value * 0.5f;
-        }
-
-        public Vector3 extents
-        {
-            get => _extents;
-            set => _extents = value;
-        }
+        public Vector3 size => _extents * 2f;
+        public Vector3 extents => _extents;
 
         public Vector3 min => center - _extents;
         public Vector3 max => center + _extents;
-
-        public bool Contains(Vector3 p) =>
-            p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
 
         /// <summary>Grows the box to include the point.</summary>
         public void Encapsulate(Vector3 p)

@@ -47,10 +47,6 @@ namespace UnityEngine
         [SerializeField] private Vector2[] m_Vertices;
         internal readonly Dictionary<VertexAttribute, Array> Channels = new();
 
-        public Sprite()
-        {
-        }
-
         /// <summary>pivot is normalized (0..1) over the rect, as in Unity.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new()
         {
@@ -60,7 +56,6 @@ namespace UnityEngine
 
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
-        public Vector2 pivot => m_Pivot;
         public float pixelsPerUnit => m_PixelsPerUnit;
 
         /// <summary>Local bounds in world units, relative to the pivot.</summary>
@@ -153,26 +148,12 @@ namespace UnityEngine
             set => m_Shader = value;
         }
 
-        private T Get<T>(int id) => _props.TryGetValue(id, out var v) && v is T t ? t : default;
-
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => _props[nameID] = value;
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => Get<Color>(nameID);
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public void SetFloat(int nameID, float value) => _props[nameID] = value;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => Get<float>(nameID);
+        public void SetColor(string name, Color value) => _props[Shader.PropertyToID(name)] = value;
+        public void SetFloat(string name, float value) => _props[Shader.PropertyToID(name)] = value;
 
         // Unity keeps integers of this API as floats.
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-        public void SetTexture(int nameID, Texture value) => _props[nameID] = value;
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => Get<Texture>(nameID);
+        public void SetInt(int nameID, int value) => _props[nameID] = (float)value;
+        public void SetTexture(string name, Texture value) => _props[Shader.PropertyToID(name)] = value;
     }
 
     public class Renderer : Component
@@ -185,16 +166,6 @@ namespace UnityEngine
         [SerializeField] private Material m_Material;
         [SerializeField] private Bounds m_LocalBounds;
         private bool _ownsMaterial;
-
-        public Material sharedMaterial
-        {
-            get => m_Material;
-            set
-            {
-                m_Material = value;
-                _ownsMaterial = false;
-            }
-        }
 
         /// <summary>This renderer's own material: the first read copies the shared one (Unity's instancing).</summary>
         public Material material
@@ -209,11 +180,6 @@ namespace UnityEngine
                     _ownsMaterial = true;
                 }
                 return m_Material;
-            }
-            set
-            {
-                m_Material = value;
-                _ownsMaterial = true;
             }
         }
 
@@ -255,13 +221,8 @@ namespace UnityEngine
         public Sprite sprite;
         public Color color = Color.white;
         public bool flipX;
-        public bool flipY;
 
-        public override Bounds localBounds
-        {
-            get => sprite != null ? sprite.bounds : new Bounds(Vector3.zero, Vector3.zero);
-            set { }
-        }
+        public override Bounds localBounds => sprite != null ? sprite.bounds : new Bounds(Vector3.zero, Vector3.zero);
     }
 
     public class MeshRenderer : Renderer

@@ -2,24 +2,21 @@
 // host registered, else to <app dir>/Resources/<path>.json read into a ScriptableObject of the requested type with
 // Unity's serialization rules (a field of a Unity object type holds a resource path), else, for art and sound types
 // (any UnityEngine.Object that is not a GameObject, component or ScriptableObject), to a blank placeholder named after
-// the path. Loaded assets are cached per path. JSON keys starting with '$' are ignored; unknown keys are errors.
+// the path. Loaded assets are cached per path. Unknown JSON keys are errors.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using System.Text.Json;
 
 namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
+        public static T CreateInstance<T>() where T : ScriptableObject
         {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            var so = (T)Activator.CreateInstance(typeof(T), true);
             so.SendLoadMessages();
             return so;
         }
@@ -74,7 +71,7 @@ namespace UnityEngine
             return s_cache[path] = blank;
         }
 
-        /// <summary>Every asset of type T under the folder (subfolders included), ordered by path.</summary>
+        /// <summary>Every JSON asset of type T under the folder (subfolders included), ordered by path.</summary>
         public static T[] LoadAll<T>(string path) where T : Object
         {
             path = path.Trim().Trim('/');
@@ -92,13 +89,6 @@ namespace UnityEngine
                     }
                 }
             }
-            foreach (var key in EngineHost.prefabs.Keys)
-            {
-                if ((path == "" || key.StartsWith(path + "/")) && Load(key, typeof(T)) is T asset)
-                {
-                    found[key] = asset;
-                }
-            }
             return new List<T>(found.Values).ToArray();
         }
 
@@ -109,8 +99,7 @@ namespace UnityEngine
             s_cache[path] = so;
             try
             {
-                var options = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
-                using var doc = JsonDocument.Parse(File.ReadAllText(file), options);
+                using var doc = JsonDocument.Parse(File.ReadAllText(file));
                 Fill(so, doc.RootElement);
             }
             catch (Exception e)
@@ -122,112 +111,56 @@ namespace UnityEngine
             return so;
         }
 
-        /// <summary>Sets the serialized fields named in a JSON object (or, for a JSON array, the fields in order);
-        /// a name with no such field may name a settable public property (e.g. Unity's m_ fields).</summary>
+        /// <summary>Sets the serialized fields named in a JSON object.</summary>
         static void Fill(object obj, JsonElement e)
         {
             var type = obj.GetType();
             var fields = Serializer.Fields(type);
-            if (e.ValueKind == JsonValueKind.Array)
-            {
-                int i = 0;
-                foreach (var item in e.EnumerateArray())
-                {
-                    if (i < fields.Length)
-                    {
-                        fields[i].SetValue(obj, Read(item, fields[i].FieldType));
-                    }
-                    i++;
-                }
-                return;
-            }
-            if (e.ValueKind != JsonValueKind.Object)
-            {
-                throw new FormatException($"{type.Name} expects a JSON object, got {e.ValueKind}");
-            }
             foreach (var p in e.EnumerateObject())
             {
-                if (p.Name.StartsWith("$"))
-                {
-                    continue; // "$comment" and the like
-                }
                 var f = Array.Find(fields, x => x.Name == p.Name)
-                    ?? Array.Find(fields, x => string.Equals(x.Name, p.Name, StringComparison.OrdinalIgnoreCase));
-                if (f != null)
-                {
-                    f.SetValue(obj, Read(p.Value, f.FieldType));
-                    continue;
-                }
-                var prop = type.GetProperty(p.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                if (prop == null || !prop.CanWrite)
-                {
-                    throw new FormatException($"{type.Name} has no serialized field '{p.Name}'");
-                }
-                prop.SetValue(obj, Read(p.Value, prop.PropertyType));
+                    ?? throw new FormatException($"{type.Name} has no serialized field '{p.Name}'");
+                f.SetValue(obj, Read(p.Value, f.FieldType));
             }
         }
 
         static object Read(JsonElement e, Type t)
         {
-            var kind = e.ValueKind;
-            if (kind == JsonValueKind.Null)
-            {
-                return t.IsValueType ? Activator.CreateInstance(t) : null;
-            }
             if (t == typeof(string))
             {
-                return kind == JsonValueKind.String ? e.GetString() : e.GetRawText();
+                return e.GetString();
             }
             if (t == typeof(bool))
             {
-                return kind == JsonValueKind.True || kind == JsonValueKind.Number && e.GetDouble() != 0
-                    || kind == JsonValueKind.String && bool.Parse(e.GetString());
+                return e.GetBoolean();
             }
             if (t.IsEnum)
             {
-                return kind == JsonValueKind.String ? Enum.Parse(t, e.GetString(), true) : Enum.ToObject(t, e.GetInt64());
+                return Enum.Parse(t, e.GetString());
             }
             if (t.IsPrimitive)
             {
-                var d = kind == JsonValueKind.String ? double.Parse(e.GetString(), CultureInfo.InvariantCulture) : e.GetDouble();
-                return Convert.ChangeType(d, t, CultureInfo.InvariantCulture);
+                return Convert.ChangeType(e.GetDouble(), t, CultureInfo.InvariantCulture);
             }
             if (typeof(Object).IsAssignableFrom(t))
             {
-                if (kind == JsonValueKind.String)
-                {
-                    var path = e.GetString();
-                    return string.IsNullOrEmpty(path) ? null : Load(path, t);
-                }
-                if (kind == JsonValueKind.Object && typeof(ScriptableObject).IsAssignableFrom(t) && !t.IsAbstract)
-                {
-                    var inline = (ScriptableObject)Activator.CreateInstance(t, true);
-                    Fill(inline, e);
-                    inline.SendLoadMessages();
-                    return inline;
-                }
-                throw new FormatException($"a {t.Name} is given by a resource path string");
+                return Load(e.GetString(), t);  // a resource path
             }
             if (t.IsArray || Serializer.IsList(t))
             {
                 var et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
-                var items = new List<object>();
+                var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));
                 foreach (var item in e.EnumerateArray())
                 {
-                    items.Add(Read(item, et));
+                    list.Add(Read(item, et));
                 }
-                if (t.IsArray)
+                if (!t.IsArray)
                 {
-                    var a = Array.CreateInstance(et, items.Count);
-                    for (int i = 0; i < items.Count; i++)
-                    {
-                        a.SetValue(items[i], i);
-                    }
-                    return a;
+                    return list;
                 }
-                var list = (IList)Activator.CreateInstance(t);
-                items.ForEach(x => list.Add(x));
-                return list;
+                var a = Array.CreateInstance(et, list.Count);
+                list.CopyTo(a, 0);
+                return a;
             }
             var obj = Serializer.New(t);
             Fill(obj, e);

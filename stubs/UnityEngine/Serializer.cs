@@ -51,7 +51,7 @@ namespace UnityEngine
             {
                 return IsSerializable(t.GetGenericArguments()[0]);
             }
-            if (t.IsAbstract || t.IsInterface || t.IsPointer || typeof(Delegate).IsAssignableFrom(t)
+            if (t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t)
                 || t.Namespace != null && t.Namespace.StartsWith("System"))
             {
                 return false;
@@ -74,13 +74,7 @@ namespace UnityEngine
             }
             if (!s_plain.TryGetValue(t, out var plain))
             {
-                s_plain[t] = true;
-                plain = true;
-                foreach (var f in Fields(t))
-                {
-                    plain &= IsPlain(f.FieldType);
-                }
-                s_plain[t] = plain;
+                s_plain[t] = plain = Array.TrueForAll(Fields(t), f => IsPlain(f.FieldType));
             }
             return plain;
         }
@@ -90,16 +84,16 @@ namespace UnityEngine
                 ? Activator.CreateInstance(t, true)
                 : RuntimeHelpers.GetUninitializedObject(t);
 
-        internal static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth = 0)
+        internal static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
             foreach (var f in Fields(src.GetType()))
             {
-                f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
+                f.SetValue(dst, CopyValue(f.GetValue(src), map));
             }
         }
 
         /// <summary>Copies a serialized value; UnityEngine.Object references are remapped through map when found.</summary>
-        static object CopyValue(object v, Dictionary<object, object> map, int depth)
+        static object CopyValue(object v, Dictionary<object, object> map)
         {
             if (v == null)
             {
@@ -114,20 +108,12 @@ namespace UnityEngine
             {
                 return v;
             }
-            if (depth > 10)
-            {
-                return null;
-            }
             if (v is Array a)
             {
-                if (IsPlain(t.GetElementType()))
-                {
-                    return a.Clone();
-                }
                 var na = Array.CreateInstance(t.GetElementType(), a.Length);
                 for (int i = 0; i < a.Length; i++)
                 {
-                    na.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
+                    na.SetValue(CopyValue(a.GetValue(i), map), i);
                 }
                 return na;
             }
@@ -136,12 +122,12 @@ namespace UnityEngine
                 var nl = (IList)Activator.CreateInstance(t);
                 foreach (var item in list)
                 {
-                    nl.Add(CopyValue(item, map, depth + 1));
+                    nl.Add(CopyValue(item, map));
                 }
                 return nl;
             }
             var copy = New(t);
-            CopyFields(v, copy, map, depth + 1);
+            CopyFields(v, copy, map);
             return copy;
         }
     }

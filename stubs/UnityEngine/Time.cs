@@ -5,28 +5,20 @@ namespace UnityEngine
     public static class Time
     {
         static double s_time, s_unscaledTime;
-        static float s_timeScale = 1f;
 
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time => (float)s_time;
         public static double timeAsDouble => s_time;
-        public static float unscaledTime => (float)s_unscaledTime;
         public static double unscaledTimeAsDouble => s_unscaledTime;
-        public static float realtimeSinceStartup => (float)s_unscaledTime;
         public static int frameCount { get; private set; }
-
-        public static float timeScale
-        {
-            get => s_timeScale;
-            set => s_timeScale = value < 0f ? 0f : value;
-        }
+        public static float timeScale { get; set; } = 1f;
 
         internal static void Advance(float dt)
         {
             frameCount++;
             unscaledDeltaTime = dt;
-            deltaTime = dt * s_timeScale;
+            deltaTime = dt * timeScale;
             s_unscaledTime += dt;
             s_time += deltaTime;
         }
@@ -35,7 +27,7 @@ namespace UnityEngine
         {
             s_time = s_unscaledTime = 0;
             deltaTime = unscaledDeltaTime = 0f;
-            s_timeScale = 1f;
+            timeScale = 1f;
             frameCount = 0;
         }
     }

@@ -48,20 +48,7 @@ namespace UnityEngine
         /// <summary>The product of the scales up the chain (exact when rotations keep the axes aligned).</summary>
         public Vector3 lossyScale => _parent is null ? m_LocalScale : Vector3.Scale(_parent.lossyScale, m_LocalScale);
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get => m_LocalRotation.eulerAngles;
-            set => m_LocalRotation = Quaternion.Euler(value);
-        }
-
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -75,11 +62,12 @@ namespace UnityEngine
             {
                 p = _parent.InverseTransformPoint(p);
             }
-            var v = Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition);
-            return new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
+            return Divide(Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition), m_LocalScale);
         }
 
-        static float Div(float a, float b) => b == 0f ? 0f : a / b;
+        /// <summary>Component-wise a / b, 0 where b is 0.</summary>
+        static Vector3 Divide(Vector3 a, Vector3 b) =>
+            new(b.x == 0f ? 0f : a.x / b.x, b.y == 0f ? 0f : a.y / b.y, b.z == 0f ? 0f : a.z / b.z);
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r)
         {
@@ -93,11 +81,7 @@ namespace UnityEngine
             m_LocalRotation = r;
         }
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value, true);
-        }
+        public Transform parent => _parent;
 
         public Transform root => _parent is null ? this : _parent.root;
         public int childCount => _children.Count;
@@ -112,43 +96,26 @@ namespace UnityEngine
             {
                 return;
             }
-            for (var a = p; !(a is null); a = a._parent)
-            {
-                if (ReferenceEquals(a, this))
-                {
-                    Debug.LogError($"Cannot make {name} a child of its own descendant {p.name}");
-                    return;
-                }
-            }
             var wp = position;
             var wr = rotation;
             var ws = lossyScale;
-            Link(p, -1);
+            Link(p);
             if (worldPositionStays)
             {
                 position = wp;
                 rotation = wr;
-                if (!(p is null))
-                {
-                    var ps = p.lossyScale;
-                    ws = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
-                }
-                m_LocalScale = ws;
+                m_LocalScale = p is null ? ws : Divide(ws, p.lossyScale);
             }
             _gameObject.Refresh();
         }
 
-        internal void Link(Transform p, int index)
+        /// <summary>Moves this transform to the end of p's children (p null: a root), keeping its local values.</summary>
+        internal void Link(Transform p)
         {
             _parent?._children.Remove(this);
             _parent = p;
-            if (!(p is null))
-            {
-                p._children.Insert(index < 0 ? p._children.Count : index, this);
-            }
+            p?._children.Add(this);
         }
-
-        internal void Unlink() => Link(null, -1);
 
         /// <summary>Puts another transform (a RectTransform) in this one's place: same values, parent slot and children.</summary>
         internal void ReplaceWith(Transform other)
@@ -183,21 +150,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; !(t is null); t = t._parent)
-            {
-                if (ReferenceEquals(t, p))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         /// <summary>A child by name, or a descendant by path "A/B" (inactive ones included).</summary>
         public Transform Find(string path)
         {
@@ -221,8 +173,6 @@ namespace UnityEngine
     {
         [SerializeField] Vector2 m_SizeDelta = new(100f, 100f);
         [SerializeField] Vector2 m_Pivot = new(0.5f, 0.5f);
-        [SerializeField] Vector2 m_AnchorMin = new(0.5f, 0.5f);
-        [SerializeField] Vector2 m_AnchorMax = new(0.5f, 0.5f);
 
         public Vector2 anchoredPosition
         {
@@ -242,29 +192,11 @@ namespace UnityEngine
             set => m_Pivot = value;
         }
 
-        public Vector2 anchorMin
-        {
-            get => m_AnchorMin;
-            set => m_AnchorMin = value;
-        }
-
-        public Vector2 anchorMax
-        {
-            get => m_AnchorMax;
-            set => m_AnchorMax = value;
-        }
+        /// <summary>Kept only: there is no layout engine to use them.</summary>
+        public Vector2 anchorMin { get; set; } = new(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new(0.5f, 0.5f);
 
         /// <summary>The local rectangle around the pivot.</summary>
         public Rect rect => new(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
-
-        /// <summary>World corners: bottom-left, top-left, top-right, bottom-right.</summary>
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            var r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
-        }
     }
 }

@@ -25,6 +25,6 @@ namespace Commons.Sounds
         /// </summary>
         [SerializeField, HideInInspector] private string uniqueId = Guid.NewGuid().ToString("N");
 
-        public string UniqueId => string.IsNullOrEmpty(uniqueId) ? uniqueId = Guid.NewGuid().ToString("N") : uniqueId;
+        public string UniqueId => uniqueId;
     }
 }

@@ -4,13 +4,12 @@ using UnityEngine.UI;
 namespace Commons.UIEffect
 {
     /// <summary>
-    /// Outline for a UI graphic: width (in pixels, 0 hides it) and colour go to its own copy of an
-    /// outline material. Refresh must be called after changing them.
+    /// Outline for a UI graphic: the width (in pixels, 0 hides it) goes to its own copy of an
+    /// outline material. Refresh must be called after changing it.
     /// </summary>
     [RequireComponent(typeof(Graphic))]
     public class OutlineEx : MonoBehaviour
     {
-        public Color outlineColor = Color.white;
         [Range(0, 10f)] public float outlineWidth = 0f;
 
         private Graphic _graphic;
@@ -26,10 +25,7 @@ namespace Commons.UIEffect
 
         public void Refresh()
         {
-            // Guards calls made before Awake has set the material.
-            if (_material == null) return;
             _material.SetFloat("_OutlineWidth", outlineWidth);
-            _material.SetColor("_OutlineColor", outlineColor);
             _graphic.SetVerticesDirty();
         }
     }

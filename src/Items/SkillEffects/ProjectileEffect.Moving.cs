@@ -1,5 +1,4 @@
 using System;
-using Log = Core.ToolKits.Log;
 using Random = UnityEngine.Random;
 
 namespace Items.SkillEffects
@@ -13,12 +12,6 @@ namespace Items.SkillEffects
         /// </summary>
         private void HandleMovingProjectile(ProjectileData data, ref AttackContext atkContext, float delay)
         {
-            if (data.sprites == null || data.sprites.Length == 0)
-            {
-                Log.Warning("发射投射物失败：没有图片");
-                return;
-            }
-
             switch (data.spriteSelected)
             {
                 case SpriteSelected.RandomOne:

@@ -36,9 +36,10 @@ namespace UnityEngine
             SetButton(false);
         }
 
-        /// <summary>Press at from, move to to in steps (one frame each), release: steps + 2 frames.</summary>
-        public static void Drag(Vector2 fromWorld, Vector2 toWorld, int steps = 10)
+        /// <summary>Press at from, move to to in 10 steps (one frame each), release: 12 frames.</summary>
+        public static void Drag(Vector2 fromWorld, Vector2 toWorld)
         {
+            const int steps = 10;
             Vector2 a = ToScreen(fromWorld), b = ToScreen(toWorld);
             MoveTo(a);
             SetButton(true);

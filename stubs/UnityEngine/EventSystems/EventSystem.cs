@@ -22,28 +22,21 @@ namespace UnityEngine.EventSystems
 
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake() { }
         protected virtual void OnEnable() { }
-        protected virtual void Start() { }
         protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) => this.eventSystem = eventSystem;
-
-        public EventSystem eventSystem { get; }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
+        public enum InputButton { Left }
 
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
 
-        public int pointerId;
         public Vector2 position;
         public Vector2 delta;
         public Vector2 pressPosition;
@@ -51,7 +44,6 @@ namespace UnityEngine.EventSystems
         public InputButton button;
         public bool eligibleForClick;
         public bool dragging;
-        public GameObject pointerEnter;
         public GameObject pointerPress;
         public GameObject pointerDrag;
         public RaycastResult pointerCurrentRaycast;
@@ -70,8 +62,6 @@ namespace UnityEngine.EventSystems
         public float index;
         public int depth;
         public int sortingOrder;
-        public Vector3 worldPosition;
-        public Vector2 screenPosition;
     }
 
     public abstract class BaseRaycaster : UIBehaviour
@@ -107,9 +97,7 @@ namespace UnityEngine.EventSystems
                     gameObject = col.gameObject,
                     module = this,
                     distance = col.transform.position.z - cam.transform.position.z,
-                    sortingOrder = col.TryGetComponent(out Renderer r) ? r.sortingOrder : 0,
-                    worldPosition = new Vector3(world.x, world.y, col.transform.position.z),
-                    screenPosition = eventData.position
+                    sortingOrder = col.TryGetComponent(out Renderer r) ? r.sortingOrder : 0
                 });
             }
         }
@@ -131,11 +119,6 @@ namespace UnityEngine.EventSystems
             {
                 Systems.RemoveAll(s => s == null);
                 return Systems.Count > 0 ? Systems[0] : null;
-            }
-            set
-            {
-                Systems.Remove(value);
-                Systems.Insert(0, value);
             }
         }
 
@@ -191,7 +174,7 @@ namespace UnityEngine.EventSystems
         // One frame of the left mouse button, in Unity's order: press/release, enter/exit, drag, scroll.
         private void ProcessMouse()
         {
-            var p = _pointer ??= new PointerEventData(this) { pointerId = -1, position = Input.mousePosition };
+            var p = _pointer ??= new PointerEventData(this) { position = Input.mousePosition };
             Vector2 pos = Input.mousePosition;
             p.delta = pos - p.position;
             p.position = pos;
@@ -263,7 +246,7 @@ namespace UnityEngine.EventSystems
             var canvas = target.GetComponentInParent<Canvas>();
             BaseRaycaster module = canvas != null ? canvas.rootCanvas.GetComponent<GraphicRaycaster>() : null;
             module ??= BaseRaycaster.All.Find(r => r is Physics2DRaycaster);
-            return new RaycastResult { gameObject = target, module = module, screenPosition = p.position };
+            return new RaycastResult { gameObject = target, module = module };
         }
 
         // Enter goes to the new target and each of its parents not hovered yet; exit to hovered ones no longer above it.
@@ -281,7 +264,6 @@ namespace UnityEngine.EventSystems
                     ExecuteEvents.Execute<IPointerExitHandler>(go, h => h.OnPointerExit(p));
                 }
             }
-            p.pointerEnter = target;
             foreach (var go in chain)
             {
                 if (!p.hovered.Contains(go))
@@ -313,10 +295,9 @@ namespace UnityEngine.EventSystems
             return list;
         }
 
-        public static bool Execute<T>(GameObject target, Action<T> call)
+        public static void Execute<T>(GameObject target, Action<T> call)
         {
-            var handlers = Handlers<T>(target);
-            foreach (var h in handlers)
+            foreach (var h in Handlers<T>(target))
             {
                 try
                 {
@@ -327,7 +308,6 @@ namespace UnityEngine.EventSystems
                     EngineHost.Report(e);
                 }
             }
-            return handlers.Count > 0;
         }
 
         public static GameObject GetEventHandler<T>(GameObject root)

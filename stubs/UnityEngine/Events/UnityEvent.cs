@@ -1,10 +1,9 @@
 // Stand-in for UnityEngine.Events (Unity engine): UnityAction delegates and UnityEvent / UnityEvent<T0>.
 // Runtime listeners (AddListener) live in a plain field, so Instantiate does not copy them; persistent
-// listeners (what a scene or prefab wires in the editor) are a serialized list of (target, method name,
-// optional argument) that Instantiate copies and remaps. They run first, then the runtime ones, like Unity.
+// listeners (what a scene or prefab wires in the editor) are a serialized list of (target, method name) that
+// Instantiate copies and remaps. They run first, then the runtime ones, like Unity.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Reflection;
 
 namespace UnityEngine.Events
@@ -17,13 +16,11 @@ namespace UnityEngine.Events
     {
         public Object target;
         public string methodName;
-        public string argument;
-        public Object objectArgument;
 
         private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
-        // Calls the first method so named that takes: the stored argument (one parameter), or the event's
-        // arguments, or nothing (optional parameters get their defaults).
+        // Calls the first method so named that takes the event's arguments, or nothing (optional parameters get
+        // their defaults).
         public void Invoke(object[] args)
         {
             if (target == null)
@@ -45,28 +42,8 @@ namespace UnityEngine.Events
             Debug.LogError($"UnityEvent: no method {methodName} on {target.name} fits the call");
         }
 
-        private object[] Bind(ParameterInfo[] ps, object[] args)
+        private static object[] Bind(ParameterInfo[] ps, object[] args)
         {
-            if (argument != null || objectArgument != null)
-            {
-                if (ps.Length != 1)
-                {
-                    return null;
-                }
-                var type = ps[0].ParameterType;
-                if (objectArgument != null)
-                {
-                    return type.IsInstanceOfType(objectArgument) ? new object[] { objectArgument } : null;
-                }
-                try
-                {
-                    return new[] { type.IsEnum ? Enum.Parse(type, argument) : Convert.ChangeType(argument, type, CultureInfo.InvariantCulture) };
-                }
-                catch (Exception)
-                {
-                    return null;
-                }
-            }
             if (ps.Length == args.Length && Array.TrueForAll(ps, p => args[p.Position] == null || p.ParameterType.IsInstanceOfType(args[p.Position])))
             {
                 return args;
@@ -81,20 +58,9 @@ namespace UnityEngine.Events
         [SerializeField] private List<PersistentCall> m_PersistentCalls = new();
         private List<Delegate> _calls;
 
-        /// <summary>Not Unity API: wires a listener the way the editor does (kept by Instantiate, remapped to the copy).
-        /// argument, if given, is passed to a one-parameter method (a number, bool, string, enum name or an Object).</summary>
-        public void AddPersistentListener(Object target, string methodName, object argument = null)
-        {
-            (m_PersistentCalls ??= new()).Add(new PersistentCall
-            {
-                target = target,
-                methodName = methodName,
-                objectArgument = argument as Object,
-                argument = argument is null or Object ? null : Convert.ToString(argument, CultureInfo.InvariantCulture)
-            });
-        }
-
-        public void RemoveAllListeners() => _calls?.Clear();
+        /// <summary>Not Unity API: wires a listener the way the editor does (kept by Instantiate, remapped to the copy).</summary>
+        public void AddPersistentListener(Object target, string methodName) =>
+            (m_PersistentCalls ??= new()).Add(new PersistentCall { target = target, methodName = methodName });
 
         protected void AddCall(Delegate call) => (_calls ??= new()).Add(call);
 
@@ -119,8 +85,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddCall(call);
-
-        public void RemoveListener(UnityAction call) => RemoveCall(call);
 
         public void Invoke()
         {

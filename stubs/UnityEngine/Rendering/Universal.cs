@@ -24,13 +24,12 @@ namespace UnityEngine.Rendering.Universal
     public enum DepthOfFieldMode
     {
         Off,
-        Gaussian,
         Bokeh
     }
 
     public class DepthOfFieldModeParameter : VolumeParameter<DepthOfFieldMode>
     {
-        public DepthOfFieldModeParameter(DepthOfFieldMode value, bool overrideState = false) : base(value, overrideState)
+        public DepthOfFieldModeParameter(DepthOfFieldMode value) : base(value)
         {
         }
     }

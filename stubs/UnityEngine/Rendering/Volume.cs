@@ -14,11 +14,7 @@ namespace UnityEngine.Rendering
     {
         public VolumeProfile sharedProfile;
 
-        public VolumeProfile profile
-        {
-            get => sharedProfile ??= ScriptableObject.CreateInstance<VolumeProfile>();
-            set => sharedProfile = value;
-        }
+        public VolumeProfile profile => sharedProfile ??= ScriptableObject.CreateInstance<VolumeProfile>();
     }
 
     public class VolumeProfile : ScriptableObject
@@ -64,7 +60,7 @@ namespace UnityEngine.Rendering
     {
         [SerializeField] protected bool m_OverrideState;
 
-        public virtual bool overrideState
+        public bool overrideState
         {
             get => m_OverrideState;
             set => m_OverrideState = value;
@@ -75,10 +71,9 @@ namespace UnityEngine.Rendering
     {
         [SerializeField] protected T m_Value;
 
-        public VolumeParameter(T value = default, bool overrideState = false)
+        public VolumeParameter(T value)
         {
             m_Value = value;
-            m_OverrideState = overrideState;
         }
 
         public virtual T value
@@ -88,18 +83,11 @@ namespace UnityEngine.Rendering
         }
     }
 
-    public class FloatParameter : VolumeParameter<float>
-    {
-        public FloatParameter(float value, bool overrideState = false) : base(value, overrideState)
-        {
-        }
-    }
-
-    public class MinFloatParameter : FloatParameter
+    public class MinFloatParameter : VolumeParameter<float>
     {
         public float min;
 
-        public MinFloatParameter(float value, float min, bool overrideState = false) : base(value, overrideState)
+        public MinFloatParameter(float value, float min) : base(value)
         {
             this.min = min;
         }
@@ -111,13 +99,12 @@ namespace UnityEngine.Rendering
         }
     }
 
-    public class ClampedFloatParameter : FloatParameter
+    public class ClampedFloatParameter : VolumeParameter<float>
     {
         public float min;
         public float max;
 
-        public ClampedFloatParameter(float value, float min, float max, bool overrideState = false)
-            : base(value, overrideState)
+        public ClampedFloatParameter(float value, float min, float max) : base(value)
         {
             this.min = min;
             this.max = max;
@@ -132,7 +119,7 @@ namespace UnityEngine.Rendering
 
     public class ColorParameter : VolumeParameter<Color>
     {
-        public ColorParameter(Color value, bool overrideState = false) : base(value, overrideState)
+        public ColorParameter(Color value) : base(value)
         {
         }
     }

@@ -2,7 +2,7 @@
 // Convention: a root Canvas that is not WorldSpace is a screen canvas: it places its RectTransform over the
 // screen (centre at Screen.width/2, height/2, scale = scaleFactor, size = screen / scaleFactor), so positions
 // under it are screen pixels. A WorldSpace canvas keeps the transform it is given; positions are world units.
-using UnityEngine.EventSystems;
+using System;
 using UnityEngine.UI;
 
 namespace UnityEngine
@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum RenderMode
     {
         ScreenSpaceOverlay,
-        ScreenSpaceCamera,
         WorldSpace
     }
 
@@ -19,8 +18,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode;
         public int sortingOrder;
-        public bool overrideSorting;
-        public Camera worldCamera;
         [SerializeField] private float m_ScaleFactor = 1f;
 
         public float scaleFactor
@@ -86,14 +83,36 @@ namespace UnityEngine
 
     /// <summary>Alpha is for the renderer (the Player's "look"); interactable gates Selectables below it;
     /// blocksRaycasts=false lets the pointer pass through the graphics below it.</summary>
-    public class CanvasGroup : Behaviour, ICanvasRaycastFilter
+    public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
         public bool interactable = true;
         public bool blocksRaycasts = true;
         public bool ignoreParentGroups;
 
-        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => blocksRaycasts;
+        /// <summary>Whether every enabled group on t and its parents, up to one with ignoreParentGroups, passes test.</summary>
+        internal static bool AllAbove(Transform t, Func<CanvasGroup, bool> test)
+        {
+            for (; t != null; t = t.parent)
+            {
+                foreach (var g in t.GetComponents<CanvasGroup>())
+                {
+                    if (!g.enabled)
+                    {
+                        continue;
+                    }
+                    if (!test(g))
+                    {
+                        return false;
+                    }
+                    if (g.ignoreParentGroups)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return true;
+        }
     }
 
     public static class RectTransformUtility

@@ -1,18 +1,11 @@
-// Stand-in for UnityEngine.UI Graphic, MaskableGraphic, Image, RawImage, BaseMeshEffect, Shadow, VertexHelper,
-// UIVertex and the UI interfaces (Unity UI package). A graphic keeps colour, material and raycastTarget; its mesh
-// (a quad over its rect, then OnPopulateMesh overrides and mesh effects) is rebuilt when marked dirty, once a frame.
+// Stand-in for UnityEngine.UI Graphic, MaskableGraphic, Image, RawImage, Shadow, VertexHelper and UIVertex (Unity UI
+// package). A graphic keeps colour, material and raycastTarget; its mesh (a quad over its rect, then OnPopulateMesh
+// overrides) is rebuilt when marked dirty, once a frame. Shadow draws nothing.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public interface ICanvasElement { }
-    public interface IClippable { }
-    public interface IMaskable { }
-    public interface ILayoutElement { }
-    public interface IMaterialModifier { Material GetModifiedMaterial(Material baseMaterial); }
-    public interface ICanvasRaycastFilter { bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera); }
-
     public struct UIVertex
     {
         public Vector3 position;
@@ -25,9 +18,6 @@ namespace UnityEngine.UI
         internal readonly List<UIVertex> verts = new();
         internal readonly List<int> indices = new();
 
-        public int currentVertCount => verts.Count;
-        public int currentIndexCount => indices.Count;
-
         public void Clear()
         {
             verts.Clear();
@@ -36,7 +26,6 @@ namespace UnityEngine.UI
 
         public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = verts[i];
         public void SetUIVertex(UIVertex vertex, int i) => verts[i] = vertex;
-        public void AddVert(UIVertex v) => verts.Add(v);
         public void AddVert(Vector3 position, Color color, Vector4 uv0) => verts.Add(new UIVertex { position = position, color = color, uv0 = uv0 });
 
         public void AddTriangle(int idx0, int idx1, int idx2)
@@ -48,7 +37,7 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public abstract class Graphic : UIBehaviour, ICanvasElement
+    public abstract class Graphic : UIBehaviour
     {
         private static readonly List<Graphic> Dirty = new();
         private static Material s_DefaultMaterial;
@@ -60,8 +49,6 @@ namespace UnityEngine.UI
 
         /// <summary>The mesh last built (vertices and triangle indices).</summary>
         internal VertexHelper mesh;
-
-        public static Material defaultGraphicMaterial => s_DefaultMaterial ??= new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
 
         public virtual Color color
         {
@@ -78,13 +65,13 @@ namespace UnityEngine.UI
 
         public virtual Material material
         {
-            get => m_Material != null ? m_Material : defaultGraphicMaterial;
+            get => m_Material != null
+                ? m_Material
+                : s_DefaultMaterial ??= new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
             set => m_Material = value;
         }
 
         public RectTransform rectTransform => transform as RectTransform;
-
-        public Canvas canvas => GetComponentInParent<Canvas>();
 
         public virtual void SetVerticesDirty()
         {
@@ -109,13 +96,6 @@ namespace UnityEngine.UI
                     g.mesh ??= new VertexHelper();
                     g.mesh.Clear();
                     g.OnPopulateMesh(g.mesh);
-                    foreach (var effect in g.GetComponents<BaseMeshEffect>())
-                    {
-                        if (effect.isActiveAndEnabled)
-                        {
-                            effect.ModifyMesh(g.mesh);
-                        }
-                    }
                 }
             }
         }
@@ -136,20 +116,19 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic, IClippable, IMaskable, IMaterialModifier
+    public abstract class MaskableGraphic : Graphic
     {
-        public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
     }
 
-    public class Image : MaskableGraphic, ILayoutElement
+    public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public enum Type { Simple, Filled }
+        public enum FillMethod { Radial360 }
 
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private float m_FillAmount = 1f;
         public Type type;
-        public FillMethod fillMethod = FillMethod.Radial360;
+        public FillMethod fillMethod;
 
         public Sprite sprite
         {
@@ -210,49 +189,7 @@ namespace UnityEngine.UI
         protected override void OnPopulateMesh(VertexHelper vh) => AddQuad(vh, m_UVRect);
     }
 
-    [RequireComponent(typeof(Graphic))]
-    public abstract class BaseMeshEffect : UIBehaviour
+    public class Shadow : UIBehaviour
     {
-        protected Graphic graphic => GetComponent<Graphic>();
-
-        public abstract void ModifyMesh(VertexHelper vh);
-
-        protected override void OnEnable() => Refresh();
-        protected override void OnDisable() => Refresh();
-
-        private void Refresh()
-        {
-            var g = graphic;
-            if (g != null)
-            {
-                g.SetVerticesDirty();
-            }
-        }
-    }
-
-    /// <summary>Adds a copy of the mesh offset by effectDistance in effectColor.</summary>
-    public class Shadow : BaseMeshEffect
-    {
-        public Color effectColor = new(0f, 0f, 0f, 0.5f);
-        public Vector2 effectDistance = new(1f, -1f);
-        public bool useGraphicAlpha = true;
-
-        public override void ModifyMesh(VertexHelper vh)
-        {
-            int n = vh.currentVertCount, ni = vh.currentIndexCount;
-            for (var i = 0; i < n; i++)
-            {
-                var v = vh.verts[i];
-                v.position += new Vector3(effectDistance.x, effectDistance.y, 0f);
-                var c = effectColor;
-                c.a *= useGraphicAlpha ? v.color.a : 1f;
-                v.color = c;
-                vh.AddVert(v);
-            }
-            for (var i = 0; i < ni; i++)
-            {
-                vh.indices.Add(vh.indices[i] + n);
-            }
-        }
     }
 }

@@ -10,38 +10,13 @@ namespace UnityEngine.UI
 {
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
 
         public bool interactable = true;
         public Transition transition = Transition.ColorTint;
         public Graphic targetGraphic;
 
-        public virtual bool IsInteractable()
-        {
-            if (!interactable)
-            {
-                return false;
-            }
-            for (var t = transform; t != null; t = t.parent)
-            {
-                foreach (var g in t.GetComponents<CanvasGroup>())
-                {
-                    if (!g.enabled)
-                    {
-                        continue;
-                    }
-                    if (!g.interactable)
-                    {
-                        return false;
-                    }
-                    if (g.ignoreParentGroups)
-                    {
-                        return true;
-                    }
-                }
-            }
-            return true;
-        }
+        public virtual bool IsInteractable() => interactable && CanvasGroup.AllAbove(transform, g => g.interactable);
 
         // Unity uses these for the pressed look; here they only take the press, as the real ones do.
         public virtual void OnPointerDown(PointerEventData eventData) { }
@@ -79,15 +54,19 @@ namespace UnityEngine.UI
             set => Set(value, true);
         }
 
-        public ToggleGroup group
-        {
-            get => m_Group;
-            set => SetToggleGroup(value, true);
-        }
-
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
-        protected override void OnEnable() => SetToggleGroup(m_Group, false);
+        protected override void OnEnable()
+        {
+            if (m_Group != null && IsActive())
+            {
+                m_Group.RegisterToggle(this);
+                if (m_IsOn)
+                {
+                    m_Group.NotifyToggleOn(this);
+                }
+            }
+        }
 
         protected override void OnDisable()
         {
@@ -97,27 +76,7 @@ namespace UnityEngine.UI
             }
         }
 
-        private void SetToggleGroup(ToggleGroup newGroup, bool setMember)
-        {
-            if (m_Group != null)
-            {
-                m_Group.UnregisterToggle(this);
-            }
-            if (setMember)
-            {
-                m_Group = newGroup;
-            }
-            if (newGroup != null && IsActive())
-            {
-                newGroup.RegisterToggle(this);
-                if (m_IsOn)
-                {
-                    newGroup.NotifyToggleOn(this);
-                }
-            }
-        }
-
-        // In an active group, turning on turns the others off; the last one on stays on unless allowSwitchOff.
+        // In an active group, turning on turns the others off; the last one on stays on (no switching off).
         private void Set(bool value, bool sendCallback)
         {
             if (m_IsOn == value)
@@ -125,7 +84,7 @@ namespace UnityEngine.UI
                 return;
             }
             m_IsOn = value;
-            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive() && (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
+            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive() && (m_IsOn || !m_Group.AnyTogglesOn()))
             {
                 m_IsOn = true;
                 m_Group.NotifyToggleOn(this, sendCallback);
@@ -147,7 +106,6 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : UIBehaviour
     {
-        public bool allowSwitchOff;
         private List<Toggle> _toggles;
 
         private List<Toggle> Toggles => _toggles ??= new();
@@ -182,10 +140,10 @@ namespace UnityEngine.UI
 
         public bool AnyTogglesOn() => Toggles.Exists(t => t.isOn);
 
-        // Without allowSwitchOff one toggle must be on: the first one is switched on if none is.
-        protected override void Start()
+        // One toggle must be on: the first one is switched on if none is.
+        private void Start()
         {
-            if (!allowSwitchOff && !AnyTogglesOn() && Toggles.Count > 0)
+            if (!AnyTogglesOn() && Toggles.Count > 0)
             {
                 Toggles[0].isOn = true;
             }
@@ -202,56 +160,19 @@ namespace UnityEngine.UI
         [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private float m_Value;
-        public bool wholeNumbers;
         public SliderEvent onValueChanged = new();
-
-        public float minValue
-        {
-            get => m_MinValue;
-            set
-            {
-                m_MinValue = value;
-                Set(m_Value, true);
-            }
-        }
-
-        public float maxValue
-        {
-            get => m_MaxValue;
-            set
-            {
-                m_MaxValue = value;
-                Set(m_Value, true);
-            }
-        }
 
         public float value
         {
-            get => wholeNumbers ? Mathf.Round(m_Value) : m_Value;
-            set => Set(value, true);
-        }
-
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-
-        private void Set(float input, bool sendCallback)
-        {
-            var v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (wholeNumbers)
+            get => m_Value;
+            set
             {
-                v = Mathf.Round(v);
-            }
-            if (m_Value == v)
-            {
-                return;
-            }
-            m_Value = v;
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(v);
+                var v = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+                if (m_Value != v)
+                {
+                    m_Value = v;
+                    onValueChanged.Invoke(v);
+                }
             }
         }
 
@@ -265,28 +186,26 @@ namespace UnityEngine.UI
             if (rt != null && IsActive() && IsInteractable() && e.button == PointerEventData.InputButton.Left &&
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, e.position, e.pressEventCamera, out var local) && rt.rect.width > 0f)
             {
-                normalizedValue = Mathf.Clamp01((local.x - rt.rect.xMin) / rt.rect.width);
+                value = Mathf.Lerp(m_MinValue, m_MaxValue, (local.x - rt.rect.xMin) / rt.rect.width);
             }
         }
     }
 
-    /// <summary>Dragging (or the wheel) moves content's anchoredPosition along the enabled axes; unless Unrestricted,
-    /// content is kept covering the viewport (no elasticity or inertia). Content should be a direct child of the viewport.</summary>
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    /// <summary>Dragging moves content's anchoredPosition along the enabled axes; unless Unrestricted, content is kept
+    /// covering the ScrollRect's own rect (no elasticity or inertia). Content should be a direct child of it.</summary>
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum MovementType { Unrestricted, Elastic }
 
         public RectTransform content;
-        public RectTransform viewport;
         public bool horizontal = true;
         public bool vertical = true;
         public MovementType movementType = MovementType.Elastic;
-        public float scrollSensitivity = 1f;
         private Vector2 _pointerStart;
         private Vector2 _contentStart;
         private bool _dragging;
 
-        private RectTransform viewRect => viewport != null ? viewport : transform as RectTransform;
+        private RectTransform viewRect => transform as RectTransform;
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
@@ -309,24 +228,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnEndDrag(PointerEventData eventData) => _dragging = false;
-
-        public virtual void OnScroll(PointerEventData data)
-        {
-            if (!IsActive() || content == null)
-            {
-                return;
-            }
-            var d = new Vector2(data.scrollDelta.x, -data.scrollDelta.y);
-            if (vertical && !horizontal)
-            {
-                d = new Vector2(0f, Mathf.Abs(d.x) > Mathf.Abs(d.y) ? d.x : d.y);
-            }
-            else if (horizontal && !vertical)
-            {
-                d = new Vector2(Mathf.Abs(d.y) > Mathf.Abs(d.x) ? d.y : d.x, 0f);
-            }
-            MoveTo(content.anchoredPosition + d * scrollSensitivity);
-        }
 
         private void MoveTo(Vector2 target)
         {
