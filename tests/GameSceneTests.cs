@@ -70,6 +70,11 @@ public class GameSceneTests
         Step(0.25f);
         Assert.False(copy.gameObject.activeSelf);
         Assert.True(deckCard.IsEnable);
+
+        // Another card reuses the pooled copy, which takes that card's name.
+        Click("CardDeckPopup/Content/Slot (0)/Card_献血球");
+        Assert.Same(copy, Assert.Single(CardHandPopup.Instance.SelectedCard));
+        Assert.Equal("Card_献血球", copy.name);
         NoErrors();
     }
 

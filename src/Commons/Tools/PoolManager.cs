@@ -242,7 +242,7 @@ namespace Commons.Tools
                 _objectPools.Add(poolKey, pool = new ObjectPool());
             }
 
-            // A reused instance keeps whatever state it was recycled with, except position,
+            // A reused instance keeps whatever state it was recycled with, except name, position,
             // rotation and active flag; IPoolable.Spawn is where any further reset belongs.
             var instance = pool.GetInactive<T>();
 
@@ -254,6 +254,11 @@ namespace Commons.Tools
             {
                 // New instances are placed in local space here, then set in world space below.
                 instance = CreateNewInstance(original, position, objectName, poolType, poolKey);
+            }
+            else if (objectName != null)
+            {
+                // A reused instance takes the name asked for, as a new one does.
+                instance.name = objectName;
             }
             
             // 设置父节点
