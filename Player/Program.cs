@@ -6,8 +6,12 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Characters.Common;
+using Commons.Tools;
 using TMPro;
+using UI.Components;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -82,6 +86,12 @@ public static class Program
                 case "drag" when Numbers(4):
                     EngineHost.Drag(new Vector2(numbers[0], numbers[1]), new Vector2(numbers[2], numbers[3]));
                     break;
+                case "drag" when numbers.Length >= 3 && !numbers[^2..].Any(float.IsNaN):
+                    var name = string.Join(' ', rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)[..^2]);
+                    var from = Find(name);
+                    if (from == null) Console.WriteLine($"unknown object {name}");
+                    else EngineHost.Drag(ToWorld(EngineHost.ScreenPointOf(from)), new Vector2(numbers[^2], numbers[^1]));
+                    break;
                 case "scroll" when Numbers(1):
                     EngineHost.Scroll(numbers[0]);
                     break;
@@ -143,8 +153,79 @@ public static class Program
                 Console.WriteLine($"button {button.name}");
             }
         }
+        LookToggles();
+        LookSliders();
+        LookItems();
+        LookCamera();
+        LookCharacters();
+        LookSounds();
         Console.Out.Flush();
     }
+
+    /// <summary>Whether a control is shown and takes clicks.</summary>
+    private static bool Clickable(Behaviour control) =>
+        control.isActiveAndEnabled && Shown(control.transform) && Groups(control.transform, false)
+        && (control is not Selectable selectable || selectable.interactable);
+
+    private static void LookToggles()
+    {
+        foreach (var toggle in UnityEngine.Object.FindObjectsOfType<Toggle>().Where(Clickable))
+            Console.WriteLine($"toggle {toggle.name} {(toggle.isOn ? "on" : "off")}");
+        foreach (var toggle in UnityEngine.Object.FindObjectsOfType<ToggleSwitch>().Where(Clickable))
+            Console.WriteLine($"toggle {toggle.name} {(toggle.isOn ? "on" : "off")}");
+    }
+
+    /// <summary>Each slider's value and the world points of its two ends (sliders are on screen canvases).</summary>
+    private static void LookSliders()
+    {
+        foreach (var slider in UnityEngine.Object.FindObjectsOfType<Slider>().Where(Clickable))
+        {
+            var rt = (RectTransform)slider.transform;
+            Vector2 End(float x) => ToWorld(rt.TransformPoint(new Vector2(x, rt.rect.center.y)));
+            Vector2 a = End(rt.rect.xMin), b = End(rt.rect.xMax);
+            Console.WriteLine(FormattableString.Invariant(
+                $"slider {slider.name} {slider.value:0.##} from {a.x:0.##} {a.y:0.##} to {b.x:0.##} {b.y:0.##}"));
+        }
+    }
+
+    /// <summary>The other shown UI objects that take a pointer click (the inventory's items).</summary>
+    private static void LookItems()
+    {
+        foreach (var item in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(b => b is IPointerClickHandler
+                     && b.GetComponent<Selectable>() == null && b.GetComponent<ToggleSwitch>() == null && b.transform is RectTransform && Clickable(b)))
+            Console.WriteLine($"item {item.name}");
+    }
+
+    private static void LookCamera()
+    {
+        var cam = Camera.main;
+        if (cam == null) return;
+        var p = cam.transform.position;
+        Console.WriteLine(FormattableString.Invariant($"camera {p.x:0.##} {p.y:0.##} size {cam.orthographicSize:0.##}"));
+    }
+
+    /// <summary>The characters on the field: card name, position, health as the detail popup counts it, animation state.</summary>
+    private static void LookCharacters()
+    {
+        var pool = PoolManager.Instance;
+        if (pool == null) return;
+        foreach (var c in pool.ActiveAllies.Cast<Character>().Concat(pool.ActiveEnemies))
+        {
+            var p = c.transform.position;
+            float max = c.stats.MaxHealth, health = max - c.stats.LostHealth;
+            Console.WriteLine(FormattableString.Invariant(
+                $"{(c is Ally ? "ally" : "enemy")} {c.charName} at {p.x:0.##} {p.y:0.##} health {(int)health}/{(int)max} {c.animator.AnimState.ToString().ToLowerInvariant()}"));
+        }
+    }
+
+    private static void LookSounds()
+    {
+        foreach (var source in UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying))
+            Console.WriteLine(FormattableString.Invariant($"sound {source.clip.name} volume {source.volume:0.##}"));
+    }
+
+    /// <summary>A screen point as a world point through Camera.main.</summary>
+    private static Vector2 ToWorld(Vector3 screen) => Camera.main != null ? Camera.main.ScreenToWorldPoint(screen) : screen;
 
     /// <summary>Whether an object can be seen: not scaled to nothing, under CanvasGroups that show.</summary>
     private static bool Shown(Transform node)
