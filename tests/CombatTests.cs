@@ -52,6 +52,14 @@ public class CombatTests
         Assert.InRange(lhq.transform.position.x, baker.transform.position.x, startX - 5f);
         Assert.NotNull(Find("ParticleSystems/Skill_SwordHItBlood"));
         Assert.Contains(SoundManager.Instance.soundPool.activeSounds, s => s.clip.name.EndsWith("SFX_sword_swing"));
+
+        // The baker dies in the next swing, before its hit: the LHQ swings at no one and walks on.
+        Step(0.8f);
+        baker.KillSelf();
+        var x = lhq.transform.position.x;
+        Step(1.5f);
+        Assert.Equal(AnimState.Move, lhq.animator.AnimState);
+        Assert.True(lhq.transform.position.x < x);
         NoErrors();
     }
 

@@ -80,12 +80,14 @@ namespace Characters.Enemies
         private void OnSpineAttackEvent()
         {
             _isAttackEvent = true;
-            // The effect follows the nearest target in range; it needs one when the event fires.
+            // The effect follows the nearest target in range; with none left the swing hits nothing.
+            var target = combat.GetNearestTargetInAttackRange();
+            if (!target) return;
             EffectsManager.Instance.PlayEffect(swordHitEffectName,
                 transform.position + new Vector3(swordHitEffectOffset.x, swordHitEffectOffset.y),
                 new EffectParams
                 {
-                    followTarget = combat.GetNearestTargetInAttackRange().transform,
+                    followTarget = target.transform,
                     direction = animator.SkeletonDirection,
                 });
         }
