@@ -168,7 +168,9 @@ public class AllyTests
         Until(() => Flying.Length > 0, 6f);
         Assert.Equal(0f, enemy.stats.LostHealth);
         Until(() => enemy.stats.LostHealth > 0f, 3f);
-        Assert.True(neighbour.stats.LostHealth > 0f);
+        // The splash 0.5 away takes GLB's attack halved by the falloff, then cut by defence.
+        var splash = glb.stats.AttackOrigin * 0.5f * 100f / (100f + neighbour.stats.Defense);
+        Assert.InRange(neighbour.stats.LostHealth, splash * 0.95f, splash * 1.05f);
 
         // The next melon's target dies in flight (and GLB with it, so no other melon follows):
         // it lands on nothing, sparing the neighbour.

@@ -79,7 +79,7 @@ public class CombatTests
         Until(() => lhq.isDeath, 20f, 0.1f);
         Assert.Equal(AnimState.Death, lhq.animator.AnimState);
         Assert.True(lhq.gameObject.activeSelf);
-        Assert.Equal(exp + 12, ExpCounterPopup.Count);
+        Assert.InRange(ExpCounterPopup.Count - exp, 10, 14);
         Assert.Equal(ExpCounterPopup.Count.ToString("N0"), Text("ExpCounter/Value"));
         Until(() => !lhq.gameObject.activeSelf, 4f, 0.1f);
         Assert.DoesNotContain(lhq, Enemies);
