@@ -119,6 +119,9 @@ public class DetailTests
         Assert.Empty(jg.equipManager.EquipList);
         Assert.Equal(12, InInventory().Length);
         Assert.Equal(2, InInventory("Equip_IronSword").Length);
+        Click("Equip_CritGloves");
+        Step(0.5f);
+        Assert.Equal("暴击率 +15%\n暴击倍率 +50%\n", Text("StatsDescription"));
         NoErrors();
     }
 

@@ -97,10 +97,10 @@ namespace Items.Equipments
                         desc.Append($"+{modifier.value}");
                         break;
                     case > 0f:
-                        desc.Append($"+{modifier.value * 100f}%");
+                        desc.Append($"+{modifier.value * 100f:0.##}%");
                         break;
                     case >= -1f and < 0f:
-                        desc.Append($"-{-modifier.value * 100f}%");
+                        desc.Append($"-{-modifier.value * 100f:0.##}%");
                         break;
                     case < -1f:
                         desc.Append($"-{-modifier.value}");
