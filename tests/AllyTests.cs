@@ -106,6 +106,12 @@ public class AllyTests
         Assert.False(syg.IsEnable);
         EngineHost.Click(syg.gameObject);
         Assert.False(syg.isGlow);
+
+        // An item's details open, their Equip button, hidden at scale 0, takes no click meant for a cell.
+        BreadCounterPopup.Instance.AddBread(50);
+        Click("InventoryButton");
+        Click("Equip_IronSword");
+        Assert.NotNull(Place("JG_A1", 5, 0));
         NoErrors();
     }
 

@@ -140,7 +140,9 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>A rect scaled to nothing contains no point.</summary>
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) =>
+            rect.lossyScale.x != 0f && rect.lossyScale.y != 0f &&
             ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local) && rect.rect.Contains(local);
     }
 }
