@@ -276,6 +276,7 @@ public static class GameSceneBuilder
         var hand = Panel<CardHandPopup>("CardHandPopup", parent, new Vector2(-860f, 0f), new Vector2(200f, 1080f), null,
             DynamicUIType.Fly, new Vector2(-1160f, 0f), false);
         var content = B.UI("Content", hand.transform, new Vector2(0f, 420f), new Vector2(GamePrefabs.CardSize.x, 0f));
+        B.Add<VerticalLayoutGroup>(content);
         return B.Add<CardHandPopup>(hand.gameObject,
             ("content", content),
             ("cardPlaceholder", Resources.Load<RectTransform>(GamePrefabs.CardPlaceholder)));

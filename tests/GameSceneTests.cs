@@ -55,6 +55,7 @@ public class GameSceneTests
         Assert.NotEqual(deckCard.transform.position, copy.transform.position);
         Assert.False(deckCard.IsEnable);
         Step(0.3f);
+        var top = copy.transform.position;
         Assert.Equal("Content", copy.transform.parent.name);
         Assert.Equal("CardHandPopup", copy.transform.parent.parent.name);
 
@@ -75,6 +76,13 @@ public class GameSceneTests
         Click("CardDeckPopup/Content/Slot (0)/Card_献血球");
         Assert.Same(copy, Assert.Single(CardHandPopup.Instance.SelectedCard));
         Assert.Equal("Card_献血球", copy.name);
+
+        // A card sent back leaves no gap: the one below it moves up to the top.
+        Click("CardDeckPopup/Content/Slot (2)/Card_瓜兰巴");
+        Step(0.4f);
+        Click("CardHandPopup/Content/Card_献血球");
+        Step(0.4f);
+        Assert.Equal(top, HandCard("GLB_A1").transform.position);
         NoErrors();
     }
 
