@@ -61,9 +61,9 @@ public static class GameSceneBuilder
         var markCards = B.UI("MarkCards", sceneCanvas.transform, Vector2.zero, Vector2.zero);
         var cellGuides = B.Group(B.UI("CellGuides", sceneCanvas.transform, Vector2.zero, Vector2.zero), false);
 
-        // The map: MapDragger keeps the camera inside its box; drawn behind everything.
+        // The map: MapDragger keeps the camera inside its box (the view fits at size 10); drawn behind everything.
         var map = B.Object("Map");
-        B.Add<BoxCollider2D>(map).size = new Vector2(36f, 14f);
+        B.Add<BoxCollider2D>(map).size = new Vector2(36f, 20f);
         B.Add<SpriteRenderer>(map).sortingOrder = -100;
         B.Add<MapDragger>(map);
 

@@ -178,6 +178,7 @@ public class SettingsTests
 
         EngineHost.Scroll(-1f);
         Assert.Equal(8f, Camera.orthographicSize);
+        Assert.Equal(0f, Camera.transform.position.y, 3);
         Assert.Equal(0.533f, SoundManager.SceneVolume, 3);
         NoErrors();
     }
@@ -186,7 +187,7 @@ public class SettingsTests
     public void MapRules_CameraStaysInTheMapAndZoomIsLimited()
     {
         StartCombat();
-        // Size 6 at 16:9 on a 36 x 14 map: x within +-(18 - 10.67); y stays 0 from size 4 up.
+        // Size 6 at 16:9 on a 36 x 20 map: x within +-(18 - 10.67); y stays 0 from size 4 up.
         EngineHost.Drag(Vector2.zero, new Vector2(-30f, 3f));
         Step(0.5f);
         Assert.Equal(7.33f, Camera.transform.position.x, 2);
@@ -195,10 +196,10 @@ public class SettingsTests
         EngineHost.Scroll(5f);
         Assert.Equal(2f, Camera.orthographicSize);
         Assert.Equal(1f, SoundManager.SceneVolume);
-        // Zoomed in, y pans too, within +-(7 - 2).
-        EngineHost.Drag(Vector2.zero, new Vector2(0f, -8f));
+        // Zoomed in, y pans too, within +-(10 - 2).
+        EngineHost.Drag(Vector2.zero, new Vector2(0f, -12f));
         Step(0.5f);
-        Assert.Equal(5f, Camera.transform.position.y, 3);
+        Assert.Equal(8f, Camera.transform.position.y, 3);
 
         EngineHost.Scroll(-2f);
         Assert.Equal(6f, Camera.orthographicSize);
