@@ -7,10 +7,10 @@ namespace DG.Tweening
     public enum Ease
     {
         Linear = 1,
-        InSine, OutSine, InOutSine,
-        InQuad, OutQuad, InOutQuad,
-        InCubic, OutCubic, InOutCubic,
-        InBack = 26, OutBack, InOutBack
+        InSine,
+        OutQuad = 6, InOutQuad,
+        InCubic, InOutCubic = 10,
+        InBack = 26, OutBack
     }
 
     public enum LoopType
@@ -29,24 +29,20 @@ namespace DG.Tweening
             if (ease == Ease.Linear) return t;
             if (t <= 0f || t >= 1f) return t <= 0f ? 0f : 1f;
             int family = ((int)ease - 2) / 3, kind = ((int)ease - 2) % 3;
-            if (kind == 0) return In(family, t, false);
-            if (kind == 1) return 1f - In(family, 1f - t, false);
-            return t < 0.5f ? In(family, 2f * t, true) * 0.5f : 1f - In(family, 2f - 2f * t, true) * 0.5f;
+            if (kind == 0) return In(family, t);
+            if (kind == 1) return 1f - In(family, 1f - t);
+            return t < 0.5f ? In(family, 2f * t) * 0.5f : 1f - In(family, 2f - 2f * t) * 0.5f;
         }
 
-        // Families 0-2: Sine, Quad, Cubic; otherwise Back (family 8), whose overshoot is larger for InOut.
-        static float In(int family, float t, bool inOut)
+        // Families 0-2: Sine, Quad, Cubic; otherwise Back (family 8).
+        static float In(int family, float t)
         {
             switch (family)
             {
                 case 0: return 1f - MathF.Cos(t * MathF.PI / 2f);
                 case 1: return t * t;
                 case 2: return t * t * t;
-                default:
-                {
-                    float s = inOut ? BackOvershoot * 1.525f : BackOvershoot;
-                    return t * t * ((s + 1f) * t - s);
-                }
+                default: return t * t * ((BackOvershoot + 1f) * t - BackOvershoot);
             }
         }
     }

@@ -16,24 +16,11 @@ namespace UnityEngine.UI
     public class VertexHelper
     {
         internal readonly List<UIVertex> verts = new();
-        internal readonly List<int> indices = new();
 
-        public void Clear()
-        {
-            verts.Clear();
-            indices.Clear();
-        }
-
+        public void Clear() => verts.Clear();
         public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = verts[i];
         public void SetUIVertex(UIVertex vertex, int i) => verts[i] = vertex;
         public void AddVert(Vector3 position, Color color, Vector4 uv0) => verts.Add(new UIVertex { position = position, color = color, uv0 = uv0 });
-
-        public void AddTriangle(int idx0, int idx1, int idx2)
-        {
-            indices.Add(idx0);
-            indices.Add(idx1);
-            indices.Add(idx2);
-        }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -46,9 +33,6 @@ namespace UnityEngine.UI
         [SerializeField] protected Material m_Material;
         public bool raycastTarget = true;
         private bool _dirty;
-
-        /// <summary>The mesh last built (vertices and triangle indices).</summary>
-        internal VertexHelper mesh;
 
         public virtual Color color
         {
@@ -93,9 +77,7 @@ namespace UnityEngine.UI
                 g._dirty = false;
                 if (g != null && g.isActiveAndEnabled)
                 {
-                    g.mesh ??= new VertexHelper();
-                    g.mesh.Clear();
-                    g.OnPopulateMesh(g.mesh);
+                    g.OnPopulateMesh(new VertexHelper());
                 }
             }
         }
@@ -111,8 +93,6 @@ namespace UnityEngine.UI
             vh.AddVert(new Vector3(r.xMin, r.yMax, 0f), color, new Vector4(uv.xMin, uv.yMax, 0f, 0f));
             vh.AddVert(new Vector3(r.xMax, r.yMax, 0f), color, new Vector4(uv.xMax, uv.yMax, 0f, 0f));
             vh.AddVert(new Vector3(r.xMax, r.yMin, 0f), color, new Vector4(uv.xMax, uv.yMin, 0f, 0f));
-            vh.AddTriangle(0, 1, 2);
-            vh.AddTriangle(2, 3, 0);
         }
     }
 

@@ -191,16 +191,13 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>Dragging moves content's anchoredPosition along the enabled axes; unless Unrestricted, content is kept
-    /// covering the ScrollRect's own rect (no elasticity or inertia). Content should be a direct child of it.</summary>
+    /// <summary>Dragging moves content's anchoredPosition along the enabled axes (no clamping, elasticity or inertia).
+    /// Content should be a direct child of it.</summary>
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
-        public enum MovementType { Unrestricted, Elastic }
-
         public RectTransform content;
         public bool horizontal = true;
         public bool vertical = true;
-        public MovementType movementType = MovementType.Elastic;
         private Vector2 _pointerStart;
         private Vector2 _contentStart;
         private bool _dragging;
@@ -232,28 +229,7 @@ namespace UnityEngine.UI
         private void MoveTo(Vector2 target)
         {
             var pos = content.anchoredPosition;
-            var view = viewRect.rect;
-            var r = content.rect;
-            Vector2 min = target + r.min, max = target + r.max;
-            float x = horizontal ? target.x : pos.x, y = vertical ? target.y : pos.y;
-            if (movementType != MovementType.Unrestricted)
-            {
-                x += horizontal ? Keep(min.x, max.x, view.xMin, view.xMax, content.pivot.x) : 0f;
-                y += vertical ? Keep(min.y, max.y, view.yMin, view.yMax, content.pivot.y) : 0f;
-            }
-            content.anchoredPosition = new Vector2(x, y);
-        }
-
-        // Offset that keeps [min,max] covering [vMin,vMax]; content smaller than the view is held at its pivot side.
-        private static float Keep(float min, float max, float vMin, float vMax, float pivot)
-        {
-            var excess = (vMax - vMin) - (max - min);
-            if (excess > 0f)
-            {
-                min -= excess * pivot;
-                max += excess * (1f - pivot);
-            }
-            return min > vMin ? vMin - min : max < vMax ? vMax - max : 0f;
+            content.anchoredPosition = new Vector2(horizontal ? target.x : pos.x, vertical ? target.y : pos.y);
         }
     }
 }
