@@ -61,9 +61,9 @@ public static class GameSceneBuilder
         var markCards = B.UI("MarkCards", sceneCanvas.transform, Vector2.zero, Vector2.zero);
         var cellGuides = B.Group(B.UI("CellGuides", sceneCanvas.transform, Vector2.zero, Vector2.zero), false);
 
-        // The map: MapDragger keeps the camera inside its box; drawn behind everything.
+        // The map: MapDragger keeps the camera inside its box (the view fits at size 10); drawn behind everything.
         var map = B.Object("Map");
-        B.Add<BoxCollider2D>(map).size = new Vector2(36f, 14f);
+        B.Add<BoxCollider2D>(map).size = new Vector2(36f, 20f);
         B.Add<SpriteRenderer>(map).sortingOrder = -100;
         B.Add<MapDragger>(map);
 
@@ -276,6 +276,7 @@ public static class GameSceneBuilder
         var hand = Panel<CardHandPopup>("CardHandPopup", parent, new Vector2(-860f, 0f), new Vector2(200f, 1080f), null,
             DynamicUIType.Fly, new Vector2(-1160f, 0f), false);
         var content = B.UI("Content", hand.transform, new Vector2(0f, 420f), new Vector2(GamePrefabs.CardSize.x, 0f));
+        B.Add<VerticalLayoutGroup>(content);
         return B.Add<CardHandPopup>(hand.gameObject,
             ("content", content),
             ("cardPlaceholder", Resources.Load<RectTransform>(GamePrefabs.CardPlaceholder)));
