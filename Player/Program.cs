@@ -147,8 +147,7 @@ public static class Program
         }
         foreach (var button in UnityEngine.Object.FindObjectsOfType<Button>())
         {
-            if (button.isActiveAndEnabled && button.interactable && Shown(button.transform) && Groups(button.transform, false)
-                && (button.targetGraphic == null || button.targetGraphic.color.a > 0f))
+            if (Clickable(button) && (button.targetGraphic == null || button.targetGraphic.color.a > 0f))
             {
                 Console.WriteLine($"button {button.name}");
             }
@@ -169,10 +168,10 @@ public static class Program
 
     private static void LookToggles()
     {
-        foreach (var toggle in UnityEngine.Object.FindObjectsOfType<Toggle>().Where(Clickable))
-            Console.WriteLine($"toggle {toggle.name} {(toggle.isOn ? "on" : "off")}");
-        foreach (var toggle in UnityEngine.Object.FindObjectsOfType<ToggleSwitch>().Where(Clickable))
-            Console.WriteLine($"toggle {toggle.name} {(toggle.isOn ? "on" : "off")}");
+        var toggles = UnityEngine.Object.FindObjectsOfType<Toggle>().Select(t => (t as Behaviour, t.isOn))
+            .Concat(UnityEngine.Object.FindObjectsOfType<ToggleSwitch>().Select(t => (t as Behaviour, t.isOn)));
+        foreach (var (toggle, on) in toggles.Where(t => Clickable(t.Item1)))
+            Console.WriteLine($"toggle {toggle.name} {(on ? "on" : "off")}");
     }
 
     /// <summary>Each slider's value and the world points of its two ends (sliders are on screen canvases).</summary>
