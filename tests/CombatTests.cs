@@ -113,7 +113,7 @@ public class CombatTests
     }
 
     [Fact]
-    public void Waves_EveryFiftySeconds_TheThirdBringsCheemsAndBuffDogeAtItsLevel()
+    public void Waves_EveryFiftySeconds_TheSecondBringsCheemsAndTheThirdBuffDogeAtItsLevel()
     {
         StartCombat(1, 4f, 0f, 0f);
         var seen = new List<(float time, string id, int level, int row)>();
@@ -133,7 +133,9 @@ public class CombatTests
             }
         }
         Assert.All(seen.Where(s => s.time < 50f), s => Assert.Equal(("LHQ_E1", 1), (s.id, s.level)));
-        Assert.All(seen.Where(s => s.time > 50f && s.time < 100f), s => Assert.Equal(("LHQ_E1", 2), (s.id, s.level)));
+        var second = seen.Where(s => s.time > 50f && s.time < 100f).ToList();
+        Assert.Equal(new[] { "Cheems_E1", "LHQ_E1" }, second.Select(s => s.id).Distinct().OrderBy(id => id));
+        Assert.All(second, s => Assert.Equal(2, s.level));
         var third = seen.Where(s => s.time > 100f).ToList();
         Assert.Equal(new[] { "BuffDoge_E1", "Cheems_E1", "LHQ_E1" }, third.Select(s => s.id).Distinct().OrderBy(id => id));
         Assert.All(third, s => Assert.Equal(3, s.level));

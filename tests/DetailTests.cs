@@ -78,6 +78,7 @@ public class DetailTests
     {
         StartCombat(3, 3f, 0f, 3f);
         var jg = Place("JG_A1", 2, 3, 6f);
+        var cxk = Place("CXK_A1", 5, 6, 6f);
         // A second set, added as combat start adds the first, fills a second page and shows it.
         foreach (var equip in SpawnFactory.SpawnAllEquip()) GameManager.Instance.inventoryPopup.AddEquip(equip);
         Click("InventoryButton");
@@ -122,6 +123,16 @@ public class DetailTests
         Click("Equip_CritGloves");
         Step(0.5f);
         Assert.Equal("暴击率 +15%\n暴击倍率 +50%\n", Text("StatsDescription"));
+
+        // Two items onto another ally empty the second page, which is parked; the next drop takes it back and the arrows follow.
+        foreach (var equip in new[] { InInventory("Equip_IronSword")[0], InInventory("Equip_Telescope")[0] })
+        {
+            Assert.True(cxk.equipManager.AddEquip(equip));
+            GlobalEvents.NotifyOnEquipAddedToCharacter(equip);
+        }
+        Step(0.5f);
+        GameManager.Instance.inventoryPopup.AddEquip(SpawnFactory.SpawnEquipByRandom());
+        Assert.Equal((0f, 1f), (Find<CanvasGroup>("NextPageButton").alpha, Find<CanvasGroup>("LastPageButton").alpha));
         NoErrors();
     }
 

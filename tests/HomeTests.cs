@@ -1,3 +1,4 @@
+using System.Linq;
 using Commons.Sounds;
 using TMPro;
 using UnityEngine;
@@ -54,7 +55,9 @@ public class HomeTests
         Assert.InRange(text.alpha, 0.6f, 0.8f);
 
         Assert.NotNull(Playing(SoundName.SFX_ui_click_2));
-        Assert.NotNull(Playing(SoundName.SFX_ui_enter_portal));
+        // A second press during the zoom starts nothing again.
+        EngineHost.Click(start);
+        Assert.Single(SoundManager.Instance.soundPool.activeSounds, s => s.clip.name.EndsWith(nameof(SoundName.SFX_ui_enter_portal)));
         Assert.True(Find<RectTransform>("ScaledScene").localScale.x > 1.5f);
         Step(1.35f);
         Assert.InRange(Find<CanvasGroup>("[SceneManager]").alpha, 0.2f, 0.8f);

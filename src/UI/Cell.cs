@@ -44,12 +44,11 @@ namespace UI
             // 5 gives 2.1 - 5.5 = -3.4.
             pointPos = new Vector3(transform.position.x, 2.1f - 1.1f * row, 0);
 
-            // Columns 0-7 interpolate the card's x offset from -13 up to 0 (col 7 reaches 0).
-            // Columns 8-11 use col / 4, which is above 1 and clamped by Lerp, so all of them get
-            // 7.
+            // Columns 0-7 interpolate the card's x offset from -13 up to 0 (col 7 reaches 0), and
+            // columns 8-11 go on from there up to 7.
             cardOnCellOffsetPositionX = col < 8
                 ? Mathf.Lerp(-13, 0, col / 7f)
-                : Mathf.Lerp(0, 7, col / 4f);
+                : Mathf.Lerp(0, 7, (col - 7) / 4f);
 
             // Rows nearer the top shrink the offset: row 0 keeps 78% of it and row 5 keeps all of
             // it.

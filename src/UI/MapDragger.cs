@@ -87,13 +87,13 @@ namespace UI
             switch (touch.phase)
             {
                 case TouchPhase.Began:
+                    MoveDistanceSqr = 0;
                     // A touch that starts over UI never drags the map, even when it moves later.
                     if (UIRaycastDetector.IsPointerOverUI())
                     {
                         _isDraggingWithTouch = false;
                         break;
                     }
-                    MoveDistanceSqr = 0;
                     HandleBeginDrag(touch.position);
                     _isDraggingWithTouch = true;
                     break;
@@ -103,7 +103,7 @@ namespace UI
                     break;
 
                 case TouchPhase.Ended:
-                    HandleEndDrag();
+                    if (_isDraggingWithTouch) HandleEndDrag();
                     break;
 
                 case TouchPhase.Canceled:
@@ -230,8 +230,9 @@ namespace UI
             // Using the DOMove method of the Transform component
             if (_tweener == null || !_tweener.IsPlaying())
             {
-                // A single tween is reused. A running one is retargeted and restarted, so the
-                // camera eases toward the newest position over 0.2 s.
+                // A running tween is retargeted and restarted, so the camera eases toward the newest
+                // position over 0.2 s; a finished one is killed and replaced.
+                _tweener?.Kill();
                 _tweener = _camera.transform.DOMove(_cameraPosition, 0.2f).SetAutoKill(false);
             }
             else

@@ -42,9 +42,18 @@ namespace Manager.Scenes
             // active.
             _timer = 100f;
 
-            // The lambda is never unsubscribed, so the static event keeps a reference to this
-            // manager after it is destroyed.
-            GlobalEvents.OnGameStateChanged += isStart => { _isSpawning = isStart; };
+            // A static event that outlives this manager, so OnDestroy removes the handler.
+            GlobalEvents.OnGameStateChanged += OnGameStateChanged;
+        }
+
+        private void OnDestroy()
+        {
+            GlobalEvents.OnGameStateChanged -= OnGameStateChanged;
+        }
+
+        private void OnGameStateChanged(bool isStart)
+        {
+            _isSpawning = isStart;
         }
 
         public void SpawnCycle()
@@ -129,7 +138,7 @@ namespace Manager.Scenes
             {
                 enemyId = "Cheems_E1",
                 level = 2,
-                interval = 60f,
+                interval = 20f,
                 timer = UnityEngine.Random.Range(0, 10)
             });
         }

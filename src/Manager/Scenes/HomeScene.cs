@@ -162,6 +162,7 @@ namespace Manager.Scenes
         /// </summary>
         private void OnStartButtonClick()
         {
+            if (_isStart) return;
             _isStart = true;
             SoundManager.Instance.StopSound(MixerType.Music, 2f);
             // Voice fades over the same AnimDuration as the zoom, while music takes 2s.

@@ -79,7 +79,10 @@ namespace UI.Counter
                     // SetAutoKill(false) keeps the tween alive. A gain during a running punch
                     // restarts it instead of stacking a second punch.
                     if (_punchTween == null || _punchTween.IsComplete())
+                    {
+                        _punchTween?.Kill();
                         _punchTween = transform.DOPunchScale(Vector3.one * 0.07f, 0.3f).SetAutoKill(false);
+                    }
                     else _punchTween.Restart();
                     break;
                 case 0:

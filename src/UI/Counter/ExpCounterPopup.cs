@@ -44,7 +44,10 @@ namespace UI.Counter
                     
                 // The kept tween is restarted so overlapping gains do not stack punches.
                 if (_punchTween == null || _punchTween.IsComplete())
+                {
+                    _punchTween?.Kill();
                     _punchTween = transform.DOPunchScale(Vector3.one * 0.07f, 0.3f).SetAutoKill(false);
+                }
                 else _punchTween.Restart();
             }
 

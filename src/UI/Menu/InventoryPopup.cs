@@ -121,11 +121,12 @@ namespace UI.Menu
 
                 if (_unusedPageList.Count > 0)
                 {
-                    // A reused page becomes active but _currentPage and the arrows are only
-                    // updated later, through GetPageEmptySlot.
                     _pageList.Add(_unusedPageList[0]);
                     _unusedPageList[0].Active(true);
                     _unusedPageList.Remove(_unusedPageList[0]);
+
+                    _currentPage = _pageList.Count - 1;
+                    _onPageChanged();
                 }
                 else
                 {

@@ -96,6 +96,7 @@ namespace UI.Popups
         private bool _allyToggleLastIsOn;
         private bool _enemyToggleLastIsOn;
         private Card _lastSelectedCard;
+        private Coroutine _loadCardsCoroutine;
 
         private void OnAllyToggleChanged(bool isOn)
         {
@@ -104,7 +105,8 @@ namespace UI.Popups
             if (_allyToggleLastIsOn == isOn) return;
             _allyToggleLastIsOn = isOn;
             if (!isOn) return;
-            StartCoroutine(LoadCardsCoroutine(GameManager.Instance.allyDataSO.List));
+            if (_loadCardsCoroutine != null) StopCoroutine(_loadCardsCoroutine);
+            _loadCardsCoroutine = StartCoroutine(LoadCardsCoroutine(GameManager.Instance.allyDataSO.List));
         }
 
         private void OnEnemyToggleChanged(bool isOn)
@@ -112,7 +114,8 @@ namespace UI.Popups
             if (_enemyToggleLastIsOn == isOn) return;
             _enemyToggleLastIsOn = isOn;
             if (!isOn) return;
-            StartCoroutine(LoadCardsCoroutine(GameManager.Instance.enemyDataSO.List));
+            if (_loadCardsCoroutine != null) StopCoroutine(_loadCardsCoroutine);
+            _loadCardsCoroutine = StartCoroutine(LoadCardsCoroutine(GameManager.Instance.enemyDataSO.List));
         }
 
         private void OnClickGuideCard(Card card, bool highlight)
