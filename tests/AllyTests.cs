@@ -6,6 +6,7 @@ using Commons.CustomComponent;
 using Commons.Tools;
 using Items.Cards;
 using Items.Projectiles;
+using Items.SkillEffects;
 using Manager;
 using UI;
 using UI.Counter;
@@ -186,6 +187,39 @@ public class AllyTests
         var lost = neighbour.stats.LostHealth;
         Until(() => Flying.Length == 0, 3f);
         Assert.Equal(lost, neighbour.stats.LostHealth);
+        Assert.Null(Find("ParticleSystems/Skill_MelonExplosion"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void Melons_AnOwnerPolicyFirstLeavesTheHitOnTheTarget_TheSplashHitsEachEnemyOnceWithItsFalloff()
+    {
+        StartCombat(6);
+        // A melon that first guards its thrower, then hits with the damage it was thrown with.
+        var melon = Resources.Load<ProjectileSO>("SO/Projectiles/GLB_Melon").effects[0];
+        var hit = melon.policyDatas[0];
+        hit.referenceStats = ReferenceStatType.Damage;
+        var guard = new ProjectileEffect.PolicyData { policyType = PolicyType.Buff, modifierTarget = PolicyTarget.Owner,
+            modifierStatsName = "防御力", value = 0.5f, operation = Operation.FixedValue, duration = 5f, isAreaEffect = false };
+        melon.policyDatas = new[] { guard, hit };
+        var glb = Place("GLB_A1", 4, 2);
+        var defence = glb.stats.Defense;
+        var far = EnemyAt(9.8f, 4);
+        var near = EnemyAt(9.5f, 4);
+        var enemy = EnemyAt(9f, 4);
+        Until(() => enemy.stats.LostHealth > 0f, 12f);
+
+        void Took(Enemy e, float share)
+        {
+            var damage = glb.stats.AttackOrigin * share * 100f / (100f + e.stats.Defense);
+            Assert.InRange(e.stats.LostHealth, damage * 0.95f, damage * 1.05f);
+        }
+        Took(enemy, 1f);
+        // Both splashed enemies are at least half the radius away: the falloff halves the damage.
+        Took(near, 0.5f);
+        Took(far, 0.5f);
+        Assert.Equal(0f, glb.stats.LostHealth);
+        Assert.True(glb.stats.Defense > defence);
         NoErrors();
     }
 
@@ -195,7 +229,7 @@ public class AllyTests
         StartCombat();
         var lbw = Place("LBW_A1", 0, 2);
         var beans = lbw.GetComponentInChildren<SpriteNumber>();
-        Random.InitState(8);
+        Random.InitState(4);
         Enemy enemy = null;
         var seen = new List<(int beans, float crit)> { (20, lbw.stats.CritRate) };
         Assert.Equal("20万", beans.Number);

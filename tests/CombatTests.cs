@@ -4,7 +4,9 @@ using Characters.Common;
 using Characters.Controller;
 using Commons.Sounds;
 using Commons.Tools;
+using Items.BuffCards;
 using Items.Cards;
+using Items.SkillEffects;
 using Manager;
 using UI;
 using UI.Counter;
@@ -282,6 +284,42 @@ public class CombatTests
         lhq.transform.position = new Vector3(line - 0.5f, lhq.transform.position.y);
         Step(0.3f);
         Assert.Same(lhq, glb.combat.GetNearestTargetInAttackRange());
+        NoErrors();
+    }
+
+    [Fact]
+    public void Crits_AMelonRollsItsThrowersCrits_EvenOnAnEnemyThatNeverCrits()
+    {
+        StartCombat(2);
+        var glb = Place("GLB_A1", 4, 2);
+        var doge = SpawnFactory.SpawnEnemyInPosition(new Vector2(9f, CellManager.GetCell(4, 0).pointPos.y), "BuffDoge_E1");
+        var hits = new List<float>();
+        doge.eventManager.OnReceiveDamage += (_, damage) => hits.Add(damage);
+        Until(() => hits.Count == 10, 30f, 0.1f);
+        // GLB's crit rate lands a crit within 10 melons, at GLB's crit multiplier.
+        Assert.InRange(hits.Max() / hits.Min(), glb.stats.CritMult * 0.9f, glb.stats.CritMult * 1.1f);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Combo_AnAttackEndEffectWithPrimaryDamage_HitsOnceAndRaisesNoAttackEndAgain()
+    {
+        StartCombat(2);
+        var glb = Place("GLB_A1", 4, 2);
+        var ends = 0;
+        // Counted before the combo's own handler, and stopped there, so a re-raised attack end cannot recurse for ever.
+        glb.eventManager.OnAttackEnd += (_, _) => Assert.InRange(++ends, 1, 3);
+        var combo = Resources.Load<BuffCardSO>("SO/BuffCards/BuffCard_AllyCombo").effects[0].Clone();
+        combo.projectileProbability = 1f;
+        combo.policyDatas = new[] { new ProjectileEffect.PolicyData { policyType = PolicyType.Damage, value = 0.5f,
+            operation = Operation.Multiply, policyTarget = PolicyTarget.Owner, referenceStats = ReferenceStatType.Damage,
+            isSecondaryDamage = false, isAreaEffect = false } };
+        glb.buff.AddSkillEffect(combo, true);
+        var lhq = SpawnFactory.SpawnEnemyInPosition(new Vector2(9f, CellManager.GetCell(4, 0).pointPos.y), "LHQ_E1");
+        var hits = 0;
+        lhq.eventManager.OnReceiveDamage += (_, _) => hits++;
+        Until(() => ends > 0, 12f);
+        Assert.Equal((1, 2), (ends, hits));
         NoErrors();
     }
 

@@ -340,10 +340,7 @@ namespace Items.SkillEffects
             switch (data.applyPolicyMoment)
             {
                 case StatsPolicyMomentType.OnHit:
-                    // Start particles were already spawned in TriggerEffect, so instant effects
-                    // spawn them twice.
-                    if (data.startParticleDatas.Length > 0)
-                        SpawnParticles(atkContext.target, data.startPoint, data.startParticleDatas);
+                    // Start particles were already spawned in TriggerEffect.
                     HandleHitTarget(ref atkContext);
                     break;
                 case StatsPolicyMomentType.OnShoot:
@@ -353,10 +350,12 @@ namespace Items.SkillEffects
         }
 
         /// <summary>
-        /// Each policy decides its own target; atkContext.target is overwritten for later policies.
+        /// Each policy decides its own target, the hit target or the owner; atkContext.target is set
+        /// to it for that policy only.
         /// </summary>
         private void HandleHitTarget(ref AttackContext atkContext)
         {
+            var hitTarget = atkContext.target;
             if (HasMovementProjectile())
             {
                 if (!atkContext.target.isDeath)
@@ -370,7 +369,7 @@ namespace Items.SkillEffects
                 var target = policy.policyData.modifierTarget switch
                 {
                     PolicyTarget.Owner => _characterOwner,
-                    PolicyTarget.Target => atkContext.target,
+                    PolicyTarget.Target => hitTarget,
                     _ => throw new ArgumentOutOfRangeException()
                 };
 
@@ -380,8 +379,6 @@ namespace Items.SkillEffects
                 if (!CheckProbability(policy))
                     continue;
 
-                // Later policies with PolicyTarget.Target now see this character, which may be the
-                // owner.
                 atkContext.target = target;
 
                 if (policy.policyData.isAreaEffect)
@@ -399,14 +396,15 @@ namespace Items.SkillEffects
         {
             ApplySingleTargetEffect(policyData, ref atkContext);
 
-            var center = atkContext.target.position2D;
+            var centerTarget = atkContext.target;
+            var center = centerTarget.position2D;
             var size = Physics2D.OverlapCircle(center, policyData.effectRadius, GetContactFilter(policyData),
                 _areaHitResults);
 
             for (int i = 0; i < size; i++)
             {
                 var target = _areaHitResults[i].GetComponentInParent<Character>();
-                if (!target || target.isDeath || target == atkContext.target)
+                if (!target || target.isDeath || target == centerTarget)
                     continue;
 
                 var multiplier = 1f;
@@ -419,13 +417,8 @@ namespace Items.SkillEffects
                     multiplier = Mathf.Clamp01((policyData.effectRadius - distance) / policyData.effectRadius);
                 }
 
-                // This damage only feeds the Multiply path through ReferenceStatType.Damage;
-                // FixedValue ignores it.
-                var damage = policyData.value * multiplier;
+                // The hit's damage is kept, and the falloff is applied once to the computed value.
                 atkContext.target = target;
-                atkContext.damage = damage;
-                // The multiplier is applied again after value computation, so falloff hits
-                // Damage-referenced values twice.
                 ApplySingleTargetEffect(policyData, ref atkContext, multiplier);
             }
         }
@@ -454,10 +447,10 @@ namespace Items.SkillEffects
 
                     if (!policyData.isDisableCrit)
                     {
-                        // Crit is rolled from the receiving target's stats, not the owner's.
-                        crit = atkContext.target.stats.GetCriticalDamage(out _);
+                        // Crit is rolled from the owner's stats.
+                        crit = _characterOwner.stats.GetCriticalDamage(out _);
                         if (crit)
-                            value *= atkContext.target.stats.CritMult;
+                            value *= _characterOwner.stats.CritMult;
                     }
 
                     var attackInfo = new AttackInfo
@@ -470,8 +463,9 @@ namespace Items.SkillEffects
                     };
 
                     // Primary, non-secondary damage raises the owner's attack-end event once per
-                    // trigger; an OnAttackEnd-bound effect can retrigger from this.
-                    if (!_triggeredAttackHitEvent && !policyData.isSecondaryDamage)
+                    // trigger; an OnAttackEnd-bound effect raises none, as it would retrigger itself.
+                    if (!_triggeredAttackHitEvent && !policyData.isSecondaryDamage &&
+                        effectEventMoment != EffectEventMoment.OnAttackEnd)
                     {
                         _triggeredAttackHitEvent = true;
                         _characterOwner.eventManager.NotifyOnAttackEnd(new[] { atkContext.target }, value);
@@ -648,14 +642,16 @@ namespace Items.SkillEffects
             var targetEndPosition = context.attackContext.target;
             if (!context.isLoseTarget)
             {
-                // The end point is still updated this frame after the target is lost; later frames
-                // freeze it.
+                // Once the target is lost, the end point stays where it was last tracked.
                 if (targetEndPosition == null || targetEndPosition.isDeath)
                     context.isLoseTarget = true;
-
-                var newPosition = GetPosition(targetEndPosition, data.endPoint, data.endPointRelative, data.hitBodyPart);
-                // Smooths tracking at a rate of 20 per second toward the moving body part.
-                context.endPosition = Vector2.Lerp(context.endPosition, newPosition, Time.deltaTime * 20f);
+                else
+                {
+                    var newPosition = GetPosition(targetEndPosition, data.endPoint, data.endPointRelative,
+                        data.hitBodyPart);
+                    // Smooths tracking at a rate of 20 per second toward the moving body part.
+                    context.endPosition = Vector2.Lerp(context.endPosition, newPosition, Time.deltaTime * 20f);
+                }
             }
 
             float duration, progress;
@@ -679,13 +675,13 @@ namespace Items.SkillEffects
             // Treated as arrival just short of 1 to avoid waiting on float rounding.
             if (progress >= 0.99f)
             {
-                RemoveProjectile(context);
-
                 if (!context.isLoseTarget)
                 {
                     if (data.endParticleDatas.Length > 0)
                         SpawnParticles(targetEndPosition, data.endPoint, data.endParticleDatas);
                 }
+
+                RemoveProjectile(context);
 
                 // The hit still applies when the target was lost, and HandleHitTarget skips dead
                 // targets per policy.
@@ -717,7 +713,9 @@ namespace Items.SkillEffects
             }
 
             // A destroyed target falls back to the shadow's current height.
-            var onGroundHeight = targetEndPosition?.position2D.y ?? context.instance.shadow.position.y;
+            var onGroundHeight = targetEndPosition != null
+                ? targetEndPosition.position2D.y
+                : context.instance.shadow.position.y;
             if (data.hasShadow)
                 context.instance.shadow.position = new Vector2(position.x, onGroundHeight);
         }
