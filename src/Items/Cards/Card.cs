@@ -107,7 +107,7 @@ namespace Items.Cards
 
         private void Start()
         {
-            TransitionToState(CardState.Ready);
+            TransitionToStateByBreadCount();
             // The same owner check in OnDestroy keeps subscribe and unsubscribe paired; only hand
             // cards follow the bread count.
             if (cardOwner == CardOwner.CardHandPopup)
