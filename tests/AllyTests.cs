@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Characters.Common;
 using Characters.Controller;
 using Commons.CustomComponent;
@@ -146,6 +147,39 @@ public class AllyTests
     }
 
     [Fact]
+    public void J8_BakerDyingSquattingAtItsCell_PlaysTheSquatDeath()
+    {
+        StartCombat();
+        var jg = Place("JG_A1", 1, 3);
+        Until(() => jg.animator.AnimState == AnimState.Prepare && jg.animator.isReached, 10f);
+        jg.KillSelf();
+        var name = typeof(AnimationController).GetField("_curAnimName", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.Equal("baker/squat/death", name.GetValue(jg.animator));
+        NoErrors();
+    }
+
+    [Fact]
+    public void J8_CxkIdleAtItsCell_BuffsAgainOnceUnblocked()
+    {
+        StartCombat();
+        BreadCounterPopup.Instance.AddBread(1000);
+        var cxk = Place("CXK_A1", 2, 3, 6f);
+        Assert.True(cxk.animator.isReached);
+        // An enemy in front on the frame it arrives sends it to Idle at its cell.
+        var enemy = EnemyAt(cxk.position2D.x + 1.5f, 2);
+        Step(0.3f);
+        cxk.animator.SetAnimState(AnimState.Idle);
+        Step(1f);
+        Assert.Equal(AnimState.Idle, cxk.animator.AnimState);
+        enemy.DestroyCharacter();
+        Step(1f);
+        Assert.Equal(AnimState.Action, cxk.animator.AnimState);
+        var near = Place("JG_A1", 2, 2);
+        Until(() => near.buff.ContainsBuff("CXK_1A_BUFF"), 10f);
+        NoErrors();
+    }
+
+    [Fact]
     public void J8_JgBakesBreadThatFliesToTheCounter()
     {
         StartCombat();
@@ -236,6 +270,47 @@ public class AllyTests
         Assert.Equal(enemy.currentCell.pointPos.y, enemy.position2D.y, 3);
         Assert.True(enemy.stats.LostHealth > 0f);
         Until(() => syg.animator.AnimState == AnimState.Idle, 5f);
+        NoErrors();
+    }
+
+    [Fact]
+    public void J8_LbwWithNoEnemyLeft_StopsThrowingAndIdles()
+    {
+        EnterGame();
+        Step(4f);
+        var lbw = SpawnFactory.SpawnAlly(Find<Card>("Card_拉布文"), CellManager.GetCell(0, 2));
+        var enemy = EnemyAt(2.5f, 0);
+        Until(() => lbw.animator.AnimState == AnimState.Action, 10f);
+        // The only enemy on the field is pooled.
+        enemy.DestroyCharacter();
+        Step(1f);
+        Assert.Equal(AnimState.Idle, lbw.animator.AnimState);
+        NoErrors();
+    }
+
+    [Fact]
+    public void J8_SygDyingInFlight_DropsWhatItCarriesAndStaysDead()
+    {
+        StartCombat();
+        BreadCounterPopup.Instance.AddBread(1000);
+        var carrier = Place("SYG_A1", 5, 2);
+        var carried = EnemyAt(2f, 5);
+        var returner = SpawnFactory.SpawnAlly(HandCard("SYG_A1"), CellManager.GetCell(3, 2));
+        var dropped = EnemyAt(2f, 3);
+        // Killed while carrying: the enemy falls back to its row and walks again.
+        Until(() => carried.animator.AnimState == AnimState.Restrained, 12f);
+        carrier.KillSelf();
+        Step(2f);
+        Assert.Equal(AnimState.Move, carried.animator.AnimState);
+        Assert.False(carried.shadow.LockedY);
+        Assert.Equal(carried.currentCell.pointPos.y, carried.position2D.y, 3);
+        // Killed near the end of its flight back from a drop: the landing does not wake it, it fades and leaves.
+        Until(() => dropped.animator.AnimState == AnimState.Restrained, 12f);
+        Until(() => returner.animator.AnimState == AnimState.GoBack, 3f);
+        Until(() => Vector2.Distance(returner.SkeletonTransform.position, returner.position2D) < 0.5f, 3f);
+        returner.KillSelf();
+        Step(4f);
+        Assert.False(returner.gameObject.activeSelf);
         NoErrors();
     }
 }

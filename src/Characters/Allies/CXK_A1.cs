@@ -97,6 +97,11 @@ namespace Characters.Allies
                 LeaveCellCenter();
                 animator.SetAnimState(Controller.AnimState.Move);
             }
+            else if (!isEnemyInBlockedRange)
+            {
+                // Unblocked at its cell: back to buffing, as Move does on reaching it.
+                animator.SetAnimState(Controller.AnimState.Action);
+            }
         }
 
         protected override void TransitionToAction()

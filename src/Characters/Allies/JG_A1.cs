@@ -58,7 +58,7 @@ namespace Characters.Allies
 
         protected override string GetDeathAnimationName()
         {
-            return animator.isReached ? AnimName.baker_stand_death : AnimName.baker_squat_death;
+            return animator.isReached ? AnimName.baker_squat_death : AnimName.baker_stand_death;
         }
 
         //================================================================================

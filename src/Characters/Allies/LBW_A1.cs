@@ -233,7 +233,11 @@ namespace Characters.Allies
             var poolManager = PoolManager.Instance;
             var enemies = poolManager.ActiveEnemies;
             var count = enemies.Count;
-            if (count == 0) return false;
+            if (count == 0)
+            {
+                _targetEnemy = null;
+                return false;
+            }
 
             var attackRange = stats.AttRange;
             var sqrAttackRange = attackRange * attackRange;

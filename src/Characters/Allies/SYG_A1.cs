@@ -70,12 +70,22 @@ namespace Characters.Allies
         }
 
         /// <summary>
-        /// Both tweens are killed so callbacks do not run on a dead or pooled unit.
+        /// Both tweens are killed so callbacks do not run on a dead or pooled unit; a target still
+        /// being carried is dropped to its row and released.
         /// </summary>
         protected override void OnDeath()
         {
             base.OnDeath();
             _movementTweener?.Kill();
+            if (_followTweener.IsPlaying())
+            {
+                var target = _attackTarget;
+                CharacterHelper.FallCharacter(target, new Vector2(target.position2D.x, target.currentCell.pointPos.y), () =>
+                {
+                    target.shadow.LockedY = false;
+                    target.animator.Restrained(false);
+                });
+            }
             _followTweener?.Kill();
         }
 
@@ -214,7 +224,8 @@ namespace Characters.Allies
                 // Flips the skeleton to face back along the path; it is set to 1 again on landing.
                 animator.spineSkeleton.ScaleX = -1;
                 float flyDuration = GetFlyDuration(SkeletonTransform.position, _originalPosition);
-                SkeletonTransform.DOMove(_originalPosition, flyDuration).OnComplete(() =>
+                // Kept like the flight, so death or return kills it before its callbacks run.
+                _movementTweener = SkeletonTransform.DOMove(_originalPosition, flyDuration).OnComplete(() =>
                 {
                     animator.spineSkeleton.ScaleX = 1;
                     animator.PlayAnimation(Anim.eagle_go_back, AnimCount.Once, () =>
