@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Characters.Common;
 using Characters.Controller;
 using Commons.Sounds;
@@ -282,6 +283,97 @@ public class CombatTests
         lhq.transform.position = new Vector3(line - 0.5f, lhq.transform.position.y);
         Step(0.3f);
         Assert.Same(lhq, glb.combat.GetNearestTargetInAttackRange());
+        NoErrors();
+    }
+
+    [Fact]
+    public void DestroyCharacter_RecyclesOnceAfterItsDelay_ASpawnMeanwhileIsAnotherOne()
+    {
+        EnterGame();
+        var first = SpawnFactory.SpawnEnemyInRow(0, "LHQ_E1");
+        Step(0.1f);
+        first.DestroyCharacter(1f);
+        Assert.True(first.isDeath);
+        var second = SpawnFactory.SpawnEnemyInRow(1, "LHQ_E1");
+        Step(1.5f);
+        Assert.False(first.gameObject.activeSelf);
+        Assert.True(second.gameObject.activeSelf);
+        Assert.Contains(second, Enemies);
+        Assert.NotSame(second, SpawnFactory.SpawnEnemyInRow(2, "LHQ_E1"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void Levels_DefenceGrowsAlongItsOwnCurve()
+    {
+        EnterGame();
+        var lhq = SpawnFactory.SpawnEnemyInRow(0, "LHQ_E1");
+        Step(0.1f);
+        float defence = lhq.stats.Defense, attack = lhq.stats.AttackOrigin;
+        lhq.stats.SetLevel(5, false);
+        var curves = GameManager.Instance.curveDataSO;
+        Assert.Equal(defence * (1 + curves.Evaluate(Commons.CureName.Step18Growth3, 5)), lhq.stats.Defense, 3);
+        Assert.Equal(attack * (1 + curves.Evaluate(Commons.CureName.Step18Growth20, 5)), lhq.stats.AttackOrigin, 3);
+        NoErrors();
+    }
+
+    [Fact]
+    public void MixedAnimations_EveryRepeatPlaysBeforeTheClear_ALoneLoopingOneLoops()
+    {
+        EnterGame();
+        var lhq = SpawnFactory.SpawnEnemyInRow(0, "LHQ_E1");
+        Step(0.1f);
+        var state = lhq.animator.skeletonAnimation.AnimationState;
+        // Three plays of 0.3 s, then the track clears.
+        var hit = lhq.animator.PlayMixedAnimation("default/mixed_hit", 3);
+        Step(0.75f);
+        Assert.Same(hit.Animation, state.GetCurrent(1)?.Animation);
+        Step(0.5f);
+        Assert.Null(state.GetCurrent(1));
+
+        var loops = 0;
+        lhq.animator.SetMixedAnimations(new[] { "default/mixed_hit" }, true).Complete += _ => loops++;
+        Step(1f);
+        Assert.True(loops >= 3);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Buffs_ATimedBuffRemovedEarly_LeavesNoTimerToEndItsPermanentReturn()
+    {
+        EnterGame();
+        var lhq = SpawnFactory.SpawnEnemyInRow(0, "LHQ_E1");
+        Step(0.1f);
+        var attack = lhq.stats.AttackOrigin;
+        var modifier = new BuffModifier { statsName = StatsType.Attack, value = 0.5f, operation = ModifierOperation.CurrentMultIncrease };
+        var id = modifier.GetHashCode().ToString();
+        lhq.buff.AddBuff("default_buff_id", modifier, 1f);
+        lhq.buff.RemoveBuffById(id);
+        lhq.buff.AddBuff("default_buff_id", modifier);
+        Step(1.5f);
+        Assert.True(lhq.buff.ContainsBuff(id));
+        Assert.Equal(attack * 1.5f, lhq.stats.AttackOrigin, 3);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Voices_TheFirstIdleLinePlays_ASecondCopyLowersTheSharedChances()
+    {
+        StartCombat();
+        var jg = Place("JG_A1", 1, 3);
+        Until(() => jg.animator.AnimState == AnimState.Prepare, 10f);
+        Step(0.1f);
+        Assert.Contains(SoundManager.Instance.soundPool.activeSounds, s => s.clip.name.EndsWith("Voice_JG_A1_idle"));
+
+        VoiceTriggerData Chance(string table) => ((Dictionary<string, VoiceTriggerData>)typeof(VoiceController)
+            .GetField(table, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[jg.name];
+        Until(() => HandCard("JG_A1").cardState == CardState.Ready, 10f);
+        Place("JG_A1", 2, 3);
+        foreach (var chance in new[] { Chance("IdeleSoundProbability"), Chance("AttackSoundProbability") })
+        {
+            Assert.True(chance.count > 1);
+            Assert.Equal(chance.probability.Original / (1 + (chance.count - 1) * 0.5f), chance.probability.Value, 5);
+        }
         NoErrors();
     }
 

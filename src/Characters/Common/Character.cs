@@ -348,8 +348,8 @@ namespace Characters.Common
                     EffectsManager.Instance.PlayEffect(EffectName.UI_CharacterDeath, transform.position, "Character");
                 }
             }
-            // With an animation the character fades out when it ends. Without one, it is recycled
-            // at once.
+            // With an animation the character fades out when it ends. Without one, the caller
+            // (DestroyCharacter) recycles it.
             if (hasAnimation)
             {
                 animator.PlayAnimation
@@ -363,12 +363,7 @@ namespace Characters.Common
                     )
                 );
             }
-            else
-            {
-                PoolManager.Instance.Recycle(this);
-            }
-            // Listeners are notified last. In the no-animation path this is after Recycle has been
-            // requested.
+            // Listeners are notified last, before any recycle.
             OnDeath();
             eventManager.NotifyOnDeath(isNaturalDeath);
         }

@@ -107,6 +107,7 @@ namespace Characters.Controller
         public void Return()
         {
             _moveEnable = false;
+            _stepSound?.Stop();
             pathList.Clear();
             _curAnimName = null;
             skeletonAnimation.AnimationState.ClearTracks();
@@ -142,6 +143,8 @@ namespace Characters.Controller
         {
             _moveEnable = false;
             _stepSound?.Stop();
+            // Forgotten once stopped, since the sound pool may reuse it for another sound.
+            _stepSound = null;
         }
 
         private readonly Dictionary<string, Spine.AnimationState.TrackEntryEventDelegate> _eventHandlers =
@@ -278,11 +281,12 @@ namespace Characters.Controller
             if (playCount > 1)
             {
                 for (var i = 0; i < playCount - 1; i++)
-                    skeletonAnimation.AnimationState.AddAnimation(trackIndex, animationName, false, 0);
+                    entry = skeletonAnimation.AnimationState.AddAnimation(trackIndex, animationName, false, 0);
             }
 
-            // A looping mix (playCount 0) is never cleared automatically; the 0.2 second fade lets
-            // the main track show again.
+            // entry is the last play, so the track is cleared after all of them. A looping mix
+            // (playCount 0) is never cleared automatically; the 0.2 second fade lets the main track
+            // show again.
             if (isClearTrack && playCount != 0)
                 entry.Complete += _ =>
                 {
@@ -306,7 +310,8 @@ namespace Characters.Controller
             if (animationNames.Length == 0)
                 return null;
 
-            var entry = skeletonAnimation.AnimationState.SetAnimation(trackIndex, animationNames[0], false);
+            // A single name is also the last one, so it loops when loopLast is set.
+            var entry = skeletonAnimation.AnimationState.SetAnimation(trackIndex, animationNames[0], animationNames.Length == 1 & loopLast);
 
             for (var i = 1; i < animationNames.Length; i++)
             {

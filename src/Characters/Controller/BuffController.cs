@@ -200,6 +200,8 @@ namespace Characters.Controller
             }
             _stats.SplitModifiers(modifierList);
             _buffModifiersMaps.Remove(id);
+            // A timer left behind would remove a later buff under the same id.
+            _buffRemoveTimes.Remove(id);
         }
 
         /// <summary>
@@ -222,6 +224,7 @@ namespace Characters.Controller
             };
             _stats.SplitModifiers(in modifier);
             _buffModifiersMaps.Remove(modifier.GetHashCode().ToString());
+            _buffRemoveTimes.Remove(modifier.GetHashCode().ToString());
 
             Core.ToolKits.Log.Info($"{_character.currentCell.row}行{_character.currentCell.col}列{_character.charName}失去了buff: {statsName}");
         }

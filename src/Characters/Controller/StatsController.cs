@@ -331,7 +331,7 @@ namespace Characters.Controller
             var statsToUpdate = new Dictionary<string, float>
             {
                 { "攻击力", step18HealthAttackGrowth },
-                { "防御力", step18HealthAttackGrowth },
+                { "防御力", step18DefenseGrowth },
                 { "生命值", step18HealthAttackGrowth },
                 { "攻击速度", step18DefenseGrowth },
                 { "暴击率", step18DefenseGrowth },

@@ -82,8 +82,8 @@ namespace Characters.Controller
             _character.eventManager.OnDeath += OnDeath;
             _character.eventManager.OnReceiveDamage += OnReceiveDamage;
 
-            _attackSoundFirstPlay = false;
-            _idleSoundFirstPlay = false;
+            _attackSoundFirstPlay = true;
+            _idleSoundFirstPlay = true;
         }
 
         public void Start()
@@ -136,14 +136,18 @@ namespace Characters.Controller
             PlayReceiveDamageSound();
         }
 
+        /// <summary>
+        /// Idle and attack lines skip the sound group's own roll: the shared chance above already
+        /// stands for it, and a first play is not rolled at all.
+        /// </summary>
         public Sound PlayIdleSound()
         {
-            return _idleSound = SoundManager.Instance.PlaySound(_voiceGroup.idleSounds);
+            return _idleSound = SoundManager.Instance.PlaySound(_voiceGroup.idleSounds, false);
         }
 
         public Sound PlayAttackSound()
         {
-            return _attackSound = SoundManager.Instance.PlaySound(_voiceGroup.attackSounds);
+            return _attackSound = SoundManager.Instance.PlaySound(_voiceGroup.attackSounds, false);
         }
 
         public Sound PlayDeathSound()
@@ -165,7 +169,7 @@ namespace Characters.Controller
             if (AttackSoundProbability.TryGetValue(_character.name, out var triggerData))
             {
                 triggerData.count++;
-                var decay = Mathf.Min(1 + (triggerData.count - 1) * 0.5f, 1.0f);
+                var decay = Mathf.Max(1 + (triggerData.count - 1) * 0.5f, 1.0f);
                 triggerData.probability.ResetProbability(triggerData.probability.Original / decay);
             }
             else
@@ -181,7 +185,7 @@ namespace Characters.Controller
             if (IdeleSoundProbability.TryGetValue(_character.name, out triggerData))
             {
                 triggerData.count++;
-                var decay = Mathf.Min(1 + (triggerData.count - 1) * 0.5f, 1.0f);
+                var decay = Mathf.Max(1 + (triggerData.count - 1) * 0.5f, 1.0f);
                 triggerData.probability.ResetProbability(triggerData.probability.Original / decay);
                 return;
             }
