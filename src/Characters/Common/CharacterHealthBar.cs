@@ -23,6 +23,7 @@ namespace Characters.Common
         private readonly GameObject[] _showedEquip = new GameObject[3];
         private static readonly Vector3 TensDigitPos = new Vector3(-0.12f, 0, 0);
         private static readonly Vector3 UnitsDigitPos = new Vector3(0.12f, 0, 0);
+        private Tween _fadeTween;
 
         /// <summary>
         /// Runs in the editor. It expects children named Fill, LevelFrame and EquipSlotGroup, and
@@ -77,16 +78,18 @@ namespace Characters.Common
         }
         private void SetVisible(bool visible)
         {
+            // A fade still running is dropped, so a late fade-out cannot hide a shown bar.
+            _fadeTween?.Kill();
             if (visible)
             {
                 gameObject.SetActive(true);
                 // Activated before fading in so the fade is seen. On hiding, it is deactivated
                 // only after the 0.2 s fade ends.
-                DOVirtual.Float(0f, 1f, 0.2f, SetAlpha);
+                _fadeTween = DOVirtual.Float(0f, 1f, 0.2f, SetAlpha);
             }
             else
             {
-                DOVirtual.Float(1f, 0f, 0.2f, SetAlpha).OnComplete(() =>
+                _fadeTween = DOVirtual.Float(1f, 0f, 0.2f, SetAlpha).OnComplete(() =>
                 {
                     gameObject.SetActive(false);
                 });

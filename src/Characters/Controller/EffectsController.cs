@@ -51,6 +51,8 @@ namespace Characters.Controller
 
         public void Return()
         {
+            // Ends a highlight still on, so its breathing and flag do not outlive the spawn.
+            SetHighlight(false);
             EnableOutline(false);
             RestoreLayer();
         }

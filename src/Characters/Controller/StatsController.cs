@@ -125,6 +125,7 @@ namespace Characters.Controller
             Level = 1;
             levelUpCost = 0;
             _lostHealth = 0;
+            _prdCounter = 1;
             _statsModifiers.Clear();
             _finalStatsCache.Clear();
         }

@@ -117,6 +117,7 @@ namespace Characters.Controller
                 {
                     _attackSoundFirstPlay = false;
                     PlayAttackSound();
+                    return;
                 }
                 if (triggerData.probability.IsTrigger())
                     PlayAttackSound();
