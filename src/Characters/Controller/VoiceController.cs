@@ -55,7 +55,7 @@ namespace Characters.Controller
                 if (_idleSoundFirstPlay)
                 {
                     _idleSoundFirstPlay = false;
-                    PlayIdleSound();
+                    PlayIdleSound(false);
                     return;
                 }
 
@@ -116,7 +116,7 @@ namespace Characters.Controller
                 if (_attackSoundFirstPlay)
                 {
                     _attackSoundFirstPlay = false;
-                    PlayAttackSound();
+                    PlayAttackSound(false);
                     return;
                 }
                 if (triggerData.probability.IsTrigger())
@@ -138,17 +138,16 @@ namespace Characters.Controller
         }
 
         /// <summary>
-        /// Idle and attack lines skip the sound group's own roll: the shared chance above already
-        /// stands for it, and a first play is not rolled at all.
+        /// A first play passes false, so the sound group's own chance is not rolled for it.
         /// </summary>
-        public Sound PlayIdleSound()
+        public Sound PlayIdleSound(bool probabilityCheck = true)
         {
-            return _idleSound = SoundManager.Instance.PlaySound(_voiceGroup.idleSounds, false);
+            return _idleSound = SoundManager.Instance.PlaySound(_voiceGroup.idleSounds, probabilityCheck);
         }
 
-        public Sound PlayAttackSound()
+        public Sound PlayAttackSound(bool probabilityCheck = true)
         {
-            return _attackSound = SoundManager.Instance.PlaySound(_voiceGroup.attackSounds, false);
+            return _attackSound = SoundManager.Instance.PlaySound(_voiceGroup.attackSounds, probabilityCheck);
         }
 
         public Sound PlayDeathSound()
