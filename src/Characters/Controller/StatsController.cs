@@ -125,6 +125,7 @@ namespace Characters.Controller
             Level = 1;
             levelUpCost = 0;
             _lostHealth = 0;
+            _prdCounter = 1;
             _statsModifiers.Clear();
             _finalStatsCache.Clear();
         }
@@ -331,7 +332,7 @@ namespace Characters.Controller
             var statsToUpdate = new Dictionary<string, float>
             {
                 { "攻击力", step18HealthAttackGrowth },
-                { "防御力", step18HealthAttackGrowth },
+                { "防御力", step18DefenseGrowth },
                 { "生命值", step18HealthAttackGrowth },
                 { "攻击速度", step18DefenseGrowth },
                 { "暴击率", step18DefenseGrowth },

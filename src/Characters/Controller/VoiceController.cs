@@ -55,7 +55,7 @@ namespace Characters.Controller
                 if (_idleSoundFirstPlay)
                 {
                     _idleSoundFirstPlay = false;
-                    PlayIdleSound();
+                    PlayIdleSound(false);
                     return;
                 }
 
@@ -82,8 +82,8 @@ namespace Characters.Controller
             _character.eventManager.OnDeath += OnDeath;
             _character.eventManager.OnReceiveDamage += OnReceiveDamage;
 
-            _attackSoundFirstPlay = false;
-            _idleSoundFirstPlay = false;
+            _attackSoundFirstPlay = true;
+            _idleSoundFirstPlay = true;
         }
 
         public void Start()
@@ -116,7 +116,8 @@ namespace Characters.Controller
                 if (_attackSoundFirstPlay)
                 {
                     _attackSoundFirstPlay = false;
-                    PlayAttackSound();
+                    PlayAttackSound(false);
+                    return;
                 }
                 if (triggerData.probability.IsTrigger())
                     PlayAttackSound();
@@ -136,14 +137,17 @@ namespace Characters.Controller
             PlayReceiveDamageSound();
         }
 
-        public Sound PlayIdleSound()
+        /// <summary>
+        /// A first play passes false, so the sound group's own chance is not rolled for it.
+        /// </summary>
+        public Sound PlayIdleSound(bool probabilityCheck = true)
         {
-            return _idleSound = SoundManager.Instance.PlaySound(_voiceGroup.idleSounds);
+            return _idleSound = SoundManager.Instance.PlaySound(_voiceGroup.idleSounds, probabilityCheck);
         }
 
-        public Sound PlayAttackSound()
+        public Sound PlayAttackSound(bool probabilityCheck = true)
         {
-            return _attackSound = SoundManager.Instance.PlaySound(_voiceGroup.attackSounds);
+            return _attackSound = SoundManager.Instance.PlaySound(_voiceGroup.attackSounds, probabilityCheck);
         }
 
         public Sound PlayDeathSound()
@@ -165,7 +169,7 @@ namespace Characters.Controller
             if (AttackSoundProbability.TryGetValue(_character.name, out var triggerData))
             {
                 triggerData.count++;
-                var decay = Mathf.Min(1 + (triggerData.count - 1) * 0.5f, 1.0f);
+                var decay = Mathf.Max(1 + (triggerData.count - 1) * 0.5f, 1.0f);
                 triggerData.probability.ResetProbability(triggerData.probability.Original / decay);
             }
             else
@@ -181,7 +185,7 @@ namespace Characters.Controller
             if (IdeleSoundProbability.TryGetValue(_character.name, out triggerData))
             {
                 triggerData.count++;
-                var decay = Mathf.Min(1 + (triggerData.count - 1) * 0.5f, 1.0f);
+                var decay = Mathf.Max(1 + (triggerData.count - 1) * 0.5f, 1.0f);
                 triggerData.probability.ResetProbability(triggerData.probability.Original / decay);
                 return;
             }
