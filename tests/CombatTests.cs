@@ -287,4 +287,18 @@ public class CombatTests
 
     /// <summary>A seed under which the Cheems rolls its turn (a 25% chance each spawn).</summary>
     private const int Seed = 8;
+
+    [Fact]
+    public void Pool_SpawnsACopyOfTheAskedPrefab_AtThePointAsked()
+    {
+        EnterGame();
+        var pool = PoolManager.Instance;
+        var slot = pool.Spawn(Resources.Load<Transform>(GamePrefabs.CardSlot), PoolType.UICanvas);
+        pool.Recycle(slot);
+        var placeholder = pool.Spawn(Resources.Load<Transform>(GamePrefabs.CardPlaceholder), PoolType.UICanvas, Vector2.zero);
+        Assert.NotSame(slot, placeholder);
+        Assert.Equal(Vector3.zero, placeholder.position);
+        Assert.Same(slot, pool.Spawn(Resources.Load<Transform>(GamePrefabs.CardSlot), PoolType.UICanvas));
+        NoErrors();
+    }
 }

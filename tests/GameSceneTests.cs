@@ -72,10 +72,11 @@ public class GameSceneTests
         Assert.False(copy.gameObject.activeSelf);
         Assert.True(deckCard.IsEnable);
 
-        // Another card reuses the pooled copy, which takes that card's name.
+        // Another card gets a copy of its own (each card has its own pool), with that card's name.
         Click("CardDeckPopup/Content/Slot (0)/Card_献血球");
-        Assert.Same(copy, Assert.Single(CardHandPopup.Instance.SelectedCard));
-        Assert.Equal("Card_献血球", copy.name);
+        var other = Assert.Single(CardHandPopup.Instance.SelectedCard);
+        Assert.NotSame(copy, other);
+        Assert.Equal("Card_献血球", other.name);
 
         // A card sent back leaves no gap: the one below it moves up to the top.
         Click("CardDeckPopup/Content/Slot (2)/Card_瓜兰巴");

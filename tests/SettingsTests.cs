@@ -301,12 +301,16 @@ public class SettingsTests
         Assert.Equal(steps.originVolume * 0.2f, steps.source.volume, 3);
 
         Assert.NotNull(Playing(SoundName.Music_pvz_jntm));
+        var door = Playing(SoundName.SFX_door_open);
         Click("SettingButton");
         Assert.Null(Playing(SoundName.Music_pvz_jntm));
         Assert.False(steps.source.isPlaying);
+        // A pause longer than the rest of a sound keeps it: the door plays on after the settings close.
+        Step(2f);
         Click("SettingCloseButton");
         Assert.NotNull(Playing(SoundName.Music_pvz_jntm));
         Assert.True(steps.source.isPlaying);
+        Assert.True(door.source.isPlaying);
         NoErrors();
     }
 }

@@ -12,9 +12,10 @@ namespace Commons.CustomComponent
         // 对象池管理
         private readonly List<Image> _precreatedRenderers = new();
 
+        private readonly Dictionary<char, Sprite> _numberDict = new();
+
         /// <summary>
-        /// Unlike the world-space version, digits pick sprites by position in numberSprites, not by
-        /// character.
+        /// As in the world-space version, each character picks the sprite whose name starts with it.
         /// </summary>
         [SerializeField] private string number;
 
@@ -107,9 +108,11 @@ namespace Commons.CustomComponent
         private void CalculateCharWidth()
         {
             if (numberSprites is not { Length: > 0 } || numberSprites[0] is null) return;
-            // Uses the first sprite's world bounds and size as every digit's width, with no name
-            // lookup table built.
+            // Uses the first sprite's world bounds and size as every digit's width; the name lookup
+            // keeps the first sprite for each leading character.
             _charWidth = numberSprites[0].bounds.size.x * size;
+            _numberDict.Clear();
+            foreach (var img in numberSprites) _numberDict.TryAdd(img.name[0], img);
         }
 
         /// <summary>
@@ -130,14 +133,14 @@ namespace Commons.CustomComponent
             {
                 // Stops if maxDigits grew after the pool was created.
                 if (i >= _precreatedRenderers.Count) break;
+                // A character with no sprite leaves its slot empty.
+                if (!_numberDict.TryGetValue(number[i], out var sp)) continue;
 
                 var target = _precreatedRenderers[i].gameObject;
                 var sr = _precreatedRenderers[i];
                 // 设置位置
                 target.transform.localPosition = startPos + new Vector3(i * (_charWidth + spacing * size * 0.1f), 0, 0);
-                // Slot i always gets sprite i regardless of the character at number[i]; more
-                // digits than sprites throws.
-                sr.sprite = numberSprites[i];
+                sr.sprite = sp;
                 sr.color = color;
                 target.SetActive(true);
             }

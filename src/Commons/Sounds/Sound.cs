@@ -21,8 +21,9 @@ namespace Commons.Sounds
         Coroutine _activeCoroutine;
         Audio _audio;
         bool isPlaying { get; set; }
-        bool isPaused { get; set; }
-        SoundParms soundParms { get; set; }
+        public bool isPaused { get; private set; }
+        public SoundParms soundParms { get; private set; }
+        float _volumeBeforePause;
 
         public float Length => source.clip?.length ?? 0f;
 
@@ -93,6 +94,12 @@ namespace Commons.Sounds
                 return;
             isPaused = true;
             isPlaying = false;
+            _volumeBeforePause = source.volume;
+
+            // The auto-recycle timer stops with the sound; UnPause starts it again for the rest
+            // of the clip.
+            if (_activeCoroutine != null)
+                StopCoroutine(_activeCoroutine);
 
             if (fadeDuration > 0f)
                 _activeCoroutine = StartCoroutine(PauseFadeOut(fadeDuration));
@@ -106,7 +113,13 @@ namespace Commons.Sounds
                 return;
             isPaused = false;
             isPlaying = true;
+            // A pause fade still running is cancelled, and the volume it took away is given back.
+            if (_activeCoroutine != null)
+                StopCoroutine(_activeCoroutine);
+            source.volume = _volumeBeforePause;
             source.UnPause();
+            if (soundParms.autoRecycle && !soundParms.loop)
+                _activeCoroutine = StartCoroutine(AutoRecycle(source.clip.length - source.time));
         }
 
         public void Stop(float fadeDuration = 0f)
@@ -134,7 +147,8 @@ namespace Commons.Sounds
             OnFinished?.Invoke(this);
             isPlaying = false;
             SoundManager.Instance.soundPool.Recycle(this);
-            SoundManager.UpdateActiveClipCount(clip, soundGroup);
+            // The clip the play was counted for; a queue ends on a later clip.
+            SoundManager.UpdateActiveClipCount(_audio?.clip, soundGroup);
         }
 
         IEnumerator AutoRecycle(float duration)

@@ -96,9 +96,10 @@ namespace Commons.Sounds
             }
             else
             {
-                // Execution continues after Destroy, so a duplicate still resets the shared static
-                // voice count and reinitialises the data assets.
+                // A duplicate leaves at once, so the shared static voice count and the data assets
+                // stay as the first manager set them.
                 Destroy(gameObject); 
+                return;
             }
             
             _combatVoiceCount = 0;
@@ -351,8 +352,8 @@ namespace Commons.Sounds
                     sound = Play(soundGroup, soundGroup.audios[0], soundGroup.soundType, maxCount, false);
                     if (sound == null) return null;
                     // Only the first clip passed the overlap limits; later clips in the queue are
-                    // not counted.
-                    StartCoroutine(SequenceCoroutine(sound, soundGroup.audios));
+                    // not counted. Run on the sound, the sequence ends when the sound is recycled.
+                    sound.StartCoroutine(SequenceCoroutine(sound, soundGroup.audios));
                     break;
                 }
                 default:
@@ -364,19 +365,24 @@ namespace Commons.Sounds
         private static IEnumerator SequenceCoroutine(Sound sound, Audio[] audios)
         {
             if (audios.Length < 2) yield break; 
-            // Waits in real time divided by pitch, so pausing timeScale does not stall the
-            // sequence; at pitch 2 a 4s clip waits 2s.
-            yield return new WaitForSecondsRealtime(audios[0].clip.length / sound.source.pitch); // 等待第一个音效播放完毕
+            // Counts real time divided by pitch, so pausing timeScale does not stall the
+            // sequence, but time while the sound is paused does not count; at pitch 2 a 4s clip
+            // waits 2s.
+            for (var t = 0f; t < audios[0].clip.length / sound.source.pitch; t += sound.isPaused ? 0f : Time.unscaledDeltaTime)
+                yield return null; // 等待第一个音效播放完毕
     
             for (var i = 1; i < audios.Length; i++)
             {
                 sound.source.clip = audios[i].clip;
-                // Uses the clip's raw volume, dropping volumeFactor and SceneVolume for every clip
-                // after the first.
-                sound.source.volume = audios[i].volume;
+                // Each clip keeps the volume factor of the play and, for scene sounds, the scene
+                // volume, as the first clip does.
+                sound.originVolume = audios[i].volume;
+                sound.source.volume = audios[i].volume * sound.soundParms.volumeFactor *
+                    (sound.soundGroup.soundType is SoundType.Scene_Voice or SoundType.Scene_SFX or SoundType.Scene_Env ? SceneVolume : 1f);
                 sound.source.Play();
                 
-                yield return new WaitForSecondsRealtime(audios[i].clip.length / sound.source.pitch);
+                for (var t = 0f; t < audios[i].clip.length / sound.source.pitch; t += sound.isPaused ? 0f : Time.unscaledDeltaTime)
+                    yield return null;
             }
     
             sound.Stop(0f);
@@ -443,7 +449,7 @@ namespace Commons.Sounds
             
             foreach (var audio in group.audios)
             {
-                if (audio.clip is null)
+                if (audio.clip == null)
                 {
                     Log.Warning($"音频组 {group.UniqueId} 有效音频为空");
                     return false;
@@ -533,6 +539,8 @@ namespace Commons.Sounds
                         volumeFactor = clipCount == 2 ? 0.7f : 0.4f;
                         if (clipCount > limit)
                         {
+                            // The group was counted above for a play that does not happen.
+                            if (--SFXSoundGroupCounter[soundGroup.UniqueId] == 0) SFXSoundGroupCounter.Remove(soundGroup.UniqueId);
                             // Instead of layering another copy, an existing sound of the clip is
                             // restarted, so repeated hits stay audible without piling up.
                             var soundIstance = soundPool.activeSounds.Find(x => x.clip == clip);

@@ -144,9 +144,9 @@ namespace Commons.Tools
         public T Spawn<T>(T original) where T : Component => Spawn(
             original, 
             PoolType.UICanvas, 
-            _defaultSpawnPosition, 
+            null, 
             original.name, 
-            original.GetType().Name);
+            original.name);
         
         /// <summary>
         /// 生成物体
@@ -158,9 +158,9 @@ namespace Commons.Tools
         public T Spawn<T>(T original, PoolType poolType) where T : Component => Spawn(
             original, 
             poolType, 
-            _defaultSpawnPosition, 
+            null, 
             original.name, 
-            original.GetType().Name);
+            original.name);
         
         /// <summary>
         /// 生成物体
@@ -175,7 +175,7 @@ namespace Commons.Tools
             poolType, 
             position, 
             original.name, 
-            original.GetType().Name);
+            original.name);
         
         /// <summary>
         /// 生成物体
@@ -191,7 +191,7 @@ namespace Commons.Tools
             poolType, 
             position, 
             objectName,
-            original.GetType().Name);
+            original.name);
         
         /// <summary>
         /// 生成物体
@@ -204,9 +204,9 @@ namespace Commons.Tools
         public T Spawn<T>(T original, PoolType poolType, string objectName) where T : Component => Spawn(
             original, 
             poolType, 
-            _defaultSpawnPosition, 
+            null, 
             objectName, 
-            original.GetType().Name);
+            original.name);
         
         /// <summary>
         /// 生成物体
@@ -220,15 +220,16 @@ namespace Commons.Tools
         public T Spawn<T>(T original, PoolType poolType, string objectName, string poolKey) where T : Component => Spawn(
             original, 
             poolType, 
-            _defaultSpawnPosition, 
+            null, 
             objectName, 
             poolKey);
         
         /// <summary>
-        /// Shared body of all the Spawn overloads. The pool key defaults to the component's runtime
-        /// type name, so different prefabs of the same type share one pool unless a key is given.
+        /// Shared body of all the Spawn overloads. The pool key defaults to the prefab's name, so
+        /// each prefab has its own pool unless a key is given. A null position means the default
+        /// spawn point.
         /// </summary>
-        private T Spawn<T>(T original, PoolType poolType, Vector2 position, string objectName, string poolKey) where T : Component
+        private T Spawn<T>(T original, PoolType poolType, Vector2? position, string objectName, string poolKey) where T : Component
         {
             // The log shows this manager's name, not the missing prefab's.
             if (original is null)
@@ -247,13 +248,13 @@ namespace Commons.Tools
             var instance = pool.GetInactive<T>();
 
             // 重置位置
-            position = position == default ? _defaultSpawnPosition : position;
+            var spawnPosition = position ?? _defaultSpawnPosition;
 
             // 创建新实例
             if (!instance)
             {
                 // New instances are placed in local space here, then set in world space below.
-                instance = CreateNewInstance(original, position, objectName, poolType, poolKey);
+                instance = CreateNewInstance(original, spawnPosition, objectName, poolType, poolKey);
             }
             else if (objectName != null)
             {
@@ -266,7 +267,7 @@ namespace Commons.Tools
             // Re-parenting happens on every spawn, because an instance may have been moved
             // elsewhere while it was active.
             instance.transform.SetParent(parent);
-            instance.transform.position = position;
+            instance.transform.position = spawnPosition;
             instance.gameObject.SetActive(true);
             
             (instance as IPoolable)?.Spawn();
@@ -305,7 +306,7 @@ namespace Commons.Tools
             var poolMember = instance.GetComponent<PoolMember>();
             // An instance without PoolMember was not created by this manager, so it is left as it
             // is.
-            if (poolMember is null)
+            if (poolMember == null)
             {
                 Log.Warning($"回收对象未包含PoolMember组件");
                 return;
@@ -386,7 +387,8 @@ namespace Commons.Tools
             instance.name = objectName ?? original.name;
             
             // 确保实例有PoolMember
-            var member = instance.GetComponent<PoolMember>() ?? instance.gameObject.AddComponent<PoolMember>();
+            var member = instance.GetComponent<PoolMember>();
+            if (member == null) member = instance.gameObject.AddComponent<PoolMember>();
             member.poolKey = poolKey;
             member.poolType = poolType;
             

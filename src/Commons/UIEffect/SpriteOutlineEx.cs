@@ -103,10 +103,13 @@ namespace Commons.UIEffect {
             // 创建一个新的顶点数组
             Vector2[] expandedVertices = new Vector2[vertices.Length];
 
-            // Neighbours are taken in angle order around the local origin. Sorting a copy keeps
-            // the original indices for the write-back.
+            // Neighbours are taken in angle order around the mesh centre, not the pivot, which may
+            // sit at a corner or outside. Sorting a copy keeps the original indices for the
+            // write-back.
+            Vector2 centre = Vector2.zero;
+            foreach (Vector2 v in vertices) centre += v / vertices.Length;
             Vector2[] hull = (Vector2[])vertices.Clone();
-            System.Array.Sort(hull, CompareByAngle);
+            System.Array.Sort(hull, (a, b) => CompareByAngle(a - centre, b - centre));
 
             for (int i = 0; i < hull.Length; i++) {
                 Vector2 vert = hull[i];
@@ -118,11 +121,11 @@ namespace Commons.UIEffect {
                 
                 toNext.Normalize();
                 toPrev.Normalize();
-                // Bisector of the two edges, flipped to point away from the origin. Vertex (1,1)
-                // with neighbours (-1,1) and (1,-1) gives (-0.71,-0.71), which is flipped to
-                // (0.71,0.71).
+                // Bisector of the two edges, flipped to point away from the centre. Vertex (1,1)
+                // with neighbours (-1,1) and (1,-1) around centre (0,0) gives (-0.71,-0.71), which
+                // is flipped to (0.71,0.71).
                 Vector2 middle = (toNext + toPrev).normalized;
-                int inOut = Vector2.Dot(middle, vert) > 0 ? 1 : -1;
+                int inOut = Vector2.Dot(middle, vert - centre) > 0 ? 1 : -1;
                 middle *= inOut;
                 expandedVertices[originIndex] = hull[i] + middle * len * _ppu;
             }
