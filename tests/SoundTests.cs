@@ -38,6 +38,19 @@ public class SoundTests
     }
 
     [Fact]
+    public void J20_UiVoiceAfterTheLastOneEnded_Plays()
+    {
+        Start(statementShowed: false);
+        var first = Play(SoundName.Voice_RoomJiGeAWeiDialogue_0, MixerType.Voice);
+        Step(1.2f);
+        var next = Play(SoundName.Voice_RoomJiGeAWeiDialogue_1, MixerType.Voice);
+        Step(0.1f);
+        Assert.Same(first, next);
+        Assert.True(next.source.isPlaying);
+        NoErrors();
+    }
+
+    [Fact]
     public void J20_RepeatedSfxAreLimitedAndQuietened()
     {
         Start(statementShowed: false);

@@ -176,8 +176,10 @@ namespace Commons.Sounds
                     else
                     {
                         // Stop(0f) cuts the old UI voice immediately, so dialogue lines never
-                        // overlap.
-                        _uiVoiceSound?.Stop(0f);
+                        // overlap. An old voice that already ended may have been reused from the
+                        // pool, by this sound or another kind of sound, and is left alone.
+                        if (_uiVoiceSound != sound && _uiVoiceSound?.soundGroup.soundType == SoundType.UI_Voice)
+                            _uiVoiceSound.Stop(0f);
                         _uiVoiceSound = sound;
                     }
                     return sound;
