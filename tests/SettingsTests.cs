@@ -267,6 +267,9 @@ public class SettingsTests
         Assert.Equal(480f, bread.anchoredPosition.y, 1);
 
         Click("StartButton");
+        // The combat buttons fade in: part way, not at once.
+        Until(() => Find<CanvasGroup>("CombatButtons")?.alpha > 0f, 2f);
+        Assert.InRange(Find<CanvasGroup>("CombatButtons").alpha, 0.01f, 0.5f);
         Step(2.5f);
         var mission = Find<RectTransform>("MissionPopup");
         Assert.Equal(-1400f, mission.anchoredPosition.x);

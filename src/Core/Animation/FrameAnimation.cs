@@ -76,7 +76,8 @@ namespace Core.Animation
                 {
                     _currentIndex++;
                     // Ping-pong turns at the ends without stepping past them, so it never goes out
-                    // of range and never counts a finished pass.
+                    // of range; a pass ends back on the first frame, where the boundary step
+                    // counts it.
                     if (_currentIndex >= _currentFramesLength - 1)
                         _isPlayingForward = false;
                 }
@@ -95,7 +96,7 @@ namespace Core.Animation
 
         private void HandleBoundaryConditions()
         {
-            var reachBoundary = _currentIndex < 0 || _currentIndex >= _currentFramesLength;
+            var reachBoundary = _currentIndex < 0 || _currentIndex >= _currentFramesLength || pingPongPlayMode && _currentIndex == 0;
             if (!reachBoundary)
             {
                 return;
@@ -162,7 +163,8 @@ namespace Core.Animation
         public void Replay()
         {
             Stop();
-            Play();
+            // Plays the set number of times again; Stop leaves it as it was.
+            Play(_playTimes);
         }
     }
 }

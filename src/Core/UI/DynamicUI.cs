@@ -98,8 +98,12 @@ namespace Core.UI
         private IEnumerator DelayedFadeIn(float duration)
         {
             yield return null;
+            // Takes clicks at once, but starts from transparent so the panel fades in; the fade runs
+            // on unscaled time, as popups that pause the game show while timeScale is 0.
             root.SetCanvasActive(true);
+            root.alpha = 0f;
             root.DOFade(1, duration)
+                .SetUpdate(true)
                 .OnComplete(OnDisplayAnimationComplete);
         }
 

@@ -19,11 +19,12 @@ namespace Core.Animation.Path
         private float _currentJourneyLength; // 当前段的总长度
 
         /// <summary>
-        /// The path is built in the constructor, so controlPoints must already hold three
-        /// transforms and curveResolution must be at least 1; otherwise this throws.
+        /// The path is built in the constructor from the given control points, which must hold three
+        /// transforms, and curveResolution must be at least 1; otherwise this throws.
         /// </summary>
-        public BezierCurve()
+        public BezierCurve(Transform[] controlPoints)
         {
+            this.controlPoints = controlPoints;
             GenerateBezierPath(); // 生成贝塞尔曲线上的点
             _currentIndex = 0;
             _isMoving = true;
