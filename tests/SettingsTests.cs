@@ -267,6 +267,9 @@ public class SettingsTests
         Assert.Equal(480f, bread.anchoredPosition.y, 1);
 
         Click("StartButton");
+        // The combat buttons fade in: part way, not at once.
+        Until(() => Find<CanvasGroup>("CombatButtons")?.alpha > 0f, 2f);
+        Assert.InRange(Find<CanvasGroup>("CombatButtons").alpha, 0.01f, 0.5f);
         Step(2.5f);
         var mission = Find<RectTransform>("MissionPopup");
         Assert.Equal(-1400f, mission.anchoredPosition.x);
@@ -301,12 +304,16 @@ public class SettingsTests
         Assert.Equal(steps.originVolume * 0.2f, steps.source.volume, 3);
 
         Assert.NotNull(Playing(SoundName.Music_pvz_jntm));
+        var door = Playing(SoundName.SFX_door_open);
         Click("SettingButton");
         Assert.Null(Playing(SoundName.Music_pvz_jntm));
         Assert.False(steps.source.isPlaying);
+        // A pause longer than the rest of a sound keeps it: the door plays on after the settings close.
+        Step(2f);
         Click("SettingCloseButton");
         Assert.NotNull(Playing(SoundName.Music_pvz_jntm));
         Assert.True(steps.source.isPlaying);
+        Assert.True(door.source.isPlaying);
         NoErrors();
     }
 }
