@@ -409,7 +409,7 @@ public class CombatTests
             .GetField(table, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[jg.name];
         Until(() => HandCard("JG_A1").cardState == CardState.Ready, 10f);
         Place("JG_A1", 2, 3);
-        foreach (var chance in new[] { Chance("IdeleSoundProbability"), Chance("AttackSoundProbability") })
+        foreach (var chance in new[] { Chance("IdleSoundProbability"), Chance("AttackSoundProbability") })
         {
             Assert.True(chance.count > 1);
             Assert.Equal(chance.probability.Original / (1 + (chance.count - 1) * 0.5f), chance.probability.Value, 5);

@@ -35,7 +35,7 @@ namespace Characters.Controller
         private bool _idleSoundFirstPlay;
 
         private static readonly Dictionary<string, VoiceTriggerData> AttackSoundProbability = new(32);
-        private static readonly Dictionary<string, VoiceTriggerData> IdeleSoundProbability = new(32);
+        private static readonly Dictionary<string, VoiceTriggerData> IdleSoundProbability = new(32);
         private static readonly Dictionary<string, VoiceTriggerData> DeathSoundProbability = new(32);
 
         private static readonly Dictionary<string, VoiceTriggerData> ReceiveDamageSoundProbability = new(32);
@@ -50,7 +50,7 @@ namespace Characters.Controller
         /// </summary>
         public void TriggerIdleSoundCheck()
         {
-            if (IdeleSoundProbability.TryGetValue(_character.name, out var triggerData))
+            if (IdleSoundProbability.TryGetValue(_character.name, out var triggerData))
             {
                 if (_idleSoundFirstPlay)
                 {
@@ -182,7 +182,7 @@ namespace Characters.Controller
                 });
             }
 
-            if (IdeleSoundProbability.TryGetValue(_character.name, out triggerData))
+            if (IdleSoundProbability.TryGetValue(_character.name, out triggerData))
             {
                 triggerData.count++;
                 var decay = Mathf.Max(1 + (triggerData.count - 1) * 0.5f, 1.0f);
@@ -190,7 +190,7 @@ namespace Characters.Controller
                 return;
             }
 
-            IdeleSoundProbability.Add(_character.name, new VoiceTriggerData
+            IdleSoundProbability.Add(_character.name, new VoiceTriggerData
             {
                 count = 1,
                 probability = new Probability(_voiceGroup.idleSounds.probability,
@@ -217,10 +217,10 @@ namespace Characters.Controller
                 );
             }
 
-            if (IdeleSoundProbability.TryGetValue(_character.name, out triggerData))
+            if (IdleSoundProbability.TryGetValue(_character.name, out triggerData))
             {
                 if (triggerData.count <= 1)
-                    IdeleSoundProbability.Remove(_character.name);
+                    IdleSoundProbability.Remove(_character.name);
 
                 triggerData.count--;
                 triggerData.probability.ResetProbability(
