@@ -26,7 +26,7 @@ namespace Characters.Controller
 
         private Transform _parentTransform;
         private float _shadowScaleX;
-        private Vector3 _vector3;
+        private Vector3 _scratchVector;
         private SpriteRenderer _spriteRenderer;
         private float _lockedPositionY;
         private bool _isLockedY;
@@ -53,19 +53,19 @@ namespace Characters.Controller
 
             // The shadow follows the skeleton's horizontal centre, which can drift away from the
             // parent position during animations.
-            _vector3.Set(skeletonX - _parentTransform.position.x, 0, transform.localPosition.z);
-            transform.localPosition = _vector3;
+            _scratchVector.Set(skeletonX - _parentTransform.position.x, 0, transform.localPosition.z);
+            transform.localPosition = _scratchVector;
 
             if (_isLockedY)
             {
-                _vector3.Set(transform.position.x, _lockedPositionY, transform.position.z);
-                transform.position = _vector3;
+                _scratchVector.Set(transform.position.x, _lockedPositionY, transform.position.z);
+                transform.position = _scratchVector;
             }
 
             // The base scale is multiplied by the skeleton width plus padding. Example: base 1
             // with width 2 gives 2.3.
-            _vector3.Set(_shadowScaleX * skeletonWidth, transform.localScale.y, 0);
-            transform.localScale = _vector3;
+            _scratchVector.Set(_shadowScaleX * skeletonWidth, transform.localScale.y, 0);
+            transform.localScale = _scratchVector;
         }
 
         public void SetAlpha(float alpha)
