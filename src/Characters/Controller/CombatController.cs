@@ -16,11 +16,11 @@ namespace Characters.Controller
         /// The ray starts at the edge of the ray collider on the facing side, so the character's
         /// own collider is not hit.
         /// </summary>
-        public Vector2 RayPosition => _character.ShadowPosition + _rayDirection;
+        public Vector2 RayPosition => _character.ShadowPosition + _rayOriginOffset;
         /// <summary>
-        /// 射线方向
+        /// 射线起点偏移
         /// </summary>
-        private readonly Vector2 _rayDirection;
+        private readonly Vector2 _rayOriginOffset;
         /// <summary>
         /// 射线检查获取到的目标碰撞盒
         /// </summary>
@@ -61,7 +61,7 @@ namespace Characters.Controller
             // Allies look right and everyone else looks left; the ray direction and the offset of
             // the ray origin both follow from this.
             _direction = _character is Ally ? Vector2.right : Vector2.left;
-            _rayDirection = new(_character.rayCollider.radius * _direction.x, 0);
+            _rayOriginOffset = new(_character.rayCollider.radius * _direction.x, 0);
         }
 
         public void Start()
