@@ -220,8 +220,7 @@ namespace Characters.Controller
                 return null;
             }
 
-            var target = _rayCastHitCollider.GetComponentInParent<Character>();
-            return target;
+            return _rayCastHitCollider.GetComponentInParent<Character>();
         }
     }
 }
