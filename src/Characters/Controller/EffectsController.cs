@@ -20,8 +20,8 @@ namespace Characters.Controller
 
         private bool _isFadingOut;
         private bool _isFlashingWhite;
-        private float _fadeOutLeapT;
-        private float _flashWhiteLeapT;
+        private float _fadeOutLerpT;
+        private float _flashWhiteLerpT;
 
         private bool _isBreathing;
         private float _breathingTime;
@@ -99,18 +99,18 @@ namespace Characters.Controller
 
         private void HandleFadeOut()
         {
-            _fadeOutLeapT -= Time.deltaTime;
-            _fadeOutLeapT = Mathf.Clamp01(_fadeOutLeapT);
+            _fadeOutLerpT -= Time.deltaTime;
+            _fadeOutLerpT = Mathf.Clamp01(_fadeOutLerpT);
 
             // The skeleton, the health bar and the shadow fade together, so all three are hidden
             // before the character is recycled.
-            _character.animator.spineSkeleton.A = _fadeOutLeapT;
-            _character.healthBar.SetAlpha(_fadeOutLeapT);
-            _character.shadow.SetAlpha(_fadeOutLeapT);
+            _character.animator.spineSkeleton.A = _fadeOutLerpT;
+            _character.healthBar.SetAlpha(_fadeOutLerpT);
+            _character.shadow.SetAlpha(_fadeOutLerpT);
 
             // Recycling waits until alpha is almost zero. Note that a duration above 1 holds full
             // opacity until the clamp has worn down below 1.
-            if (_fadeOutLeapT > 0.01f)
+            if (_fadeOutLerpT > 0.01f)
             {
                 return;
             }
@@ -121,10 +121,10 @@ namespace Characters.Controller
         private void HandleFlashWhite()
         {
             // A flash fades from 1 to 0 over 0.5 s; further flashes during that time are ignored.
-            _flashWhiteLeapT = Mathf.Clamp01(_flashWhiteLeapT - (Time.deltaTime / 0.5f));
-            SetFillPhase(_flashWhiteLeapT);
+            _flashWhiteLerpT = Mathf.Clamp01(_flashWhiteLerpT - (Time.deltaTime / 0.5f));
+            SetFillPhase(_flashWhiteLerpT);
 
-            if (_flashWhiteLeapT <= 0)
+            if (_flashWhiteLerpT <= 0)
             {
                 _isFlashingWhite = false;
             }
@@ -151,7 +151,7 @@ namespace Characters.Controller
             _isFadingOut = true;
             // The value is clamped to 1 each frame, so the visible fade lasts at most one second
             // after any hold.
-            _fadeOutLeapT = duration;
+            _fadeOutLerpT = duration;
         }
 
         public void FlashWhite()
@@ -161,7 +161,7 @@ namespace Characters.Controller
                 return;
             }
             _isFlashingWhite = true;
-            _flashWhiteLeapT = 1f;
+            _flashWhiteLerpT = 1f;
             SetFillPhase(1);
         }
 
