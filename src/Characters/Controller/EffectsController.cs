@@ -176,9 +176,9 @@ namespace Characters.Controller
             _isBreathing = false;
         }
 
-        private void EnableOutline(bool b)
+        private void EnableOutline(bool enable)
         {
-            _highlightEffect.highlighted = b;
+            _highlightEffect.highlighted = enable;
         }
 
         /// <summary>
