@@ -137,7 +137,7 @@ namespace Characters.Controller
         public void LevelUp()
         {
             // Level cap is 18, matching the growth curves used in UpdateLevelUpStats.
-            if (Level >= 18) return; // 达到最大等级
+            if (Level >= Const.CharMaxLevel) return; // 达到最大等级
 
             Level++;
 
@@ -157,7 +157,7 @@ namespace Characters.Controller
             // clamped level.
             if (Level == level) return; // 相同则不处理
 
-            level = Mathf.Clamp(level, 1, 18); //最低1级
+            level = Mathf.Clamp(level, 1, Const.CharMaxLevel); //最低1级
             Level = level;
 
             UpdateLevelUpStats(level);
