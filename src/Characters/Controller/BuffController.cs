@@ -128,7 +128,7 @@ namespace Characters.Controller
         {
             // The default id is turned into the modifier's own hash, so each anonymous modifier
             // gets its own key, and RemoveBuff can find it again by rebuilding an equal modifier.
-            var hashCode = buffID == "default_buff_id" ? modifier.GetHashCode().ToString() : buffID;
+            var hashCode = buffID == Buff.DefaultID ? modifier.GetHashCode().ToString() : buffID;
 
             // 使用 Dictionary 的 TryGetValue 方法，优化代码效率
             if (_buffModifiersMaps.TryGetValue(hashCode, out var modifierList))
