@@ -90,7 +90,7 @@ namespace Characters.Controller
             AnimState = AnimState.Move;
             _stepSound = null;
             // Character type 0 faces right; every other type is flipped.
-            spineSkeleton.ScaleX = (int)_character.characterType == 0 ? 1 : -1;
+            spineSkeleton.ScaleX = _character.characterType == CharacterType.Ally ? 1 : -1;
             skeletonAnimation.Skeleton.A = 0; // 将骨骼透明度设为0，不然会出现返回时角色会显示在上一个地图的bug
         }
 
@@ -344,7 +344,7 @@ namespace Characters.Controller
                 SetAnimState(AnimState.Restrained);
                 MoveStop();
                 _character.Selectable = false;
-                PlayAnimation("default/restrain", 1);
+                PlayAnimation(DefaultAnimName.default_restrain, AnimCount.Once);
             }
             else
             {
