@@ -89,7 +89,7 @@ namespace Characters.Common
         // ======== 特殊移动 ========
         //特殊Move 需要移动pivot 先锁定before active的时候让pivot向当前方向移动一个offsetY
         // 本脚本 专属于特殊Move 2个方法必须成对处理
-        private void EnterOrLevelCellCenter(bool isInCellCenter, TweenCallback onComplete = null)
+        private void EnterOrLeaveCellCenter(bool isInCellCenter, TweenCallback onComplete = null)
         {
             // Does nothing when the unit is at or left of the first column's point.
             if (position2D.x <= CellManager.GetCell(currentCell.row, 0).pointPos.x) return;
@@ -105,8 +105,8 @@ namespace Characters.Common
                      .OnComplete(() => { onComplete?.Invoke(); });
         }
 
-        protected void LeaveCellCenter() => EnterOrLevelCellCenter(true);
-        protected void EnterCellCenter() => EnterOrLevelCellCenter(false);
+        protected void LeaveCellCenter() => EnterOrLeaveCellCenter(true);
+        protected void EnterCellCenter() => EnterOrLeaveCellCenter(false);
         // ======== 移动系统 ========
     }
 }
