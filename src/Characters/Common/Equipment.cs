@@ -31,7 +31,7 @@ namespace Characters.Common
             _rectTransform.sizeDelta = data.sprite.rect.size;
         }
 
-        public void SetSate(EquipmentState equipmentState, Transform parent = null)
+        public void SetState(EquipmentState equipmentState, Transform parent = null)
         {
             if (parent != null)
             {

@@ -21,7 +21,7 @@ namespace UI.Components
         {
             _currentEquipment = equipment;
             // Reparents the equipment under content and marks it as worn by the character.
-            _currentEquipment.SetSate(EquipmentState.InCharacter, content.transform);
+            _currentEquipment.SetState(EquipmentState.InCharacter, content.transform);
             content.SetCanvasActive(true);
         }
 

@@ -146,7 +146,7 @@ namespace UI.Menu
                 ShowPage(findPage);
             }
 
-            equipment.SetSate(EquipmentState.InInventory, emptySlot.transform);
+            equipment.SetState(EquipmentState.InInventory, emptySlot.transform);
             _equipList.Add(equipment);
         }
 
