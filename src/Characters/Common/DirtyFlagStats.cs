@@ -17,12 +17,12 @@ namespace Characters.Common
         /// One shared instance with Value 0 and IsDirty true, so asking for the dirty marker never
         /// allocates.
         /// </summary>
-        private static readonly DirtyFlagStats dy = new DirtyFlagStats(0, true);
+        private static readonly DirtyFlagStats DirtyInstance = new DirtyFlagStats(0, true);
 
         public static DirtyFlagStats dirty
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get => dy;
+            get => DirtyInstance;
         }
     }
 }
