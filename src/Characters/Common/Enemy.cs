@@ -99,9 +99,9 @@ namespace Characters.Common
                 new MovePointInfo(MovePointName.AllySpawn, Manager.GameManager.AllySpawnPosition),
                 new MovePointInfo(MovePointName.Null, Manager.GameManager.HouseDoorPosition + offSet * 0.5f),
                 new MovePointInfo(MovePointName.OffSetFirstCell,
-                    (Vector2)CellManager.GetCellPosition(currentCell.row, 0) - offSet * 0.5f),
+                    CellManager.GetCellPosition(currentCell.row, 0) - offSet * 0.5f),
                 new MovePointInfo(MovePointName.OffSetLastCell,
-                    (Vector2)CellManager.GetCellPosition(currentCell.row, 11) + offSet * 3)
+                    CellManager.GetCellPosition(currentCell.row, 11) + offSet * 3)
             };
             // The points must be in ascending x. Those left of the enemy are pushed to the front,
             // so the nearest comes first, and the loop stops at the first point not left of it.
