@@ -120,7 +120,7 @@ namespace Characters.Allies
             {
                 // Plays once; Idle is entered only from the completion callback, so Prepare never
                 // ends early by itself.
-                animator.PlayAnimation(Anim.melonpult_stand_prepare, 1, OnPrepareAnimComplete);
+                animator.PlayAnimation(Anim.melonpult_stand_prepare, Controller.AnimCount.Once, OnPrepareAnimComplete);
             }
         }
 
@@ -146,7 +146,7 @@ namespace Characters.Allies
         private void OnPrepareAnimComplete() => animator.SetAnimState(Controller.AnimState.Idle);
         private void OnReceiveDamageAnim(Characters.Common.Character attacker, float damage)
         {
-            animator.PlayMixedAnimation("default/mixed_hit", 1, 1, true);
+            animator.PlayMixedAnimation("default/mixed_hit", Controller.AnimCount.Once, 1, true);
         }
     }
 }

@@ -120,7 +120,7 @@ namespace Characters.Allies
         {
             if(animator.ConsumeStateChange)
             {
-                animator.PlayAnimation(AnimName.baker_squat_complete, 1, OnProduceAnimComplete);
+                animator.PlayAnimation(AnimName.baker_squat_complete, Controller.AnimCount.Once, OnProduceAnimComplete);
             }
         }
         
@@ -135,7 +135,7 @@ namespace Characters.Allies
         
         private void OnReceiveDamageAnim(Common.Character attacker, float damage)
         {
-            animator.PlayMixedAnimation("default/mixed_hit", 1, 1, true);
+            animator.PlayMixedAnimation("default/mixed_hit", Controller.AnimCount.Once, 1, true);
         }
 
         private void OnProduceBread(int produceCount)

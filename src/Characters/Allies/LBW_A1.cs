@@ -205,7 +205,7 @@ namespace Characters.Allies
 
         private void OnReceiveDamageAnim(Common.Character attacker, float damage)
         {
-            animator.PlayMixedAnimation("default/mixed_hit", 1, 1, true);
+            animator.PlayMixedAnimation("default/mixed_hit", Controller.AnimCount.Once, 1, true);
         }
 
         private void OnSpineAttackEvent()

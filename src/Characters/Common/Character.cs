@@ -355,7 +355,7 @@ namespace Characters.Common
                 animator.PlayAnimation
                 (
                     GetDeathAnimationName(),
-                    1,
+                    AnimCount.Once,
                     new Callback(() =>
                         {
                             effector.FadeOut();

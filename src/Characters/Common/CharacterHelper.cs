@@ -98,7 +98,7 @@ namespace Characters.Common
                     if (distance > 0.2f)
                     {
                         SoundManager.Instance.PlaySound(SoundName.SFX_fall_ground, MixerType.SFX);
-                        character.animator.PlayMixedAnimation("default/get_up", 1, 2);
+                        character.animator.PlayMixedAnimation("default/get_up", AnimCount.Once, 2);
                     }
                     character.animator.SetAnimState(AnimState.Move);
                 });

@@ -48,7 +48,7 @@ namespace Characters.Enemies
             if (animator.ConsumeStateChange)
             {
                 SoundManager.Instance.PlaySound(shapeshiftSound);
-                animator.PlayAnimation(AnimName.shapeshift, 1, () => { animator.SetAnimState(AnimState.Move); });
+                animator.PlayAnimation(AnimName.shapeshift, AnimCount.Once, () => { animator.SetAnimState(AnimState.Move); });
             }
         }
 

@@ -74,7 +74,7 @@ namespace Characters.Enemies
         private void OnReceiveDamageAnim(Character attacker, float damage)
         {
             // Hit reaction plays once on track 1 over the main track and then clears.
-            animator.PlayMixedAnimation("default/mixed_hit", 1);
+            animator.PlayMixedAnimation("default/mixed_hit", AnimCount.Once);
         }
 
         private void OnSpineAttackEvent()
