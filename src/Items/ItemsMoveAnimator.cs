@@ -107,7 +107,7 @@ namespace Items
                 // clamps it so the icon ends exactly on the target.
                 timeElapsed += Time.deltaTime;
                 var t = Mathf.SmoothStep(0f, 1f, timeElapsed / duration);
-                item.transform.localPosition = Vector2.Lerp(startPosition, (Vector2)targetPosition, t);
+                item.transform.localPosition = Vector2.Lerp(startPosition, targetPosition, t);
                 yield return null;
             }
             
