@@ -51,7 +51,7 @@ namespace Items.Cards
         private Cell _currentHitCell;
 
         private int _cellLayerMask;
-        private Color _countTextOriginalColor;
+        private Color _priceTextOriginalColor;
         private static readonly int GrayBlend = Shader.PropertyToID("_GrayBlend");
         private static readonly Color MaskUnclickableColor = new Color(0f, 0f, 0f, 0.7f);
         private static readonly Color MaskUnessentialColor = new Color(0f, 0f, 0f, 0.5f);
@@ -147,7 +147,7 @@ namespace Items.Cards
             _button.onClick.AddListener(OnClicked);
 
             _cellLayerMask = LayerMask.GetMask("Cell");
-            _countTextOriginalColor = priceText.color;
+            _priceTextOriginalColor = priceText.color;
             // The material is copied so that setting _GrayBlend grays this card only, not every
             // image that shares the material.
             cardImage.material = new Material(cardImage.material);
@@ -387,11 +387,11 @@ namespace Items.Cards
             }
             else if (_isDark)
             {
-                priceText.color = _countTextOriginalColor * 0.7f;
+                priceText.color = _priceTextOriginalColor * 0.7f;
             }
             else
             {
-                priceText.color = _countTextOriginalColor;
+                priceText.color = _priceTextOriginalColor;
             }
         }
 
