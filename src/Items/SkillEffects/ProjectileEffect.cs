@@ -639,15 +639,15 @@ namespace Items.SkillEffects
                 context.instance.shadow.gameObject.SetActive(data.hasShadow);
             }
 
-            var targetEndPosition = context.attackContext.target;
+            var target = context.attackContext.target;
             if (!context.isLoseTarget)
             {
                 // Once the target is lost, the end point stays where it was last tracked.
-                if (targetEndPosition == null || targetEndPosition.isDeath)
+                if (target == null || target.isDeath)
                     context.isLoseTarget = true;
                 else
                 {
-                    var newPosition = GetPosition(targetEndPosition, data.endPoint, data.endPointRelative,
+                    var newPosition = GetPosition(target, data.endPoint, data.endPointRelative,
                         data.hitBodyPart);
                     // Smooths tracking at a rate of 20 per second toward the moving body part.
                     context.endPosition = Vector2.Lerp(context.endPosition, newPosition, Time.deltaTime * 20f);
@@ -678,7 +678,7 @@ namespace Items.SkillEffects
                 if (!context.isLoseTarget)
                 {
                     if (data.endParticleDatas.Length > 0)
-                        SpawnParticles(targetEndPosition, data.endPoint, data.endParticleDatas);
+                        SpawnParticles(target, data.endPoint, data.endParticleDatas);
                 }
 
                 RemoveProjectile(context);
@@ -713,8 +713,8 @@ namespace Items.SkillEffects
             }
 
             // A destroyed target falls back to the shadow's current height.
-            var onGroundHeight = targetEndPosition != null
-                ? targetEndPosition.position2D.y
+            var onGroundHeight = target != null
+                ? target.position2D.y
                 : context.instance.shadow.position.y;
             if (data.hasShadow)
                 context.instance.shadow.position = new Vector2(position.x, onGroundHeight);
