@@ -703,8 +703,8 @@ namespace Items.SkillEffects
             {
                 var direction = (position - (Vector2)context.instance.spriteRenderer.transform.position).normalized;
                 var angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
-                var a = data.rotation * (context.randomParam > 0f ? -1 : 1);
-                var quaternion = Quaternion.Euler(0f, 0f, angle + a);
+                var rotationOffset = data.rotation * (context.randomParam > 0f ? -1 : 1);
+                var quaternion = Quaternion.Euler(0f, 0f, angle + rotationOffset);
                 context.instance.spriteRenderer.transform.SetPositionAndRotation(position, quaternion);
             }
             else
