@@ -779,10 +779,10 @@ namespace Items.SkillEffects
         private static (Vector2 position, float duration, float progress) LineMovement(in ProjectileContext context)
         {
             // Duration uses horizontal distance only, so a purely vertical shot ends immediately.
-            var k = Mathf.Abs(context.endPosition.x - context.startPosition.x) / context.speed;
-            var progress = k > 0 ? Mathf.Clamp01(context.timer / k) : 1f;
+            var duration = Mathf.Abs(context.endPosition.x - context.startPosition.x) / context.speed;
+            var progress = duration > 0 ? Mathf.Clamp01(context.timer / duration) : 1f;
             var position = Vector2.Lerp(context.startPosition, context.endPosition, progress);
-            return (position, k, progress);
+            return (position, duration, progress);
         }
 
         private static (Vector2 position, float duration, float progress) TrackingParabolaMovement(
