@@ -540,18 +540,18 @@ namespace Items.SkillEffects
             return result;
         }
 
-        private float GetReferenceStatValue(in Character characterOwner, float attackPower, ReferenceStatType statType)
+        private float GetReferenceStatValue(in Character character, float attackPower, ReferenceStatType statType)
         {
             return statType switch
             {
-                ReferenceStatType.AttackOrigin => characterOwner.stats.AttackOrigin,
-                ReferenceStatType.AttackFloating => characterOwner.stats.AttackFloating,
-                ReferenceStatType.Defense => characterOwner.stats.Defense,
-                ReferenceStatType.Health => characterOwner.stats.MaxHealth,
-                ReferenceStatType.AttSpeed => characterOwner.stats.AttSpeed,
-                ReferenceStatType.AttRange => characterOwner.stats.AttRange,
-                ReferenceStatType.CritRate => characterOwner.stats.CritRate,
-                ReferenceStatType.CritMult => characterOwner.stats.CritMult,
+                ReferenceStatType.AttackOrigin => character.stats.AttackOrigin,
+                ReferenceStatType.AttackFloating => character.stats.AttackFloating,
+                ReferenceStatType.Defense => character.stats.Defense,
+                ReferenceStatType.Health => character.stats.MaxHealth,
+                ReferenceStatType.AttSpeed => character.stats.AttSpeed,
+                ReferenceStatType.AttRange => character.stats.AttRange,
+                ReferenceStatType.CritRate => character.stats.CritRate,
+                ReferenceStatType.CritMult => character.stats.CritMult,
                 ReferenceStatType.Damage => attackPower,
                 _ => throw new ArgumentOutOfRangeException()
             };
