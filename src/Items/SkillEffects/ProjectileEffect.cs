@@ -567,7 +567,7 @@ namespace Items.SkillEffects
                 _ => throw new ArgumentOutOfRangeException()
             };
 
-            return GetBodyPartPosition(owner, bodyPart) + new Vector2(relative.x, relative.y);
+            return GetBodyPartPosition(owner, bodyPart) + relative;
         }
 
         private static Vector2 GetBodyPartPosition(in Character character, in BodyParts bodyPart = BodyParts.Chest)
