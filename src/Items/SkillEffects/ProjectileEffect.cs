@@ -540,18 +540,18 @@ namespace Items.SkillEffects
             return result;
         }
 
-        private float GetReferenceStatValue(in Character characterOwner, float attackPower, ReferenceStatType statType)
+        private float GetReferenceStatValue(in Character character, float attackPower, ReferenceStatType statType)
         {
             return statType switch
             {
-                ReferenceStatType.AttackOrigin => characterOwner.stats.AttackOrigin,
-                ReferenceStatType.AttackFloating => characterOwner.stats.AttackFloating,
-                ReferenceStatType.Defense => characterOwner.stats.Defense,
-                ReferenceStatType.Health => characterOwner.stats.MaxHealth,
-                ReferenceStatType.AttSpeed => characterOwner.stats.AttSpeed,
-                ReferenceStatType.AttRange => characterOwner.stats.AttRange,
-                ReferenceStatType.CritRate => characterOwner.stats.CritRate,
-                ReferenceStatType.CritMult => characterOwner.stats.CritMult,
+                ReferenceStatType.AttackOrigin => character.stats.AttackOrigin,
+                ReferenceStatType.AttackFloating => character.stats.AttackFloating,
+                ReferenceStatType.Defense => character.stats.Defense,
+                ReferenceStatType.Health => character.stats.MaxHealth,
+                ReferenceStatType.AttSpeed => character.stats.AttSpeed,
+                ReferenceStatType.AttRange => character.stats.AttRange,
+                ReferenceStatType.CritRate => character.stats.CritRate,
+                ReferenceStatType.CritMult => character.stats.CritMult,
                 ReferenceStatType.Damage => attackPower,
                 _ => throw new ArgumentOutOfRangeException()
             };
@@ -567,7 +567,7 @@ namespace Items.SkillEffects
                 _ => throw new ArgumentOutOfRangeException()
             };
 
-            return GetBodyPartPosition(owner, bodyPart) + new Vector2(relative.x, relative.y);
+            return GetBodyPartPosition(owner, bodyPart) + relative;
         }
 
         private static Vector2 GetBodyPartPosition(in Character character, in BodyParts bodyPart = BodyParts.Chest)
@@ -639,15 +639,15 @@ namespace Items.SkillEffects
                 context.instance.shadow.gameObject.SetActive(data.hasShadow);
             }
 
-            var targetEndPosition = context.attackContext.target;
+            var target = context.attackContext.target;
             if (!context.isLoseTarget)
             {
                 // Once the target is lost, the end point stays where it was last tracked.
-                if (targetEndPosition == null || targetEndPosition.isDeath)
+                if (target == null || target.isDeath)
                     context.isLoseTarget = true;
                 else
                 {
-                    var newPosition = GetPosition(targetEndPosition, data.endPoint, data.endPointRelative,
+                    var newPosition = GetPosition(target, data.endPoint, data.endPointRelative,
                         data.hitBodyPart);
                     // Smooths tracking at a rate of 20 per second toward the moving body part.
                     context.endPosition = Vector2.Lerp(context.endPosition, newPosition, Time.deltaTime * 20f);
@@ -678,7 +678,7 @@ namespace Items.SkillEffects
                 if (!context.isLoseTarget)
                 {
                     if (data.endParticleDatas.Length > 0)
-                        SpawnParticles(targetEndPosition, data.endPoint, data.endParticleDatas);
+                        SpawnParticles(target, data.endPoint, data.endParticleDatas);
                 }
 
                 RemoveProjectile(context);
@@ -703,8 +703,8 @@ namespace Items.SkillEffects
             {
                 var direction = (position - (Vector2)context.instance.spriteRenderer.transform.position).normalized;
                 var angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
-                var a = data.rotation * (context.randomParam > 0f ? -1 : 1);
-                var quaternion = Quaternion.Euler(0f, 0f, angle + a);
+                var rotationOffset = data.rotation * (context.randomParam > 0f ? -1 : 1);
+                var quaternion = Quaternion.Euler(0f, 0f, angle + rotationOffset);
                 context.instance.spriteRenderer.transform.SetPositionAndRotation(position, quaternion);
             }
             else
@@ -713,8 +713,8 @@ namespace Items.SkillEffects
             }
 
             // A destroyed target falls back to the shadow's current height.
-            var onGroundHeight = targetEndPosition != null
-                ? targetEndPosition.position2D.y
+            var onGroundHeight = target != null
+                ? target.position2D.y
                 : context.instance.shadow.position.y;
             if (data.hasShadow)
                 context.instance.shadow.position = new Vector2(position.x, onGroundHeight);
@@ -779,10 +779,10 @@ namespace Items.SkillEffects
         private static (Vector2 position, float duration, float progress) LineMovement(in ProjectileContext context)
         {
             // Duration uses horizontal distance only, so a purely vertical shot ends immediately.
-            var k = Mathf.Abs(context.endPosition.x - context.startPosition.x) / context.speed;
-            var progress = k > 0 ? Mathf.Clamp01(context.timer / k) : 1f;
+            var duration = Mathf.Abs(context.endPosition.x - context.startPosition.x) / context.speed;
+            var progress = duration > 0 ? Mathf.Clamp01(context.timer / duration) : 1f;
             var position = Vector2.Lerp(context.startPosition, context.endPosition, progress);
-            return (position, k, progress);
+            return (position, duration, progress);
         }
 
         private static (Vector2 position, float duration, float progress) TrackingParabolaMovement(
