@@ -138,7 +138,7 @@ namespace Manager
             }
 
             if (isSelect)
-                HideCharacterAndShowCellCard(true, "点击格子使角色进入");
+                HideCharacterAndShowCellCard(true, Const.SetCharacterOnCellTips);
             else
                 HideCharacterAndShowCellCard(false);
         }
@@ -163,7 +163,7 @@ namespace Manager
             }
 
             if (isActive)
-                HideCharacterAndShowCellCard(true, "点击格子使角色回家");
+                HideCharacterAndShowCellCard(true, Const.RemoveCharacterOnCellTips);
             else
                 HideCharacterAndShowCellCard(false);
         }
