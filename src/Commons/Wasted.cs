@@ -57,7 +57,7 @@ namespace Commons {
                     // because timeScale is 0.25 and later 0.
                     o.DOFade(0f, 0.5f).SetUpdate(true);
                 }
-                MapDragger.IsDisableDragAndZoon = false;
+                MapDragger.IsDisableDragAndZoom = false;
                 GameManager.ReturnToHome();
             });
         }
@@ -67,7 +67,7 @@ namespace Commons {
             if (_isPlaying) { return; }
             _isPlaying = true;
             GlobalEvents.NotifyOnGameStateChanged(false);
-            MapDragger.IsDisableDragAndZoon = true;
+            MapDragger.IsDisableDragAndZoom = true;
             Phase1();
         }
 

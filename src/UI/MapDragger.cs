@@ -13,7 +13,7 @@ namespace UI
     /// </summary>
     public class MapDragger : MonoBehaviour
     {
-        public static bool IsDisableDragAndZoon = false;
+        public static bool IsDisableDragAndZoom = false;
 
         private static float MoveDistanceSqr { get; set; }
         /// <summary>
@@ -57,7 +57,7 @@ namespace UI
 
         private void Update()
         {
-            if(!GameManager.IsStartGame || IsDisableDragAndZoon) return;
+            if(!GameManager.IsStartGame || IsDisableDragAndZoom) return;
 
             if (Input.touchCount > 0)
             {
