@@ -36,7 +36,7 @@ namespace UI.Counter
         void Start()
         {
             if (isShowing) root.SetCanvasActive(false);
-            ClearBeadCount();
+            ClearBreadCount();
             UpdateCoinText();
             // These are static events that outlive this object, so OnDestroy removes both
             // handlers.
@@ -95,7 +95,7 @@ namespace UI.Counter
             GlobalEvents.NotifyOnBreadCountChanged(breadChange);
         }
 
-        public void ClearBeadCount() => Count = defaultBreadCount;
+        public void ClearBreadCount() => Count = defaultBreadCount;
 
         void UpdateCoinText()
         {
