@@ -37,7 +37,7 @@ namespace UI.Counter
         {
             if (isShowing) root.SetCanvasActive(false);
             ClearBreadCount();
-            UpdateCoinText();
+            UpdateBreadText();
             // These are static events that outlive this object, so OnDestroy removes both
             // handlers.
             GlobalEvents.OnCardDropped += OnCardDropped;
@@ -90,14 +90,14 @@ namespace UI.Counter
             }
 
             Count += breadChange;
-            UpdateCoinText();
+            UpdateBreadText();
 
             GlobalEvents.NotifyOnBreadCountChanged(breadChange);
         }
 
         public void ClearBreadCount() => Count = defaultBreadCount;
 
-        void UpdateCoinText()
+        void UpdateBreadText()
         {
             var str = Count.ToString("N0", NumberFormat.GetNumberFormat());
             value.text = str;
