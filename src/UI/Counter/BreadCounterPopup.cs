@@ -99,8 +99,7 @@ namespace UI.Counter
 
         void UpdateBreadText()
         {
-            var str = Count.ToString("N0", NumberFormat.GetNumberFormat());
-            value.text = str;
+            value.text = Count.ToString("N0", NumberFormat.GetNumberFormat());
         }
 
         public void SpawnBreadAndMove(Vector2 position, int breadCount, PositionType positionType = PositionType.WordPosition)
