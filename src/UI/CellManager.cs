@@ -189,7 +189,7 @@ namespace UI
         /// </summary>
         private static void CacheCellPositions()
         {
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < Rows; i++)
             {
                 var row = GameObject.Find($"Row ({i})").transform;
                 float positionX_1 = row.Find("Cell (0)").transform.position.x;
@@ -198,7 +198,7 @@ namespace UI
                 // The inverse is cached so callers can multiply instead of divide. If Cell (0) and
                 // Cell (1) share an x position, it becomes infinity.
                 CellWidthsInverse[i] = 1 / CellWidths[i];
-                for (int j = 0; j < 12; j++)
+                for (int j = 0; j < Cols; j++)
                 {
                     var trans = row.Find($"Cell ({j})").transform;
                     if (j == 0)
