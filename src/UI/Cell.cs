@@ -128,7 +128,7 @@ namespace UI
                     int newCol = col + j;
 
                     if (i == 0 && j == 0) continue;
-                    if (newRow < 0 || newRow >= 6 || newCol < 0 || newCol >= 12) continue;
+                    if (newRow < 0 || newRow >= Const.MaxRows || newCol < 0 || newCol >= Const.MaxCols) continue;
 
                     var cell = CellManager.GetCell(newRow, newCol);
                     if (cell != null) adjacentCell.Add(cell);
