@@ -92,7 +92,7 @@ namespace UI.Popups
         public void OnLevelUpButtonClick()
         {
             if (ShowingCharacter.isDeath) { return; }
-            if (ShowingCharacter.stats.Level >= 18) { return; }
+            if (ShowingCharacter.stats.Level >= Const.CharMaxLevel) { return; }
             if (!(ShowingCharacter is Ally ally)) { return; }
 
             int cost = ally.GetUpgradeCost();
@@ -405,7 +405,7 @@ namespace UI.Popups
                 // 在场盟友的按钮
                 case Ally ally:
                     bool isLevelUpButtonActive = ExpCounterPopup.Count >= ally.GetUpgradeCost();
-                    if (ShowingCharacter.stats.Level >= 18) { isLevelUpButtonActive = false; }
+                    if (ShowingCharacter.stats.Level >= Const.CharMaxLevel) { isLevelUpButtonActive = false; }
                     if (ShowingCharacter.isDeath) { isLevelUpButtonActive = false; }
                     
                     ActiveLevelUpButton(isLevelUpButtonActive);
