@@ -216,7 +216,7 @@ namespace UI.Popups
         {
             // The hand holds at most 16 cards; the coroutine checks again because each add grows
             // the count.
-            if (Instance.SelectedCard.Count >= 16) return;
+            if (Instance.SelectedCard.Count >= Const.MaxHandCard) return;
 
             StartCoroutine(FillEmptyCoroutine());
         }
@@ -225,7 +225,7 @@ namespace UI.Popups
         {
             foreach (Card card in CardDeckPopup.Instance.GetAllCard())
             {
-                if (Instance.SelectedCard.Count >= 16) break;
+                if (Instance.SelectedCard.Count >= Const.MaxHandCard) break;
                 if (card.IsEnable) Instance.AddCard(card);
 
                 // One add per 0.1 second step so each fly-in animation is visible; disabled deck
