@@ -127,9 +127,9 @@ namespace UI.Menu
 
             if (PoolManager.Instance.GetAllActive<Character>(GetPoolType(characterType), ref _characters))
             {
-                foreach (var ally in _characters)
+                foreach (var character in _characters)
                 {
-                    ally.buff.AddSkillEffect(clone, false);
+                    character.buff.AddSkillEffect(clone, false);
                 }
             }
         }
