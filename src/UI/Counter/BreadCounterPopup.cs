@@ -36,8 +36,8 @@ namespace UI.Counter
         void Start()
         {
             if (isShowing) root.SetCanvasActive(false);
-            ClearBeadCount();
-            UpdateCoinText();
+            ClearBreadCount();
+            UpdateBreadText();
             // These are static events that outlive this object, so OnDestroy removes both
             // handlers.
             GlobalEvents.OnCardDropped += OnCardDropped;
@@ -90,17 +90,16 @@ namespace UI.Counter
             }
 
             Count += breadChange;
-            UpdateCoinText();
+            UpdateBreadText();
 
             GlobalEvents.NotifyOnBreadCountChanged(breadChange);
         }
 
-        public void ClearBeadCount() => Count = defaultBreadCount;
+        public void ClearBreadCount() => Count = defaultBreadCount;
 
-        void UpdateCoinText()
+        void UpdateBreadText()
         {
-            var str = Count.ToString("N0", NumberFormat.GetNumberFormat());
-            value.text = str;
+            value.text = Count.ToString("N0", NumberFormat.GetNumberFormat());
         }
 
         public void SpawnBreadAndMove(Vector2 position, int breadCount, PositionType positionType = PositionType.WordPosition)
