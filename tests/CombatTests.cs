@@ -352,8 +352,8 @@ public class CombatTests
         float defence = lhq.stats.Defense, attack = lhq.stats.AttackOrigin;
         lhq.stats.SetLevel(5, false);
         var curves = GameManager.Instance.curveDataSO;
-        Assert.Equal(defence * (1 + curves.Evaluate(Commons.CureName.Step18Growth3, 5)), lhq.stats.Defense, 3);
-        Assert.Equal(attack * (1 + curves.Evaluate(Commons.CureName.Step18Growth20, 5)), lhq.stats.AttackOrigin, 3);
+        Assert.Equal(defence * (1 + curves.Evaluate(Commons.CurveName.Step18Growth3, 5)), lhq.stats.Defense, 3);
+        Assert.Equal(attack * (1 + curves.Evaluate(Commons.CurveName.Step18Growth20, 5)), lhq.stats.AttackOrigin, 3);
         NoErrors();
     }
 

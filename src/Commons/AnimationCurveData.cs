@@ -10,11 +10,11 @@ namespace Commons
         /// <summary>
         /// Linear search by name returns the first match and null when none.
         /// </summary>
-        private AnimationCurve GetCurve(CureName cureName)
+        private AnimationCurve GetCurve(CurveName curveName)
         {
             for (int i = 0; i < curves.Length; i++)
             {
-                if (curves[i].name == cureName)
+                if (curves[i].name == curveName)
                 {
                     return curves[i].curve;
                 }
@@ -22,10 +22,10 @@ namespace Commons
             return null;
         }
 
-        public float Evaluate(CureName cureName,float value)
+        public float Evaluate(CurveName curveName,float value)
         {
             // An unknown name gives null from GetCurve and throws here.
-            return GetCurve(cureName).Evaluate(value);
+            return GetCurve(curveName).Evaluate(value);
         }
     }
 }

@@ -6,7 +6,7 @@ namespace Commons
     /// <summary>
     /// Names of the stored animation curves.
     /// </summary>
-    public enum CureName
+    public enum CurveName
     {
         Step18Growth20,
         Step18Growth3,
@@ -20,7 +20,7 @@ namespace Commons
     [Serializable]
     public struct Curve
     {
-        public CureName name;
+        public CurveName name;
         public AnimationCurve curve;
     }
 }

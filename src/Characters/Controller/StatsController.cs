@@ -325,10 +325,10 @@ namespace Characters.Controller
         private void UpdateLevelUpStats(int currentLevel)
         {
             var curveData = GameManager.Instance.curveDataSO;
-            var step18HealthAttackGrowth = curveData.Evaluate(CureName.Step18Growth20, currentLevel);   // 获取18阶生命值及攻击力增长曲线
-            var step18DefenseGrowth = curveData.Evaluate(CureName.Step18Growth3, currentLevel);
-            var attSpeedGrowth = curveData.Evaluate(CureName.Step18Growth2, currentLevel);
-            var attRatePrGrowth = curveData.Evaluate(CureName.Step18Growth05, currentLevel);
+            var step18HealthAttackGrowth = curveData.Evaluate(CurveName.Step18Growth20, currentLevel);   // 获取18阶生命值及攻击力增长曲线
+            var step18DefenseGrowth = curveData.Evaluate(CurveName.Step18Growth3, currentLevel);
+            var attSpeedGrowth = curveData.Evaluate(CurveName.Step18Growth2, currentLevel);
+            var attRatePrGrowth = curveData.Evaluate(CurveName.Step18Growth05, currentLevel);
             var statsToUpdate = new Dictionary<string, float>
             {
                 { "攻击力", step18HealthAttackGrowth },
