@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Characters.Common;
+using Commons.Tools;
 using UnityEngine;
 
 namespace Commons
@@ -29,7 +30,7 @@ namespace Commons
             /// Level is limited to 1 through 18 in the inspector; min, max and interval are not
             /// checked here.
             /// </summary>
-            [Range(1,18)]public int level = 1;
+            [Range(1,Const.CharMaxLevel)]public int level = 1;
             public int min = 1;
             public int max = 1;
             public int interval = 5;

@@ -89,7 +89,7 @@ namespace Commons.Tools
             
             // The row is drawn from 0 to 5, since the upper bound of Random.Range for ints is
             // exclusive.
-            var targetCell = CellManager.GetCell(UnityEngine.Random.Range(0, 6), 0);
+            var targetCell = CellManager.GetCell(UnityEngine.Random.Range(0, Const.MaxRows), 0);
             enemy!.Initialize(randomType, targetCell, default);
             return enemy as Enemy;
         }
