@@ -83,7 +83,7 @@ namespace Commons.Sounds
                 return;
             }
             
-            var instance = Instantiate(prefab);
+            Instantiate(prefab);
         }
         
         private void Awake()
