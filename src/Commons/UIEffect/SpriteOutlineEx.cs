@@ -14,7 +14,7 @@ namespace Commons.UIEffect {
         private SpriteRenderer _spriteRenderer;
         private Sprite _sprite;
         private Vector2[] _originalVertices;
-        private float _ppu;
+        private float _unitsPerPixel;
         private Material _material;
         private Vector4 _bound;
 
@@ -33,7 +33,7 @@ namespace Commons.UIEffect {
             _originalVertices = _sprite.vertices;
             // Units per pixel, not pixels per unit. At 100 ppu this is 0.01, so width 4 moves each
             // vertex 0.04 units.
-            _ppu = 1 / _sprite.pixelsPerUnit;
+            _unitsPerPixel = 1 / _sprite.pixelsPerUnit;
 
             Refresh();
         }
@@ -127,7 +127,7 @@ namespace Commons.UIEffect {
                 Vector2 middle = (toNext + toPrev).normalized;
                 int inOut = Vector2.Dot(middle, vert - centre) > 0 ? 1 : -1;
                 middle *= inOut;
-                expandedVertices[originIndex] = hull[i] + middle * len * _ppu;
+                expandedVertices[originIndex] = hull[i] + middle * len * _unitsPerPixel;
             }
 
             return expandedVertices;
