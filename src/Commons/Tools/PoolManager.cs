@@ -406,8 +406,8 @@ namespace Commons.Tools
             // than the oldest one.
             while (pool.InactiveObjects.Count > MaxPoolSize)
             {
-                var oldest = pool.InactiveObjects.Pop();
-                Destroy(oldest.gameObject);
+                var newest = pool.InactiveObjects.Pop();
+                Destroy(newest.gameObject);
             }
         }
         #endregion
