@@ -53,19 +53,19 @@ namespace Commons.Tools
             // Random picks a uniform index across every entry; any other id must match a charId
             // exactly.
             var enemyDataSO = GameManager.Instance.enemyDataSO;
-            var randomType = enemyId == "Random"
+            var enemyData = enemyId == "Random"
                 ? enemyDataSO[UnityEngine.Random.Range(0, enemyDataSO.Count)]
                 : enemyDataSO.List.Find(x => x.charId == enemyId);
-            if (randomType == null)
+            if (enemyData == null)
             {
                 Log.Error($"{enemyId} is not found in enemyDataSO");
                 return null;
             }
-            var enemy = PoolManager.Instance.Spawn(randomType.prefab, PoolType.Enemy);
+            var enemy = PoolManager.Instance.Spawn(enemyData.prefab, PoolType.Enemy);
             
             // Enemies always enter at column 0 of the given row.
             var targetCell = CellManager.GetCell(row, 0);
-            enemy!.Initialize(randomType, targetCell, default);
+            enemy!.Initialize(enemyData, targetCell, default);
             return enemy as Enemy;
         }
         
@@ -77,20 +77,20 @@ namespace Commons.Tools
         public static Enemy SpawnEnemyInRandomRow(string enemyId = "Random")
         {
             var enemyDataSO = GameManager.Instance.enemyDataSO;
-            var randomType = enemyId == "Random"
+            var enemyData = enemyId == "Random"
                 ? enemyDataSO[UnityEngine.Random.Range(0, enemyDataSO.Count)]
                 : enemyDataSO.List.Find(x => x.charId == enemyId);
-            if (randomType == null)
+            if (enemyData == null)
             {
                 Log.Error($"{enemyId} is not found in enemyDataSO");
                 return null;
             }
-            var enemy = PoolManager.Instance.Spawn(randomType.prefab, PoolType.Enemy);
+            var enemy = PoolManager.Instance.Spawn(enemyData.prefab, PoolType.Enemy);
             
             // The row is drawn from 0 to 5, since the upper bound of Random.Range for ints is
             // exclusive.
             var targetCell = CellManager.GetCell(UnityEngine.Random.Range(0, Const.MaxRows), 0);
-            enemy!.Initialize(randomType, targetCell, default);
+            enemy!.Initialize(enemyData, targetCell, default);
             return enemy as Enemy;
         }
         
@@ -103,20 +103,20 @@ namespace Commons.Tools
             {
                 charId = enemyDataSO.List[1].charId;
             }
-            var randomType = enemyDataSO.List.Find(x => x.charId == charId);
-            if (randomType == null)
+            var enemyData = enemyDataSO.List.Find(x => x.charId == charId);
+            if (enemyData == null)
             {
                 Log.Error($"{charId} is not found in enemyDataSO");
                 return null;
             }
-            var enemy = PoolManager.Instance.Spawn(randomType.prefab, PoolType.Enemy);
+            var enemy = PoolManager.Instance.Spawn(enemyData.prefab, PoolType.Enemy);
             
             var targetCell = CellManager.GetCell(CellManager.PositionToRow(position), 0);
             // Snaps the y position to the row's point, keeping the caller's x, so the enemy lines
             // up with its lane.
             position.y = targetCell.pointPos.y;
             
-            enemy!.Initialize(randomType, targetCell, position);
+            enemy!.Initialize(enemyData, targetCell, position);
             return enemy as Enemy;
         }
         
