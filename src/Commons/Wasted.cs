@@ -28,7 +28,7 @@ namespace Commons {
         private Bloom _bloom;
         private DepthOfField _depthOfField;
 
-        private static readonly Color Color1 = new(0.8f, 0.8f, 0.8f);
+        private static readonly Color DimColorFilter = new(0.8f, 0.8f, 0.8f);
         private bool _isPlaying;
 
         private void Awake() {
@@ -112,7 +112,7 @@ namespace Commons {
             DOTween.Sequence()
                 .Append(DOTween.To(() => _chromaticAberration.intensity.value, x => _chromaticAberration.intensity.value = x, 0f, 1.9f))
                 .Join(DOTween.To(() => _colorAdjustments.contrast.value, x => _colorAdjustments.contrast.value = x, 40f, 1.9f))
-                .Join(DOTween.To(()=> _colorAdjustments.colorFilter.value, x => _colorAdjustments.colorFilter.value = x, Color1, 1.9f))
+                .Join(DOTween.To(()=> _colorAdjustments.colorFilter.value, x => _colorAdjustments.colorFilter.value = x, DimColorFilter, 1.9f))
                 .Join(DOTween.To(() => _whiteBalance.temperature.value, x => _whiteBalance.temperature.value = x, 20f, 1.9f))
                 .Join(DOTween.To(() => _bloom.intensity.value, x => _bloom.intensity.value = x, 1f, 1.9f))
                 .Join(DOTween.To(() => _depthOfField.focalLength.value, x => _depthOfField.focalLength.value = x, 0f, 1.9f))
