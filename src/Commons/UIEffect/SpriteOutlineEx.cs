@@ -78,8 +78,8 @@ namespace Commons.UIEffect {
 
         private void OnDestroy() {
             // Restores only positions, to the values read in Awake.
-            Vector3[] vector = System.Array.ConvertAll(_originalVertices, v => (Vector3)v);
-            NativeArray<Vector3> vertices = new(vector, Allocator.TempJob);
+            Vector3[] originalPositions = System.Array.ConvertAll(_originalVertices, v => (Vector3)v);
+            NativeArray<Vector3> vertices = new(originalPositions, Allocator.TempJob);
             _sprite.SetVertexAttribute(VertexAttribute.Position, vertices);
             vertices.Dispose();
         }
