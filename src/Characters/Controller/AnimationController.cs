@@ -89,7 +89,7 @@ namespace Characters.Controller
             _isReturnToSpawnPoint = false;
             AnimState = AnimState.Move;
             _stepSound = null;
-            // Character type 0 faces right; every other type is flipped.
+            // Allies face right; every other type is flipped.
             spineSkeleton.ScaleX = _character.characterType == CharacterType.Ally ? 1 : -1;
             skeletonAnimation.Skeleton.A = 0; // 将骨骼透明度设为0，不然会出现返回时角色会显示在上一个地图的bug
         }
